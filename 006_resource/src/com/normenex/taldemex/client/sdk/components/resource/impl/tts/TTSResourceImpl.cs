@@ -1,0 +1,198 @@
+using com.normenex.taldemex.client.sdk.common.oem.api;
+using com.normenex.taldemex.client.sdk.common.util;
+using com.normenex.taldemex.client.sdk.components.core.XMode;
+using com.normenex.taldemex.client.sdk.components.general;
+using com.normenex.taldemex.client.sdk.components.resource.common;
+using com.normenex.taldemex.client.sdk.components.resource.impl.common;
+using com.normenex.taldemex.client.sdk.components.resource.tts;
+using System;
+using System.Text;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+
+namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
+{
+	public class TTSResourceImpl : ResourceImpl, TTSResource
+	{
+		private const sbyte CMD_GENERATE_AUDIO = 4;
+
+		private const sbyte GENERATE_AUDIO_REQUEST = 4;
+
+		private TTSResourceListener ttsListener;
+
+		private TALDEMEXSession session;
+
+		private MessageSystem messageSystem;
+
+		public TTSResourceImpl(ManagerImpl manager, TTSResourceListener ttsListener, List<Parameter> parameters, string application)
+			: base(manager, application, ttsListener, parameters, ResourceImpl.RESOURCE_TYPE.TTS)
+		{
+			this.ttsListener = ttsListener;
+			this.messageSystem = ((TALDEMEXManager)manager).MsgSys;
+			this.session = manager.Session;
+			this.loadResource();
+		}
+
+		private void loadResource()
+		{
+			this.messageSystem.send(new MessageData((byte)0, null), this, Thread.CurrentThread, this.messageSystem.VRAddr[0]);
+		}
+
+		private void handleLoadResource()
+		{
+			base.loadResource(this, null);
+		}
+
+		public virtual long generateAudio(List<Utterance> utterances, TALDEMEXAudioSink audioSink)
+		{
+			if (utterances == null)
+			{
+				throw new NullReferenceException("utterances can not be null!");
+			}
+			if (audioSink == null)
+			{
+				throw new NullReferenceException("audioSink can not be null!");
+			}
+			lock (this.syncObject)
+			{
+				if (this.resourceLoaded)
+				{
+					long requestId = this.getRequestId();
+					object[] data = new object[] { utterances, audioSink, requestId };
+					this.messageSystem.send(new MessageData((byte)9, data), this, Thread.CurrentThread, this.messageSystem.VRAddr[0]);
+					return requestId;
+				}
+				throw new ResourceException("the resource was unloaded. ");
+			}
+		}
+
+		private void handleGenerateAudio(List<Utterance> utterances, TALDEMEXAudioSink audioSink, long reqId)
+		{
+			MemoryStream baos = new MemoryStream();
+			byte[] buf = new byte[4];
+			int index = 1;
+			int audioId = this.session.NewAudioId;
+			base.requestIds.Add(reqId, ResourceImpl.REQUEST.MSPDATA_TO_FILE);
+			String bcp = "<asa><rid>" + reqId + "</rid>";
+			bcp += "<aid>" + audioId + "</aid>";
+			bcp += "<n>" + utterances.Count + "</n>";
+			bcp += "<p>";
+			for (int i = 0; i < utterances.Count; i++)
+			{
+				bcp += "<p" + i + ">";
+				Utterance utterance = utterances[i];
+				bcp += "<d>" + (index++) + "</d>";
+				bcp += "<t>" + utterance.Type.ToString().ToLower() + "</t>";
+				ByteConversion.intToBytes(utterance.Text.Length, buf, 0);
+				baos.Write(buf, 0, buf.Length);
+				baos.Write(utterance.Text, 0, utterance.Text.Length);
+				bcp += "</p" + i + ">";
+			}
+			bcp += "</p>";
+			bcp += "</asa>";
+			this.session.addAudioSink(audioId, audioSink);
+			Encoding utf8 = Encoding.UTF8;
+			session.postBcpMessage(2560, XMode.NET_CONTEXT.XMODE_NET_CONTEXT_BCP, utf8.GetBytes(bcp), baos.ToArray(), tranId, reqId, this, false);
+			try
+			{
+				baos.Close();
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public override void onSessionDisconnected(XMode.XMODE_SOCKET_CLOSED reasonCode)
+		{
+			IEnumerator enumerator = base.requestIds.Keys.GetEnumerator();
+			List<long> destroyList = new List<long>();
+			while (enumerator.MoveNext())
+			{
+				long key = (long)enumerator.Current;
+				ResourceImpl.REQUEST req = base.requestIds[key];
+				if (req == ResourceImpl.REQUEST.MSPDATA_TO_FILE)
+				{
+					destroyList.Add(key);
+					ttsListener.generateAudioFailed(407, 14, key);
+				}
+			}
+			foreach (long reqId in destroyList)
+			{
+				base.requestIds.Remove(reqId);
+			}
+			base.onSessionDisconnected(reasonCode);
+		}
+
+		public override void onBcpGenerateAudioComplete(byte transactionId, long requestId, long audioId, short completionCause)
+		{
+			if (base.requestIds.Remove(requestId))
+			{
+				if (completionCause == 0)
+				{
+					ttsListener.generateAudioCompleted(completionCause, requestId);
+				}
+				else
+				{
+					ttsListener.generateAudioFailed(407, completionCause, requestId);
+				}
+			}
+		}
+
+		public override void onBcpEvent(byte transactionId, short eventCode)
+		{
+			if (this.resourceLoaded)
+			{
+				IEnumerator enumerator = base.requestIds.Keys.GetEnumerator();
+				List<long> destroyList = new List<long>();
+				while (enumerator.MoveNext())
+				{
+					long key = (long)enumerator.Current;
+					ResourceImpl.REQUEST req = base.requestIds[key];
+					if (req == ResourceImpl.REQUEST.MSPDATA_TO_FILE)
+					{
+						destroyList.Add(key);
+						ttsListener.generateAudioFailed(407, 14, key);
+					}
+				}
+				foreach (long reqId in destroyList)
+				{
+					base.requestIds.Remove(reqId);
+				}
+				base.onBcpEvent(transactionId, eventCode);
+			}
+		}
+
+		public override void onBcpResponse(byte transactionId, long requestId, short statusCode, short requestState, short completionCause)
+		{
+			if (base.requestIds.ContainsKey(requestId))
+			{
+				ResourceImpl.REQUEST req = base.requestIds[requestId];
+				if (req == ResourceImpl.REQUEST.MSPDATA_TO_FILE && statusCode != 200)
+				{
+					base.requestIds.Remove(requestId);
+					ttsListener.generateAudioFailed(statusCode, completionCause, requestId);
+				}
+				base.onBcpResponse(transactionId, requestId, statusCode, requestState, completionCause);
+			}
+		}
+
+		public override void handleMessage(MessageData messageData, object msgSender)
+		{
+			switch (messageData.command)
+			{
+				case 0:
+					this.handleLoadResource();
+					break;
+				case 9:
+					object[] data = (object[])messageData.data;
+					this.handleGenerateAudio((List<Utterance>)data[0], (TALDEMEXAudioSink)data[1], (long)data[2]);
+					break;
+				default:
+					base.handleMessage(messageData, msgSender);
+					break;
+			}
+		}
+	}
+}

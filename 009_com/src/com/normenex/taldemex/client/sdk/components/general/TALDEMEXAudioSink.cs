@@ -1,0 +1,7 @@
+namespace com.normenex.taldemex.client.sdk.components.general
+{
+    public interface TALDEMEXAudioSink
+    {
+        void addAudioBuf(byte[] buffer, bool isLastBuf);
+    }
+}

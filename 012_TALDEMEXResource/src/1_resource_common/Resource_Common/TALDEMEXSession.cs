@@ -1,0 +1,966 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.IO;
+using System.Text;
+using com.normenex.taldemex.client.sdk.common.defines;
+using com.normenex.taldemex.client.sdk.components.core;
+using com.normenex.taldemex.client.sdk.components.general;
+using com.normenex.taldemex.client.sdk.components.resource.common;
+using com.normenex.taldemex.client.sdk.common.protocols;
+using com.normenex.taldemex.client.sdk.common.oem.api;
+using com.normenex.taldemex.client.sdk.common.util;
+
+namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
+{
+    public class TALDEMEXSession : XMode.XModeListener, MessageHandler
+    {
+        // -- Constant
+
+        private static byte[] emptySessionId = new byte[16];
+        private static int audioIdCount = 1;
+        private static string[] pseudo = new string[]{"0","1","2","3","4","5","6","7",
+			"8","9","A","B","C","D","E","F"};
+
+        private enum CMD : byte
+        {
+            CONNECT = 1,
+            DISCONNECT = 2,
+            BCP_FREE_RESOURCE = 3,
+            VAP_RECORD_BEGIN = 4,
+            VAP_RECORD = 5,
+            VAP_RECORD_END = 6,
+            BCP_SEND_MSG = 7,
+        }
+
+        // -- Member variable
+        private Dictionary<long, TALDEMEXSessionListener> requestIds; // key: requestId, value: TALDEMEXSessionListener
+        private Dictionary<int, TALDEMEXAudioSink> audioSinks;
+        private XMode xmode;
+        private string server;
+        private short port;
+        private List<TALDEMEXSessionListener> sessionListeners;
+        private MessageSystem messageSystem;
+
+        private ManagerListener managerListener;
+        private Queue<MessageData> messageQueue;
+        private byte[] sessionId;
+        private TALDEMEXDefines.Codec codec;
+        private long defaultReqId;
+
+        // -- Constructor
+        public TALDEMEXSession(string server, short port, string applicationId, byte[] appKey, List<Parameter> parameters, 
+			MessageSystem messageSystem, ManagerListener managerListener) 
+        {
+            this.server = server;
+            this.port = port;
+            this.messageSystem = messageSystem;
+            this.managerListener = managerListener;
+
+            this.messageQueue = new Queue<MessageData>();
+            this.requestIds = new Dictionary<long, TALDEMEXSessionListener>();
+            this.audioSinks = new Dictionary<int, TALDEMEXAudioSink>();
+            this.sessionListeners = new List<TALDEMEXSessionListener>();
+
+            this.xmode = new XMode(this.server, this.port, applicationId, appKey, this, parameters, messageSystem);
+        }
+
+        public virtual int NewAudioId
+        {
+            get
+            {
+                int id;
+                lock (this)
+                {
+                    id = audioIdCount++;
+                    if (audioIdCount == int.MinValue)
+                        audioIdCount = 1;
+                }
+                return id;
+            }
+        }
+
+        public virtual TALDEMEXSessionListener SessionListener
+        {
+            set
+            {			
+				if (!sessionListeners.Contains(value))
+                {
+                    sessionListeners.Add(value);
+                }
+            }
+        }
+
+        public virtual void removeListener(TALDEMEXSessionListener sessionListener)
+        {
+            sessionListeners.Remove(sessionListener);            
+ 		} // removeListener()
+
+		public virtual long DefaultReqId
+        {
+            set
+            {
+                defaultReqId = value;
+            }
+        } // defaultReqId()
+
+        public virtual byte[] SessionId
+        {
+            get
+            {
+                return sessionId;
+            }
+        }
+
+        public virtual TALDEMEXDefines.Codec Codec
+        {
+            get
+            {
+                return codec;
+            }
+        }
+
+        public virtual MessageSystem MsgSystem
+        {
+            get
+            {
+                return messageSystem;
+            }
+        }
+
+        public virtual Queue<MessageData> MsgQueue
+        {
+            get
+            {
+                return messageQueue;
+            }
+        }
+
+        public virtual bool NetworkHealthy
+        {
+            get
+            {
+                return xmode.NetworkHealthy;
+            }
+        }
+
+        // -- Method
+
+        public virtual void connect(TALDEMEXDefines.Codec codec)
+        {
+            this.codec = codec;
+            sendCmdMessage(CMD.CONNECT, null);
+        }
+
+        private void handleConnect()
+        {
+            xmode.connect((short)codec);
+        }
+
+        public virtual void disconnect()
+        {
+            sendCmdMessage(CMD.DISCONNECT, null);
+        }
+
+        private void handleDisconnect()
+        {
+            xmode.disconnect();
+        }
+
+        public virtual void socketClosed(XMode.XMODE_SOCKET_CLOSED reason)
+        {
+            if (reason == XMode.XMODE_SOCKET_CLOSED.XMODE_SOCKET_CLOSED_PROTOCOL_ERROR)
+            {
+                messageSystem.stop();
+            }            
+
+            for (int i = 0; i < sessionListeners.Count; i++) 
+            {
+                TALDEMEXSessionListener sessionListener = sessionListeners[i];
+                sessionListener.onSessionDisconnected(reason);
+            }
+            sessionListeners.RemoveRange(0, sessionListeners.Count);
+            messageQueue.Clear();
+
+            if (sessionId != null)
+            {
+                managerListener.disconnected();
+            }
+            else
+            {
+                managerListener.connectionFailed();
+            }
+            sessionId = null;
+        } // socketClosed()
+
+        public virtual void freeResource(byte tranId, int disconnectTimeout, TALDEMEXSessionListener sessionListener)
+        {
+            sessionListeners.Remove(sessionListener);
+            var array = new object[2];
+            array[0] = tranId;
+            array[1] = disconnectTimeout;
+            if (sessionId != null && messageQueue.Count == 0)
+            {
+                sendCmdMessage(CMD.BCP_FREE_RESOURCE, array);
+            }
+            else
+            {
+                messageQueue.Enqueue(new MessageData((byte)CMD.BCP_FREE_RESOURCE, array));
+            }
+        } // freeResource()
+
+		private void handleFreeResource(byte tranId, int disconnectTimeout)
+        {			
+            int idx = 0;
+            byte[] msgBuf = new byte[ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE
+						+ ProtocolDefines.XMODE_SERVER_BCP_FREE_RESOURCE_TIMEOUT_LENGTH ];
+
+            msgBuf[idx] = tranId;
+            idx += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;			
+
+			ByteConversion.intToBytes(disconnectTimeout, msgBuf , idx);
+            idx += ProtocolDefines.XMODE_SERVER_BCP_FREE_RESOURCE_TIMEOUT_LENGTH;			
+
+			msgBuf = ProtocolBuilder.appendBCPSessionUUID(msgBuf, sessionId);
+
+			byte[] buf = ProtocolBuilder.buildXModeBuf((byte)2, (byte)34, (short)2601, msgBuf);
+			xmode.sendXModeMsg(buf, (byte)11);
+        } // handleFreeResource()
+
+        public virtual void vapRecordBegin(int audioId)
+        {
+            if (sessionId != null && messageQueue.Count == 0)
+            {				
+				sendCmdMessage(CMD.VAP_RECORD_BEGIN, audioId);
+            }
+            else
+            {				
+				messageQueue.Enqueue(new MessageData(unchecked((byte)CMD.VAP_RECORD_BEGIN), audioId));
+            }
+        } // vapRecordBegin()
+
+		private void handleVapRecordbegin(int audioId)
+        {
+			xmode.startStreaming(audioId);
+        } // handleVapRecordbegin()
+
+        public virtual void vapRecord(byte[] audio, int audioId)
+        {
+			object[] array = new object[]{audio, audioId};
+            if (sessionId != null && messageQueue.Count == 0)
+            {
+                sendCmdMessage(CMD.VAP_RECORD, array);
+            } else {
+				messageQueue.Enqueue(new MessageData(unchecked((byte)CMD.VAP_RECORD), array));
+            }
+        }
+
+        private void handleVapRecord(byte[] buffer, int audioId)
+        {    	
+			xmode.sendVapRecordMsg(buffer, audioId);
+        } // handleVapRecord()
+
+        public virtual void vapRecordEnd(int audioId)
+        {
+            if (sessionId != null && messageQueue.Count == 0)
+            {
+                sendCmdMessage(CMD.VAP_RECORD_END, audioId);
+            }
+            else
+            {
+                messageQueue.Enqueue(new MessageData((byte)CMD.VAP_RECORD_END, audioId));
+            }
+        } // vapRecordEnd()
+
+		private void handleVapRecordEnd(int audioId)
+        {
+			xmode.sendVapRecordEnd(audioId);
+        } // handleVapRecordEnd()
+
+		public virtual void postBcpMessage(short bcpCommand, XMode.NET_CONTEXT netContext, byte[] primaryPayload, 
+			byte[] binaryPayload, byte tranId, long requestId, TALDEMEXSessionListener sessionListener, bool ackImmediately)
+        {
+            object[] array = new object[8];
+            array[0] = bcpCommand;
+            array[1] = netContext;
+            array[2] = primaryPayload;
+            array[3] = binaryPayload;
+            array[4] = tranId;
+            array[5] = requestId;
+            array[6] = sessionListener;
+            array[7] = ackImmediately;
+
+            if (sessionId != null && messageQueue.Count == 0)
+            {
+                sendCmdMessage(CMD.BCP_SEND_MSG, array);
+            }
+            else
+            {
+                messageQueue.Enqueue(new MessageData((byte)CMD.BCP_SEND_MSG, array));
+            }
+        } // postBcpMessage()
+
+		private void sendBcpMessage(short bcpCommand, XMode.NET_CONTEXT netContext, byte[] primaryPayload, 
+			byte[] binaryPayload, byte tranId, long requestId, TALDEMEXSessionListener sessionListener, bool ackImmediately)
+        {
+            if (requestIds.ContainsKey(requestId))
+            {
+                requestIds.Remove(requestId);
+            }
+            requestIds.Add(requestId, sessionListener);
+
+            int idx = 0;
+            int totalPayloadSize = ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE + ProtocolDefines.XMODE_XML_PAYLOAD_SIZE + primaryPayload.Length;
+            if (bcpCommand == 2585)
+            {
+                totalPayloadSize += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
+            }
+            byte[] allPayload = new byte[totalPayloadSize];
+            allPayload[idx] = tranId;
+
+            idx += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
+            if (bcpCommand == 2585)
+            {
+                ByteConversion.intToBytes((int)requestId, allPayload, idx);
+                idx += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
+            }
+
+            ByteConversion.intToBytes(primaryPayload.Length, allPayload, idx);
+            idx += ProtocolDefines.XMODE_XML_PAYLOAD_SIZE;
+            System.Array.Copy(primaryPayload, 0, allPayload, idx, primaryPayload.Length);
+
+            allPayload = ProtocolBuilder.appendBCPSessionUUID(allPayload, sessionId != null ? sessionId : emptySessionId);
+
+            var ms = new MemoryStream();
+            ms.Write(allPayload, 0, allPayload.Length);
+            if (binaryPayload != null)
+            {                
+                ms.Write(binaryPayload, 0, binaryPayload.Length);
+            }
+            byte[] buf = ProtocolBuilder.buildXModeBuf((byte)2, (byte)34, bcpCommand, ms.ToArray());
+            
+            xmode.sendXModeMsg(buf, (byte)netContext);
+            if (ackImmediately)
+            {
+                if (bcpCommand == 2581)
+                {
+                    if (sessionListener != null)
+                        sessionListener.onBcpSetParamsComplete(tranId, requestId, 200, null);
+                }
+                else if (bcpCommand == 2608)
+                {
+                    if (sessionListener != null) 
+                    {
+                        sessionListeners.Remove(sessionListener);
+                        sessionListener.onBcpFreeResourceId();
+                    }
+                }
+            }
+        } // sendBcpMessage()
+
+		private void parseXModeMsgBcpRecognitionComplete(byte[] payload)
+        {
+			byte tranId;
+			long requestId;
+			short completionCause;
+			int resultSize;
+            byte[] result = null;
+
+            int pos = 0;
+            // skip protocol header
+            pos += 16;
+
+            // read transaction ID (1 byte)
+            tranId = payload[pos];
+            pos += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
+
+            // read request ID
+            requestId = ByteConversion.bytesToInt(payload, pos);
+			pos += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
+
+			// read completion cause code (2 bytes)
+            completionCause = ByteConversion.bytesToShort(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_COMPLETION_CAUSE_SIZE;
+
+            // read recognition result length
+            resultSize = ByteConversion.bytesToInt(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_RECOGNITION_RESULT_LENGTH;
+
+            if (resultSize > payload.Length - pos)
+            {
+                return;
+            }
+
+            if (resultSize > 0)
+            {
+                result = new byte[resultSize];
+                System.Array.Copy(payload, pos, result, 0, resultSize);
+            }            
+
+			TALDEMEXSessionListener sessionListener;
+			requestIds.TryGetValue(requestId, out sessionListener);
+            if(requestIds.Remove(requestId))
+            {    	
+				sessionListener.onBcpRecognitionComplete(tranId, requestId, completionCause, result); 
+            }
+        } // parseXModeMsgBcpRecognitionComplete()
+
+		private void parseXModeMsgBcpRecognitionIntermediateResults(byte[] payload)
+        {			
+			byte tranId;
+			long requestId;
+			short completionCause;
+			int resultSize;
+            byte[] result = null;
+
+            int pos = 0;
+            // skip protocol header
+            pos += 16;
+
+            // read transaction ID (1 byte)
+            tranId = payload[pos];
+            pos += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
+
+            // read request ID
+            requestId = ByteConversion.bytesToInt(payload, pos);
+			pos += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
+
+			// read completion cause code (2 bytes)
+            completionCause = ByteConversion.bytesToShort(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_COMPLETION_CAUSE_SIZE;
+
+            // read recognition result length
+            resultSize = ByteConversion.bytesToInt(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_RECOGNITION_RESULT_LENGTH; // position of Recognition results
+
+            if (resultSize > payload.Length - pos)
+            {
+                return;
+            }
+
+            if (resultSize > 0)
+            {
+                result = new byte[resultSize];
+                System.Array.Copy(payload, pos, result, 0, resultSize);
+            }
+
+			TALDEMEXSessionListener sessionListener;
+			requestIds.TryGetValue(requestId, out sessionListener);
+            // We don't remove request ids associated with intermediate results
+            if (sessionListener != null)
+            {
+				sessionListener.onBcpRecognitionIntermediateResults(tranId, requestId, completionCause, result);
+            }
+        } // parseXModeMsgBcpRecognitionIntermediateResults()
+
+		private void parseXModeMsgBcpGenerateAudioComplete(byte[] payload)
+        {
+			byte tranId;
+            long reqId;
+            long audioId;
+            short completionCause;
+
+            // skip protocol header
+            int pos = 16;
+
+            // read transaction ID (1 byte)
+            tranId = payload[pos];
+            pos += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
+
+            // read request ID
+            reqId = ByteConversion.bytesToInt(payload, pos);
+			pos += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
+
+			// read audio ID
+			audioId = ByteConversion.bytesToInt(payload, pos);
+			pos += ProtocolDefines.XMODE_BCP_GENERATE_AUDIO_AUDIO_ID_SIZE;
+
+			// read completion cause code (2 bytes)
+            completionCause = ByteConversion.bytesToShort(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_COMPLETION_CAUSE_SIZE;
+
+			TALDEMEXSessionListener sessionListener;
+			requestIds.TryGetValue(reqId, out sessionListener);
+			if(requestIds.Remove(reqId))
+				sessionListener.onBcpGenerateAudioComplete(tranId, reqId, audioId, completionCause);
+        } // parseXModeMsgBcpGenerateAudioComplete()
+
+		private void parseXModeMsgBcpGetParamsComplete(byte[] payload)
+        {			
+			byte tranId;
+			int requestId;
+            short responseStatusCode;
+            int pos = 0;			
+			int getParamResultLength;
+			byte[] getParamResult = null;
+					
+            // skip protocol header
+            pos += 16;
+        	
+			// read tranId
+			tranId = payload[pos];
+            pos += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
+
+            // read requestId
+            requestId = ByteConversion.bytesToInt(payload, pos);
+			pos += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
+
+			// read responseStatusCode
+            responseStatusCode = ByteConversion.bytesToShort(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_RESPONSE_STATUS_CODE_SIZE;
+
+			// read getParamResult length
+			getParamResultLength = ByteConversion.bytesToInt(payload, pos);
+			pos += ProtocolDefines.XMODE_BCP_GETPARAM_LENGTH_SIZE;
+							
+			if (getParamResultLength > payload.Length - pos)
+			{
+				return;
+			}
+
+			// read getParamResult
+			if (getParamResultLength > 0)
+			{
+				getParamResult = new byte[getParamResultLength];
+				System.Array.Copy(payload, pos, getParamResult, 0, getParamResultLength);
+			}
+
+			TALDEMEXSessionListener sessionListener;
+			requestIds.TryGetValue((long)requestId, out sessionListener);
+			if(requestIds.Remove(requestId))
+				sessionListener.onBcpGetParamsComplete(tranId, requestId 
+						, responseStatusCode, getParamResult);
+        } // parseXModeMsgBcpGetParamsComplete()
+
+		private void parseXModeMsgBcpSetParamsComplete(byte[] payload)
+        {			
+			byte tranId;
+			int requestId;
+            short responseStatusCode;
+            int pos = 0;			
+			int setParamResultLength;
+			byte[] setParamResult = null;
+					
+            // skip protocol header
+            pos += 16;
+        	
+			// read tranId
+			tranId = payload[pos];
+            pos += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
+
+            // read requestId
+            requestId = ByteConversion.bytesToInt(payload, pos);
+			pos += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
+
+			// read responseStatusCode
+            responseStatusCode = ByteConversion.bytesToShort(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_RESPONSE_STATUS_CODE_SIZE;
+
+			// read setParamResult length
+			setParamResultLength = ByteConversion.bytesToInt(payload, pos);
+			pos += ProtocolDefines.XMODE_BCP_SETPARAM_LENGTH_SIZE;
+							
+			if (setParamResultLength > payload.Length - pos)
+			{
+				return;
+			}
+
+			// read setParamResult
+			if (setParamResultLength > 0)
+			{
+				setParamResult = new byte[setParamResultLength];
+				System.Array.Copy(payload, pos, setParamResult, 0, setParamResultLength);
+			}
+
+			TALDEMEXSessionListener sessionListener;
+			requestIds.TryGetValue((long)requestId, out sessionListener);
+			if(requestIds.Remove(requestId))
+				sessionListener.onBcpSetParamsComplete(tranId, requestId 
+						, responseStatusCode, setParamResult);
+        } // parseXModeMsgBcpSetParamsComplete()
+
+		private void parseXModeMsgBcpResponse(byte[] payload)
+        {
+			byte tranId;
+			int requestId;
+            short responseCode;
+			short requestState;
+			short completionCause;																				
+
+            int pos = 0;
+			// skip protocol header
+			pos += 16;
+
+            // read transaction ID (1 byte)
+            tranId = payload[pos];
+			pos += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
+
+			// read request ID
+			requestId = ByteConversion.bytesToInt(payload, pos);
+			pos += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
+			
+			// read response code
+            responseCode = ByteConversion.bytesToShort(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_RESPONSE_STATUS_CODE_SIZE;
+						
+			// read request state
+			requestState = ByteConversion.bytesToShort(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_RESPONSE_REQUEST_STATE_SIZE;
+
+            // read completion cause code (2 bytes)
+            completionCause = ByteConversion.bytesToShort(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_COMPLETION_CAUSE_SIZE;						
+
+			TALDEMEXSessionListener sessionListener;
+			requestIds.TryGetValue((long)requestId, out sessionListener);
+            if (sessionListener != null)
+			{ 
+				sessionListener.onBcpResponse(tranId, requestId, responseCode, requestState, completionCause);
+				if (responseCode != 200)
+					requestIds.Remove((long)requestId);
+			}
+        } // parseXModeMsgBcpResponse()
+
+		private void parseXModeMsgBcpEvent(byte[] payload)
+        {
+			byte tranId;
+			short eventCode;
+							
+            // skip protocol header
+            int pos = 0;
+            pos += 16;
+
+			// read transaction id
+			tranId = payload[pos];
+            pos += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
+
+            // read event code
+            eventCode = ByteConversion.bytesToShort(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_EVENT_CODE_SIZE;           
+
+            for (int i = 0; i < sessionListeners.Count; i++)
+            {
+                TALDEMEXSessionListener sessionListener = sessionListeners[i];
+                sessionListener.onBcpEvent(tranId, eventCode);
+            }
+			sessionListeners.RemoveRange(0, sessionListeners.Count); // Java: sessionListeners.clear();
+        } // parseXModeMsgBcpEvent()
+
+		private void parseXModeMsgVapPlay(byte[] payload)
+        {
+			int audioId;
+			int audioLen;
+
+            int pos = 0;
+            
+			// read audio ID
+			audioId = ByteConversion.bytesToInt(payload, pos);
+            pos += ProtocolDefines.XMODE_CLIENT_VAP_AUDIO_ID_SIZE;
+
+            TALDEMEXAudioSink audioSink;
+            audioSinks.TryGetValue(audioId, out audioSink);
+            if (audioSink == null)
+            {
+                return;
+            }
+
+            // read audio length
+            audioLen = ByteConversion.bytesToInt(payload, pos);
+            pos += ProtocolDefines.XMODE_CLIENT_VAP_AUDIO_LEN_SIZE;
+
+            if (Util.isSpeexCodec(codec))
+            // If codec is Speex, skip the leading bytes with the high bit set and the byte after them.
+            {
+                while (pos < payload.Length && (payload[pos] & 128) > 0)
+                {
+                    pos++;
+                    audioLen--;
+                }
+                pos++;
+                audioLen--;
+            }
+
+            if (audioLen < 0 || pos > payload.Length || audioLen > payload.Length - pos)
+            {
+                return;
+            }
+
+            // copy audio buffer
+            byte[] audioBuf = new byte[audioLen];
+            System.Array.Copy(payload, pos, audioBuf, 0, audioLen);
+
+            // add audio buffer to sink
+            try
+            {
+                audioSink.addAudioBuf(audioBuf, false);
+            }
+            catch (TransactionProcessingException)
+            {
+            }
+        } // parseXModeMsgVapPlay()
+
+		private void parseXModeMsgVapPlayEnd(byte[] payload)
+        {
+			int audioId;
+
+			// read audio ID
+			audioId = ByteConversion.bytesToInt(payload, 0);
+
+			TALDEMEXAudioSink audioSink;
+			audioSinks.TryGetValue(audioId, out audioSink);
+			if (!audioSinks.Remove(audioId))
+			{
+				return;
+			}
+
+			try
+			{
+				audioSink.addAudioBuf(null, true);
+			}
+            catch (TransactionProcessingException)
+            {
+            }
+		} // parseXModeMsgVapPlayEnd()
+
+        private void parseXModeMsgBcpData(byte[] payload)
+        {    		
+			byte tranId;
+			int dataSize;
+
+            int pos = 0;
+            // skip protocol header
+            pos += 16;
+
+			// read  tranId
+			tranId = payload[pos];
+            pos += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
+
+            // skip request ID
+            pos += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
+
+            // read data length
+            dataSize = ByteConversion.bytesToInt(payload, pos);
+            pos += ProtocolDefines.XMODE_SERVER_BCP_DATA_LENGTH;
+
+            if (dataSize < 0 || dataSize > payload.Length - pos)
+            {
+                return;
+            }
+
+			// read actual data 
+			byte[] data = new byte[dataSize];
+
+            System.Array.Copy(payload, pos, data, 0, dataSize);
+            if (requestIds.ContainsKey(defaultReqId))
+            {
+                TALDEMEXSessionListener sessionListener = requestIds[defaultReqId];
+                if (sessionListener != null)
+                    sessionListener.onBcpData(tranId, defaultReqId, data);
+            }
+        } // parseXModeMsgBcpData()
+
+        public virtual void xmodeMsgCallback(XModeMsgHeader header, byte[] payloadBuf)
+        {
+			switch (header.protocol)
+			{
+				case 3:
+
+					switch (header.cmd)
+					{
+						case 512:
+						case 768:
+							break;
+						case 257:
+							sessionId = xmode.sessionId;
+							managerListener.connected(FormatUuid(sessionId));                           
+                        
+                            for (int i = 0; i < sessionListeners.Count; i++)
+                            {
+                                TALDEMEXSessionListener sessionListener = sessionListeners[i];
+                                sessionListener.onSessionConnected(sessionId);
+                            }
+
+                            emptyMessageQueue();
+							break;
+					} break;
+
+				case 2:
+
+					switch (header.cmd)
+					{
+						case 2578:
+							break;
+						case 2579:
+							parseXModeMsgBcpRecognitionComplete(payloadBuf);
+							break;
+						case 2580:
+							parseXModeMsgBcpRecognitionIntermediateResults(payloadBuf);
+							break;
+						case 2581:
+							break;
+						case 2582:
+							parseXModeMsgBcpSetParamsComplete(payloadBuf);							
+							break;
+						case 2583:
+							break;
+						case 2584:
+							parseXModeMsgBcpGetParamsComplete(payloadBuf);
+							break;
+						case 2585:
+							parseXModeMsgBcpData(payloadBuf);
+							break;
+						case 2577:
+							parseXModeMsgBcpGenerateAudioComplete(payloadBuf);
+							break;
+						case 2600:
+							parseXModeMsgBcpEvent(payloadBuf);
+							break;
+						case 2576:
+							parseXModeMsgBcpResponse(payloadBuf);
+							break;
+					} break;
+
+				case 1:
+
+					switch (header.cmd)
+					{
+						case 512:
+							parseXModeMsgVapPlay(payloadBuf);
+							break;
+						case 1024:
+							parseXModeMsgVapPlayEnd(payloadBuf);
+							break;
+					} break;
+			} // switch
+        } // xmodeMsgCallback()
+
+        public virtual void handleMessage(MessageData sessionMsgData, object msgSender)
+        {
+            object[] array;
+
+            switch ((CMD)sessionMsgData.command)
+            {
+                default:
+                    return;
+                case CMD.CONNECT:
+                    handleConnect();
+                    return;
+                case CMD.DISCONNECT:
+                    handleDisconnect();
+                    return;
+                case CMD.BCP_FREE_RESOURCE:
+                    if (sessionId == null)
+                    {
+                        return;
+                    }
+                    array = (object[])sessionMsgData.data;
+                    handleFreeResource((byte)array[0], (int)array[1]);
+                    return;
+                case CMD.VAP_RECORD_BEGIN:
+                    if (sessionId == null)
+                    {
+                        return;
+                    }
+                    handleVapRecordbegin((int)sessionMsgData.data);
+					return;
+                case CMD.VAP_RECORD:
+                    if (sessionId == null)
+                    {
+                        return;
+                    }
+                    array = (object[])sessionMsgData.data;
+                    handleVapRecord((byte[])array[0], (int)array[1]);
+                    return;
+                case CMD.VAP_RECORD_END:
+                    if (sessionId == null)
+                    {
+                        return;
+                    }
+					handleVapRecordEnd((int)sessionMsgData.data);
+					return;
+                case CMD.BCP_SEND_MSG:
+                    if (sessionId == null)
+                    {
+                        return;
+                    }
+                    var array2 = (object[])sessionMsgData.data;
+                    sendBcpMessage((short)array2[0], (XMode.NET_CONTEXT)array2[1], (byte[])array2[2], (byte[])array2[3], (byte)array2[4], (long)array2[5], (TALDEMEXSessionListener)array2[6], (bool)array2[7]);
+                    return;
+            }
+        } // handleMessage()
+
+		private void sendCmdMessage(CMD cmd, object data)
+        {
+			messageSystem.send(new MessageData((byte)cmd, data), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
+        } // sendCmdMessage()
+
+        private void emptyMessageQueue()
+        {            
+            while(messageQueue.Count != 0)
+            {
+                MessageData msgData = messageQueue.Dequeue();
+                switch ((CMD)msgData.command)
+                {
+                    case CMD.CONNECT:
+                        sendCmdMessage(CMD.CONNECT, msgData.data);
+                        break;
+                    case CMD.DISCONNECT:
+                        sendCmdMessage(CMD.DISCONNECT, msgData.data);                        
+                        break;
+					case CMD.BCP_FREE_RESOURCE:
+                        sendCmdMessage(CMD.BCP_FREE_RESOURCE, msgData.data);                        
+                        break;
+					case CMD.VAP_RECORD_BEGIN:
+						sendCmdMessage(CMD.VAP_RECORD_BEGIN, msgData.data);
+						break;
+                    case CMD.VAP_RECORD:
+                        sendCmdMessage(CMD.VAP_RECORD, msgData.data);
+                        break;
+                    case CMD.VAP_RECORD_END:
+                        sendCmdMessage(CMD.VAP_RECORD_END, msgData.data);                        
+                        break;                    
+                    case CMD.BCP_SEND_MSG:
+                        sendCmdMessage(CMD.BCP_SEND_MSG, msgData.data);
+                        break;                    
+                }
+            }
+        } // emptyMessageQueue()
+
+        public virtual void socketOpened()
+        {
+        }
+
+        public virtual void addAudioSink(int audioId, TALDEMEXAudioSink audioSink)
+        {
+			audioSinks.Add(audioId, audioSink);
+        } // addAudioSink()
+
+        private static string FormatUuid(byte[] uuid)
+        {
+            if (uuid == null)
+            {
+                return "";
+            }
+            var stringBuilder = new StringBuilder();
+            for (int i = 0; i < 16; i++)
+            {
+                stringBuilder.Append(getHex(uuid[i]));
+                switch (i)
+                {
+					case 3:	case 5: case 7:	case 9:
+						stringBuilder.Append("-");
+						break;
+                }
+            }
+            return stringBuilder.ToString().ToLower();
+        } // FormatUuid()
+
+        private static string getHex(byte b)
+        {
+            var num = (byte)(b & 240);
+            num = (byte)(num >= 0 ? num >> 4 : (num >> 4) + 268435456);
+            num &= 15;
+            var num2 = (byte) (b & 15);
+            return pseudo[(int)num] + pseudo[(int)num2];
+        }
+    } // TALDEMEXSession
+} // namespace

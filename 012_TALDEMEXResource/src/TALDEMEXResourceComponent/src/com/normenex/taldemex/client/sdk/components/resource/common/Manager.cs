@@ -1,0 +1,7 @@
+namespace com.normenex.taldemex.client.sdk.components.resource.common
+{
+    public interface Manager
+    {
+        void shutdown();
+    }
+}

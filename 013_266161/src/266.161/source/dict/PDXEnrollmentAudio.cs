@@ -1,0 +1,13 @@
+namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
+{
+	public class PDXEnrollmentAudio:PDXMessage
+	{
+		/// <summary>     Creates a new PDXEnrollmentAudio
+		/// 
+		/// </summary>
+		public PDXEnrollmentAudio(byte[] audio):base((System.Int16) 0X0402)
+		{
+			put("data", audio, (System.Int16) 0X004);
+		}
+	}
+}

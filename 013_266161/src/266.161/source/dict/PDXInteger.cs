@@ -1,0 +1,102 @@
+using System;
+namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
+{
+    /// <summary>
+    /// The PDX Integer.
+    /// </summary>
+    public class PDXInteger : PDXClass
+    {
+        
+        //----------------------------------------------------------------------
+        // Attributes
+        //----------------------------------------------------------------------
+        private int value_Renamed;
+
+        //----------------------------------------------------------------------
+        // Constructors
+        //----------------------------------------------------------------------
+        /// <summary>
+        /// Creates a PDX Integer object from a int value.
+        /// </summary>
+        /// <param name="value_Renamed">integer</param>
+        public PDXInteger(int value_Renamed)
+            : base(PDXTYPE_INTEGER)
+        {
+            this.value_Renamed = value_Renamed;
+        }
+        /// <summary>
+        /// Creates a PDX Integer object from a byte array.
+        /// </summary>
+        /// <param name="value">integer bytes</param>
+        public PDXInteger(byte[] value)
+            : base(PDXTYPE_INTEGER)
+        {
+            if (value.Length == 1)
+            {
+                this.value_Renamed = ((value[0] & 0xff));
+            } else if (value.Length == 2)
+            {
+                this.value_Renamed = ((value[1] & 0xff) << 8) +
+                    ((value[0] & 0xff));
+            } else if (value.Length == 3)
+            {
+                this.value_Renamed = ((value[2] & 0xff) << 16) +
+                    ((value[1] & 0xff) << 8) +
+                    ((value[0] & 0xff));
+            } else // size should be 4
+            {
+                this.value_Renamed = ((value[3] & 0xff) << 24) +
+                    ((value[2] & 0xff) << 16) +
+                    ((value[1] & 0xff) << 8) +
+                    ((value[0] & 0xff));
+            }
+        }
+        //----------------------------------------------------------------------
+        // Overwritten methods
+        //----------------------------------------------------------------------
+        /// <summary>
+        /// Creates data in PDX format.
+        /// </summary>
+        /// <returns>byte array with PDX data</returns>
+        public virtual byte[] toByteArray()
+        {
+            byte[] value;
+
+            if (System.Math.Abs(value_Renamed) < 128) //fits in 1 signed byte
+            {
+                value = new byte[1];
+                value[0] = (byte)((value_Renamed) & 0xff);
+            }
+            else if (System.Math.Abs(value_Renamed) < 32768) //fits insigned 2 byte
+            {
+                value = new byte[2];
+                value[0] = (byte)((value_Renamed) & 0xff);
+                value[1] = (byte)((value_Renamed >> 8) & 0xff);
+            }
+            else //fits in 4 bytes
+            {
+                value = new byte[4];
+                value[0] = (byte)((value_Renamed) & 0xff);
+                value[1] = (byte)((value_Renamed >> 8) & 0xff);
+                value[2] = (byte)((value_Renamed >> 16) & 0xff);
+                value[3] = (byte)((value_Renamed >> 24) & 0xff);
+            }
+            return base.toByteArray(value);
+        }
+        //----------------------------------------------------------------------
+        // Utility-methods
+        //----------------------------------------------------------------------
+        /// <summary>
+        /// Returns the integer.
+        /// </summary>
+        /// <returns>integer</returns>
+        virtual public int Value
+        {
+            get
+            {
+                return value_Renamed;
+            }
+
+        }
+    }
+}

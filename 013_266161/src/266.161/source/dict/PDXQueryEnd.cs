@@ -1,0 +1,12 @@
+namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
+{
+	public class PDXQueryEnd:PDXMessage
+	{
+		/// <summary>     Creates a new PDXQueryEnd
+		/// 
+		/// </summary>
+		public PDXQueryEnd():base((System.Int16) 0X0204)
+		{
+		}
+	}
+}

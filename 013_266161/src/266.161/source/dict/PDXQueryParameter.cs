@@ -1,0 +1,61 @@
+namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
+{
+	public class PDXQueryParameter:PDXMessage
+	{
+		/// <summary>     Creates a new PDXQueryParameter from a PDXParam object
+		/// 
+		/// </summary>
+		/// <param name="param">    A PDXParam object
+		/// 
+		/// </param>
+		public PDXQueryParameter(PDXParam param):base((System.Int16) 0X0203)
+		{
+			put("name", param.Name, (System.Int16) 0XC1);
+			// A TTS parameter is sent with the dictionary type
+            if (param.Type == (byte)127)			
+				put("type", 5, (System.Int16) 0XC0);
+			else
+				put("type", (int) param.Type, (System.Int16) 0XC0);
+            switch (param.Type)
+            {
+                case 1:
+                    PDXAudioParam p = (PDXAudioParam)param;
+                    put("buffer_id", p.BufferId, (System.Int16)0XC0);
+                    break;
+
+                case 3:
+                    PDXChoiceParam pc = (PDXChoiceParam)param;
+                    put("text", pc.Choicename, (System.Int16)0XC1);
+                    break;
+
+                case 4:
+                    PDXDataParam pd = (PDXDataParam)param;
+                    put("data", pd.Data, (System.Int16)0XC1);
+                    break;
+
+                case 5:
+                    PDXDictParam pdct = (PDXDictParam)param;
+                    put("dict", pdct.Content, (System.Int16)0XE0);
+                    break;
+
+                case 6:
+                case 7:
+                case 8:
+                    PDXSeqParam s = (PDXSeqParam)param;
+                    put("dict", s.Content, (System.Int16)0XE0);
+                    break;
+
+                case 2:
+                    PDXTextParam pt = (PDXTextParam)param;
+                    put("text", pt.Text, (System.Int16)0xC1);
+                    break;
+
+                case 0x7f:
+                    PDXTTSParam ptt = (PDXTTSParam)param;
+                    put("dict", ptt.Content, (System.Int16)0XE0);
+                    break;
+
+            }
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using com.normenex.taldemex.client.sdk.components.resource.nmas;
+
+namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
+{
+    public class PDXQueryResult : PDXMessage, QueryResult
+    {
+        public PDXQueryResult(byte[] input)
+            : base(29185, input)
+        {
+        }
+
+        public virtual string ResultType
+        {
+            get
+            {
+                string temp = getUTF8String("result_type");
+                return temp ?? "";
+            }
+        }
+    }
+}
