@@ -493,19 +493,19 @@ using System.Threading;
     /* Return true if the codec is a Speex NB or WB codec */
     internal static bool isSpeexCodec(TALDEMEXDefines.Codec codec)
     {
-      return codec >= TALDEMEXDefines.Codec.SpeexNB8K_11K && codec <= TALDEMEXDefines.Codec.SpeexWB16K_22K;
+      return codec >= TALDEMEXDefines.Codec.SPEEX_NB_R0 && codec <= TALDEMEXDefines.Codec.SPEEX_WB_R10;
     }
 
     /* Return true if the codec is a Speex NB codec */
     internal static bool isSpeexNbCodec(TALDEMEXDefines.Codec codec)
     {
-      return codec >= TALDEMEXDefines.Codec.SpeexNB8K_11K && codec <= TALDEMEXDefines.Codec.SpeexNB8K_15K;
+      return codec >= TALDEMEXDefines.Codec.SPEEX_NB_R0 && codec <= TALDEMEXDefines.Codec.SPEEX_NB_R7;
     }
 
     /* Return true if the codec is a Speex WB codec */
     internal static bool isSpeexWbCodec(TALDEMEXDefines.Codec codec)
     {
-      return codec >= TALDEMEXDefines.Codec.SpeexWB16K_1K5 && codec <= TALDEMEXDefines.Codec.SpeexWB16K_22K;
+      return codec >= TALDEMEXDefines.Codec.SPEEX_WB_R0 && codec <= TALDEMEXDefines.Codec.SPEEX_WB_R10;
     }
 
     internal static int getSampleRate()
@@ -778,9 +778,9 @@ using System.Threading;
                 catch (Exception)
                 {
                 }
+                int processStatus = 0;
                 do
                 {
-                  int processStatus = 0;
                   try
                   {
                     processStatus = speexDecoder.processData(false);

@@ -82,7 +82,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             }
 			else
             {
-                return Parameter.TYPE.UNDEFINED;
+                return Parameter.TYPE.UNKNOW;
             }
 		}
 
@@ -637,27 +637,27 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             switch (reasonCode)
 			{
                 //normal disconnect
-                case XMode.XMODE_SOCKET_CLOSED.REASON_CLOSE_SOCKET:
+                case XMode.XMODE_SOCKET_CLOSED.DISCONNECT:
 					outCode = (short) EVENT_CODE.CLIENT_DISCONNECTED_NORMALLY;
 					break;
-                case XMode.XMODE_SOCKET_CLOSED.REASON_ESTABLISH_SOCKET:
+                case XMode.XMODE_SOCKET_CLOSED.SESSION_IDLE_FOR_TOO_LONG:
 					outCode = (short) EVENT_CODE.CLIENT_IDLE_TIMEOUT;
 					break;
 
                 // Socket error
-                case XMode.XMODE_SOCKET_CLOSED.SOCKET_ERROR:
+                case XMode.XMODE_SOCKET_CLOSED.NETWORK_ERROR:
 					outCode = (short) EVENT_CODE.CLIENT_SOCKET_SHUTDOWN_UNEXPECTEDLY;
 					break;
 				//timeout
-                case XMode.XMODE_SOCKET_CLOSED.SOCKET_TIMEOUT:
+                case XMode.XMODE_SOCKET_CLOSED.COP_CONNECT_TIMEOUT:
 					outCode = (short) EVENT_CODE.CLIENT_SOCKET_SHUTDOWN_UNEXPECTEDLY;
 					break;
 				//remote host closed the connection
-                case XMode.XMODE_SOCKET_CLOSED.CLOSED_BY_REMOTE_END:
+                case XMode.XMODE_SOCKET_CLOSED.COP_DISCONNECT:
 					outCode = (short) EVENT_CODE.GW_TERMINATED_SESSION_ERROR;
 					break;
                 //address resolution failed
-                case XMode.XMODE_SOCKET_CLOSED.ADDR_RESOLVER_ERROR:
+                case XMode.XMODE_SOCKET_CLOSED.OPEN_SOCKET_FAILED:
 					outCode = (short) EVENT_CODE.CLIENT_SOCKET_SHUTDOWN_UNEXPECTEDLY;
 					break;
 				

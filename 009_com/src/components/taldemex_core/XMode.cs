@@ -165,7 +165,9 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			COP_CONNECT_TIMEOUT,
 			COP_DISCONNECT,
 			COP_CONNECT_FAILED,
-			NETWORK_ERROR
+			NETWORK_ERROR,
+			XMODE_SOCKET_CLOSED_INVALIDSTATE,
+			XMODE_SOCKET_CLOSED_PROTOCOL_ERROR
 		}
 		private XMODE_SOCKET_CLOSED socketClosedReason = XMODE_SOCKET_CLOSED.SESSION_IDLE_FOR_TOO_LONG;
 
@@ -334,7 +336,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			ByteConversion.intToBytes(audioLen, payloadBuf, offset);
 			offset += ProtocolDefines.XMODE_CLIENT_VAP_AUDIO_LEN_SIZE;
 			Array.Copy(audioBuf, 0, payloadBuf, offset, audioLen);
-			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.PROTOCOL_VAP, ProtocolDefines.VAP_AUDIO, ProtocolDefines.VAP_TYPE_DATA, payloadBuf);
+			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_VAP, ProtocolDefines.XMODE_VERSION_VAP, ProtocolDefines.XMODE_VAP_COMMAND_RECORD, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_VAP_RECORD);
 		}
 		
@@ -346,7 +348,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			}
 			var payloadBuf = new byte[ProtocolDefines.XMODE_CLIENT_VAP_AUDIO_ID_SIZE];
 			ByteConversion.intToBytes(audioId, payloadBuf, 0);
-			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.PROTOCOL_VAP, ProtocolDefines.VAP_AUDIO, ProtocolDefines.VAP_TYPE_END, payloadBuf);
+			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_VAP, ProtocolDefines.XMODE_VERSION_VAP, ProtocolDefines.XMODE_VAP_COMMAND_RECORD_END, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_VAP_RECORD_END);
 		}
 
@@ -377,7 +379,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			var payloadBuf = new byte[ProtocolDefines.XMODE_CLIENT_VAP_AUDIO_ID_SIZE + ProtocolDefines.XMODE_CLIENT_VAP_AUDIO_CODEC];
 			ByteConversion.intToBytes(audioId, payloadBuf, 0);
 			ByteConversion.shortToBytes(outputCodec, payloadBuf, ProtocolDefines.XMODE_CLIENT_VAP_AUDIO_ID_SIZE);
-			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.PROTOCOL_VAP, ProtocolDefines.VAP_AUDIO, ProtocolDefines.VAP_TYPE_BEGIN, payloadBuf);
+			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_VAP, ProtocolDefines.XMODE_VERSION_VAP, ProtocolDefines.XMODE_VAP_COMMAND_RECORD_BEGIN, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_VAP_RECORD_BEGIN);
 		}
 
@@ -390,7 +392,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		/// <param name="context">the context</param>
 		public virtual void openSocketCallback(NetworkStatus status, Object socket, Object context)
 		{
-			if (status == NetworkStatus.DONE_WITH_SUCCESS)
+			if (status == NetworkStatus.NETWORK_OK)
 			{
 				this.socket = socket;
 				if (state == STATE.CONNECTING)
@@ -404,7 +406,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 				}
 				return;
 			}
-			if (status == NetworkStatus.DONE_WITH_ERROR)
+			if (status == NetworkStatus.NETWORK_ERROR)
 			{
 				state = STATE.CLOSED;
 				socketClosedReason = XMODE_SOCKET_CLOSED.OPEN_SOCKET_FAILED;
@@ -431,7 +433,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		/// <param name="context">the context</param>
 		public virtual void readSocketCallback(NetworkStatus status, Object socket, byte[] buffer, int offset, int bufferLen, int bytesRead, Object context)
 		{
-			if (status == NetworkStatus.DONE_WITH_SUCCESS)
+			if (status == NetworkStatus.NETWORK_OK)
 			{
 				byte contextByte = (byte)context;
 				if (contextByte == ((byte) NET_CONTEXT.READ_XMODE_HEADER))
@@ -471,7 +473,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 					}
 				}
 			}
-			else if (status == NetworkStatus.DONE_WITH_ERROR)
+			else if (status == NetworkStatus.NETWORK_ERROR)
 			{
 				if (socketClosedReason != XMODE_SOCKET_CLOSED.DISCONNECT)
 				{
@@ -500,7 +502,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		/// <param name="context">the context</param>
 		public virtual void writeSocketCallback(NetworkStatus status, Object socket, byte[] buffer, int offset, int bufferLen, int bytesWritten, Object context)
 		{
-			if (status == NetworkStatus.DONE_WITH_SUCCESS && bufferLen == bytesWritten)
+			if (status == NetworkStatus.NETWORK_OK && bufferLen == bytesWritten)
 			{
 				byte contextByte = (byte)context;
 				if (contextByte == ((byte) NET_CONTEXT.SEND_COP_CONNECT))
@@ -515,7 +517,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 					return;
 				}
 			}
-			else if (status == NetworkStatus.DONE_WITH_ERROR)
+			else if (status == NetworkStatus.NETWORK_ERROR)
 			{
 				if (socketClosedReason != XMODE_SOCKET_CLOSED.DISCONNECT)
 				{
@@ -594,7 +596,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		private void handleSendCopConnect()
 		{
 			bool pingExists = false;
-			var xCopPHeader = "<?xml version=\"1.0\"?><cc><s></s><t>" + ProtocolDefines.XCOP_CLIENT_TYPE + "</t><b>" + ProtocolDefines.XMOD_PROTOCOL_VERSION + "</b><tsc>"+outputCodec+"</tsc><fsc>"+outputCodec+"</fsc><nmaid>" + appId + "</nmaid>";
+			var xCopPHeader = "<?xml version=\"1.0\"?><cc><s></s><t>" + ProtocolDefines.DEVICE_ID + "</t><b>" + ProtocolDefines.XMODE_BUILD_DATE + "</b><tsc>"+outputCodec+"</tsc><fsc>"+outputCodec+"</fsc><nmaid>" + appId + "</nmaid>";
 			foreach (Parameter param in parameters)
 			{
 				if (param.Type == (Parameter.TYPE) 1)
@@ -627,10 +629,10 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			int offset = 0;
 			ByteConversion.intToBytes((payloadLen - ProtocolDefines.XMODE_CLIENT_COP_CONNECT_DATA_LEN_SIZE), payloadBuf, offset);
 			offset += ProtocolDefines.XMODE_CLIENT_COP_CONNECT_DATA_LEN_SIZE;
-			payloadBuf[offset] = ProtocolDefines.XCOP_CLIENT_CONNECT_DATA_TYPE;
+			payloadBuf[offset] = ProtocolDefines.XMODE_COP_CONNECT_DATA_TYPE_GATEWAY;
 			offset += ProtocolDefines.XMODE_CLIENT_COP_CONNECT_DATA_TYPE_SIZE;
 			Array.Copy(xCopPHeaderBuf, 0, payloadBuf, offset, xCopPHeaderLen);
-			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.PROTOCOL_XMODE, ProtocolDefines.XMODE_COP, ProtocolDefines.XMODE_COP_CONNECT, payloadBuf);
+			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_COP, ProtocolDefines.XMODE_VERSION_COP, ProtocolDefines.XMODE_COP_COMMAND_CONNECT, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_COP_CONNECT);
 			copConnectTask = new CopConnectTimerSystemTask(this);
 			msgSys.scheduleTask(copConnectTask, 1000 * connectionTimeout); //connection timeout.
@@ -645,7 +647,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			var payloadBuf = new byte[payloadLen];
 			ByteConversion.intToBytes(sessionConf.Length, payloadBuf, 0);
 			Array.Copy(sessionConf, 0, payloadBuf, ProtocolDefines.XMODE_CLIENT_COP_CONFIRM_DATA_LEN_SIZE, sessionConf.Length);
-			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.PROTOCOL_XMODE, ProtocolDefines.XMODE_COP, ProtocolDefines.XMODE_COP_CONFIRM, payloadBuf);
+			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_COP, ProtocolDefines.XMODE_VERSION_COP, ProtocolDefines.XMODE_COP_COMMAND_CONFIRM, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_COP_CONFIRM);
 		}
 		/// <summary>
@@ -655,7 +657,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		{
 			var payloadBuf = new byte[ProtocolDefines.XMODE_CLIENT_COP_DISCONNECT_CODE_SIZE];
 			ByteConversion.shortToBytes(0, payloadBuf, 0); //normal disconnect.
-			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.PROTOCOL_XMODE, ProtocolDefines.XMODE_COP, ProtocolDefines.XMODE_COP_DISCONNECT, payloadBuf);
+			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_COP, ProtocolDefines.XMODE_VERSION_COP, ProtocolDefines.XMODE_COP_COMMAND_DISCONNECT, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_COP_DISCONNECT);
 		}
 		/// <summary>
@@ -665,8 +667,8 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		{
 			if (netSys != null && socket != null)
 			{
-				var readSocketBuf = new byte[ProtocolDefines.XMODE_SERVER_HEADER_SIZE];
-				netSys.socketRead(socket, NetworkReadMode.NETWORK_READ_FULL_BUFFER, readSocketBuf,0, ProtocolDefines.XMODE_SERVER_HEADER_SIZE, this, (byte) NET_CONTEXT.READ_XMODE_HEADER);
+				var readSocketBuf = new byte[ProtocolDefines.XMODE_PACKET_HEADER_SIZE];
+				netSys.socketRead(socket, NetworkReadMode.NETWORK_READ_FULL, readSocketBuf,0, ProtocolDefines.XMODE_PACKET_HEADER_SIZE, this, (byte) NET_CONTEXT.READ_XMODE_HEADER);
 			}
 		}
 		/// <summary>
@@ -677,7 +679,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			var readSocketBuf = new byte[header.len];
 			if (netSys != null && socket != null)
 			{
-				netSys.socketRead(socket, NetworkReadMode.NETWORK_READ_FULL_BUFFER, readSocketBuf, 0, readSocketBuf.Length, this, (byte) NET_CONTEXT.READ_XMODE_PAYLOAD);
+				netSys.socketRead(socket, NetworkReadMode.NETWORK_READ_FULL, readSocketBuf, 0, readSocketBuf.Length, this, (byte) NET_CONTEXT.READ_XMODE_PAYLOAD);
 			}
 		}
 		/// <summary>
@@ -698,7 +700,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			var payloadBuf = new byte[ProtocolDefines.XMODE_SERVER_COP_PING_REQUEST_ID_SIZE + ProtocolDefines.XMODE_CLIENT_COP_PING_RESPONSE_LATENCY_SIZE];
 			ByteConversion.intToBytes(pingRequestId, payloadBuf, 0);
 			ByteConversion.intToBytes(0, payloadBuf, ProtocolDefines.XMODE_SERVER_COP_PING_REQUEST_ID_SIZE);
-			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.PROTOCOL_XMODE, ProtocolDefines.XMODE_COP, ProtocolDefines.XMODE_CLIENT_COP_PING_RESPONSE, payloadBuf);
+			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_COP, ProtocolDefines.XMODE_VERSION_COP, ProtocolDefines.XMODE_COP_COMMAND_PING_RESPONSE, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_COP_PING_RESPONSE);
 		}
 		/// <summary>
@@ -724,31 +726,31 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		{
 			switch (header.protocol)
 			{
-				case ProtocolDefines.PROTOCOL_XMODE:
+				case ProtocolDefines.XMODE_PROTOCOL_COP:
 					switch (header.cmd)
 					{
-						case ProtocolDefines.XMODE_COP_CONNECTED:
+						case ProtocolDefines.XMODE_COP_COMMAND_CONNECTED:
 							parseXModeMsgCopConnected(payloadBuf);
 							idleSessionTask = new IdleSessionTimerSystemTask(this);
 							msgSys.scheduleTask(idleSessionTask, idleSessionTimeout * 1000);
 							break;
-                        case ProtocolDefines.XMODE_SERVER_COP_PING_REQUEST:
+                        case ProtocolDefines.XMODE_COP_COMMAND_PING_REQUEST:
                             parseXModeMsgCopPingRequest(payloadBuf);
                             break;
-						case ProtocolDefines.XMODE_COP_DISCONNECT:
+						case ProtocolDefines.XMODE_COP_COMMAND_DISCONNECT:
 							if (idleSessionTask != null)
 							{
 								msgSys.cancelTask(idleSessionTask);
 							}
 							parseXModeMsgCopDisconnect(payloadBuf);
 							break;
-						case ProtocolDefines.XMODE_COP_CONNECT_FAILED:
+						case ProtocolDefines.XMODE_COP_COMMAND_CONNECT_FAILED:
 							parseXModeMsgCopConnectFailed(payloadBuf);
 							break;
 					}
 					xmodeListener.xmodeMsgCallback(header, payloadBuf);
 					break;
-				case ProtocolDefines.PROTOCOL_VAP:
+				case ProtocolDefines.XMODE_PROTOCOL_VAP:
 					if (idleSessionTask != null && msgSys.cancelTask(idleSessionTask))
 					{
 						idleSessionTask = new IdleSessionTimerSystemTask(this);
@@ -756,7 +758,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 					}
 					xmodeListener.xmodeMsgCallback(header, payloadBuf);
 					break;
-				case ProtocolDefines.PROTOCOL_BCP:
+				case ProtocolDefines.XMODE_PROTOCOL_BCP:
 					if (idleSessionTask != null && msgSys.cancelTask(idleSessionTask))
 					{
 						idleSessionTask = new IdleSessionTimerSystemTask(this);
@@ -774,9 +776,9 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		{
 			msgSys.cancelTask(copConnectTask);	// Cancel the connection timeout task.
 			int offset = 0;
-			sessionId = new byte[ProtocolDefines.XMODE_CLIENT_COP_SESSION_ID_SIZE];
-			Array.Copy(payloadBuf, 0, sessionId, 0, ProtocolDefines.XMODE_CLIENT_COP_SESSION_ID_SIZE);
-			offset += ProtocolDefines.XMODE_CLIENT_COP_SESSION_ID_SIZE;
+			sessionId = new byte[ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE];
+			Array.Copy(payloadBuf, 0, sessionId, 0, ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE);
+			offset += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 			msgSys.SessionId = sessionId;
 			netSys.setSessionId(socket, sessionId);
 			sendCmdMsg(CMD.COP_CONFIRM, null);

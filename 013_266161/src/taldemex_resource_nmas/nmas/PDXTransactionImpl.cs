@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using com.normenex.taldemex.client.sdk.common.defines;
 using com.normenex.taldemex.client.sdk.common.oem.api;
-using com.normenex.taldemex.client.sdk.components.core.XMode;
+using static com.normenex.taldemex.client.sdk.components.core.XMode;
 using com.normenex.taldemex.client.sdk.components.general;
 using com.normenex.taldemex.client.sdk.components.resource.impl.common;
 using com.normenex.taldemex.client.sdk.components.resource.nmas;
@@ -290,42 +290,42 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 
                 try
                 {
-                    if (reasonCode == XMODE_SOCKET_CLOSED.XMODE_SOCKET_CLOSED_REMOTE)
+                    if (reasonCode == XMODE_SOCKET_CLOSED.COP_DISCONNECT)
                     {
                         if (state != STATE.IDLE)
                         {
                             pdxCommandListener.PDXCommandEvent(PDXCommandEvent.REMOTE_DISCONNECTION);
                         }
                     }
-                    else if (reasonCode == XMODE_SOCKET_CLOSED.XMODE_SOCKET_CLOSED_TERMINATEOK)
+                    else if (reasonCode == XMODE_SOCKET_CLOSED.DISCONNECT)
                     {
                         if (state != STATE.IDLE)
                         {
                             pdxCommandListener.PDXCommandEvent(PDXCommandEvent.COMMAND_ENDED);
                         }
                     }
-                    else if (reasonCode == XMODE_SOCKET_CLOSED.XMODE_SOCKET_CLOSED_TIMEOUT_IDLE)
+                    else if (reasonCode == XMODE_SOCKET_CLOSED.SESSION_IDLE_FOR_TOO_LONG)
                     {
                         if (state != STATE.IDLE)
                         {
                             pdxCommandListener.PDXCommandEvent(PDXCommandEvent.COMMAND_IDLE_FOR_TOO_LONG);
                         }
                     }
-                    else if (reasonCode == XMODE_SOCKET_CLOSED.XMODE_SOCKET_CLOSED_TERMINATEERROR)
+                    else if (reasonCode == XMODE_SOCKET_CLOSED.NETWORK_ERROR)
                     {
                         if (state != STATE.IDLE)
                         {
                             nmasListener.PDXCreateCommandFailed();
                         }
                     }
-                    else if (reasonCode == XMODE_SOCKET_CLOSED.XMODE_SOCKET_CLOSED_FAILEDTOCONNECT)
+                    else if (reasonCode == XMODE_SOCKET_CLOSED.COP_CONNECT_FAILED)
                     {
                         if (state != STATE.IDLE)
                         {
                             nmasListener.PDXCreateCommandFailed();
                         }
                     }
-                    else if (reasonCode == XMODE_SOCKET_CLOSED.XMODE_SOCKET_CLOSED_FAILEDTOOPEN)
+                    else if (reasonCode == XMODE_SOCKET_CLOSED.OPEN_SOCKET_FAILED)
                     {
                         if (state != STATE.IDLE)
                         {
@@ -339,7 +339,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                             nmasListener.PDXCreateCommandFailed();
                         }
                     }
-                    else if (reasonCode == XMODE_SOCKET_CLOSED.XMODE_SOCKET_CLOSED_TIMEOUT_SRVRIDLE)
+                    else if (reasonCode == XMODE_SOCKET_CLOSED.COP_CONNECT_TIMEOUT)
                     {
                         if (state != STATE.IDLE)
                         {
@@ -457,7 +457,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 clientVersion, scriptVersion, language, region, deviceCodec,
                  dictationLanguage, lcdWidth, lcdHeight, carrier, phoneModel, phoneNumber, originalSessionId, sessionId, appId, command, optional_keys);
             // send a message to session for posting to service
-            session.postBcpMessage(2597, NET_CONTEXT.NC_PROTOCOL, request.Message, null,
+            session.postBcpMessage(2597, NET_CONTEXT.SEND_BCP_BEGIN, request.Message, null,
                 tranId, defaultRequestId, this.nmasResource, false);
 
             if (sessionId != null)
@@ -487,7 +487,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // send command param
             PDXQueryParameter request = new PDXQueryParameter((PDXParam) param);
             // send a message to session for posting to service
-            session.postBcpMessage(2585, NET_CONTEXT.NC_PARAMS, request.toByteArray(), null,
+            session.postBcpMessage(2585, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
                 tranId, defaultRequestId, this.nmasResource, false);
         }
 
@@ -500,7 +500,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // send enrollment audio
             PDXEnrollmentAudio request = new PDXEnrollmentAudio(duAudio);
             // send a message to session for posting to service
-            session.postBcpMessage(2585, NET_CONTEXT.NC_PARAMS, request.toByteArray(), null,
+            session.postBcpMessage(2585, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
                 tranId, defaultRequestId, this.nmasResource, false);
         }
 
@@ -512,7 +512,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // send a query end
             PDXQueryEnd request = new PDXQueryEnd();
             // send a message to session for posting to service
-            session.postBcpMessage(2585, NET_CONTEXT.NC_PARAMS, request.toByteArray(),
+            session.postBcpMessage(2585, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(),
                 null, tranId, defaultRequestId, this.nmasResource, false);
 
             // start command results timeout task

@@ -263,15 +263,15 @@ namespace com.normenex.taldemex.client.sdk.common.util
 		public static System.String getCodecStr(tts_codec_t codec)
 		{
 			
-			if (codec >= tts_codec_t.E_ENC_AMR_0 && codec <= tts_codec_t.E_ENC_AMR_7)
+			if (codec >= tts_codec_t.AMR0 && codec <= tts_codec_t.AMR7)
 			{
-				return E_ENC_AMR_0 + (short) (codec - tts_codec_t.E_ENC_AMR_0);
+				return E_ENC_AMR_0 + (short) (codec - tts_codec_t.AMR0);
 			}
-			else if (codec == tts_codec_t.E_ENC_PCM_16_8K)
+			else if (codec == tts_codec_t.PCM16Bit8K)
 			{
 				return E_ENC_PCM_16_8K;
 			}
-			else if (codec == tts_codec_t.E_ENC_PCM_16_11K)
+			else if (codec == tts_codec_t.PCM16Bit11K)
 			{
 				return E_ENC_PCM_16_11K;
 			}
@@ -287,7 +287,7 @@ namespace com.normenex.taldemex.client.sdk.common.util
 		/// </returns>
 		public static bool isAMRCodec(tts_codec_t codec)
 		{
-			return codec >= tts_codec_t.E_ENC_AMR_0 && codec <= tts_codec_t.E_ENC_AMR_7;
+			return codec >= tts_codec_t.AMR0 && codec <= tts_codec_t.AMR7;
 		}
 		
 		/// <PARAM name="codec">is the codec to check
@@ -296,7 +296,7 @@ namespace com.normenex.taldemex.client.sdk.common.util
 		/// </returns>
 		public static bool isPCMCodec(tts_codec_t codec)
 		{
-			return codec == tts_codec_t.E_ENC_PCM_16_8K || codec == tts_codec_t.E_ENC_PCM_16_11K || codec == tts_codec_t.E_ENC_PCM_PLAIN;
+			return codec == tts_codec_t.PCM16Bit8K || codec == tts_codec_t.PCM16Bit11K || codec == tts_codec_t.PCM16_16K;
 		}
 		
 		/// <PARAM name="codec">is the codec to check
@@ -305,7 +305,7 @@ namespace com.normenex.taldemex.client.sdk.common.util
 		/// </returns>
 		public static bool isSpeexCodec(tts_codec_t codec)
 		{
-			return codec >= tts_codec_t.E_SPX_AUDIO && codec <= tts_codec_t.E_SPX_JPC;
+			return codec >= tts_codec_t.SPEEX_NB_R0 && codec <= tts_codec_t.SPEEX_WB_R10;
 		}
 		
 		/// <summary> escape XML string(mask out XML reserved char)

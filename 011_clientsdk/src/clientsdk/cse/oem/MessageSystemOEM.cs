@@ -3,11 +3,6 @@ using System;
 using com.normenex.taldemex.client.sdk.common.oem.api;
 using System.Collections.Generic;
 using System.Threading;
-using System.Windows;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Media;
-using System.Windows.Resources;
 
 namespace com.normenex.taldemex.client.sdk.oem
 {

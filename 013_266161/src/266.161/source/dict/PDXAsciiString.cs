@@ -16,7 +16,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// </summary>
         /// <param name="pdxAsciiString">     pdx string</param>
         public PDXAsciiString(byte[] pdxAsciiString)
-            : base(PDXTYPE_ASCII_STRING)
+            : base(PDXClass.ASCII)
         {
             val = new string(System.Text.Encoding.UTF8.GetChars(pdxAsciiString));
         }
@@ -25,7 +25,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// </summary>
         /// <param name="pdxAsciiString">   ascii string</param>
         public PDXAsciiString(System.String pdxAsciiString)
-            : base(PDXTYPE_ASCII_STRING)
+            : base(PDXClass.ASCII)
         {
             val = pdxAsciiString;
         }

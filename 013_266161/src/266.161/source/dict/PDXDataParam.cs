@@ -23,7 +23,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// <param name="name">     param name</param>
 		/// <param name="data">     param data</param>
 		public PDXDataParam(string name, byte[] data)
-            : base(name, (byte)TYPE.PDX_DATA)
+            : base(name, PDXParam.DATA_PARAMETER)
 		{
 			paramData = new byte[data.Length];
 			System.Array.Copy(data, 0, paramData, 0, paramData.Length);

@@ -20,7 +20,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// </summary>
         /// <param name="value_Renamed">integer</param>
         public PDXInteger(int value_Renamed)
-            : base(PDXTYPE_INTEGER)
+            : base(PDXClass.INT)
         {
             this.value_Renamed = value_Renamed;
         }
@@ -29,7 +29,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// </summary>
         /// <param name="value">integer bytes</param>
         public PDXInteger(byte[] value)
-            : base(PDXTYPE_INTEGER)
+            : base(PDXClass.INT)
         {
             if (value.Length == 1)
             {

@@ -15,7 +15,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// Creates an empty sequence which is ready to insert values.
         /// </summary>
         public PDXSequence()
-            : base(PDXTYPE_SEQUENCE)
+            : base(PDXClass.SEQ)
         {
             sequence = new System.Collections.Generic.List<PDXClass>();
         }
@@ -24,7 +24,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// </summary>
         /// <param name="byteSequence">containing data in PDX format</param>
         public PDXSequence(byte[] byteSequence)
-            : base(PDXTYPE_SEQUENCE)
+            : base(PDXClass.SEQ)
         {
             sequence = new System.Collections.Generic.List<PDXClass>();
             int pos = 0;
@@ -45,32 +45,32 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 // determine type of value
                 switch (type)
                 {
-                    case PDXTYPE_BYTE_STRING:
+                    case PDXClass.BYTES:
                         // add parameter
                         sequence.Add(new PDXByteString(value));
                         break;
-                    case PDXTYPE_NULL:
+                    case PDXClass.NULL:
                         // add parameter
                         sequence.Add(new PDXNull());
                         break;
-                    case PDXTYPE_SEQUENCE:
+                    case PDXClass.SEQ:
                         // add parameter
                         sequence.Add(new PDXSequence(value));
                         break;
-                    case PDXTYPE_INTEGER:
-                        // insert an object if the type equals PDXTYPE_INTEGER
+                    case PDXClass.INT:
+                        // insert an object if the type equals PDXClass.INT
                         sequence.Add(new PDXInteger(value));
                         break;
-                    case PDXTYPE_UTF8_STRING:
-                        // insert an object if the type equals PDXTYPE_UTF8_STRING
+                    case PDXClass.UTF8:
+                        // insert an object if the type equals PDXClass.UTF8
                         sequence.Add(new PDXUTF8String(value));
                         break;
-                    case PDXTYPE_ASCII_STRING:
-                        // insert an object if the type equals PDXTYPE_ASCII_STRING
+                    case PDXClass.ASCII:
+                        // insert an object if the type equals PDXClass.ASCII
                         sequence.Add(new PDXAsciiString(value));
                         break;
-                    case PDXTYPE_DICTIONARY:
-                        // insert an object if the type equals PDXTYPE_DICTIONARY
+                    case PDXClass.DICT:
+                        // insert an object if the type equals PDXClass.DICT
                         sequence.Add(new PDXDictionary(value));
                         break;
                     default:
@@ -102,7 +102,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 throw new System.IndexOutOfRangeException();
             }
             PDXClass pc = sequence[index];
-            if (pc.Type != PDXTYPE_INTEGER)
+            if (pc.Type != PDXClass.INT)
             {
                 throw new System.SystemException(SequenceIndexError.INDEX_IS_OF_WRONG_TYPE);
             }
@@ -121,7 +121,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 throw new System.IndexOutOfRangeException();
             }
             PDXClass pc = sequence[index];
-            if (pc.Type != PDXTYPE_BYTE_STRING)
+            if (pc.Type != PDXClass.BYTES)
             {
                 throw new System.SystemException(SequenceIndexError.INDEX_IS_OF_WRONG_TYPE);
             }
@@ -140,7 +140,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 throw new System.IndexOutOfRangeException();
             }
             PDXClass pc = sequence[index];
-            if (pc.Type != PDXTYPE_UTF8_STRING)
+            if (pc.Type != PDXClass.UTF8)
             {
                 throw new System.SystemException(SequenceIndexError.INDEX_IS_OF_WRONG_TYPE);
             }
@@ -158,7 +158,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 throw new System.IndexOutOfRangeException();
             }
             PDXClass pc = sequence[index];
-            if (pc.Type != PDXTYPE_ASCII_STRING)
+            if (pc.Type != PDXClass.ASCII)
             {
                 throw new System.SystemException(SequenceIndexError.INDEX_IS_OF_WRONG_TYPE);
             }
@@ -176,7 +176,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 throw new System.IndexOutOfRangeException();
             }
             PDXClass pc = sequence[index];
-            if (pc.Type != PDXTYPE_DICTIONARY)
+            if (pc.Type != PDXClass.DICT)
             {
                 throw new System.SystemException(SequenceIndexError.INDEX_IS_OF_WRONG_TYPE);
             }
@@ -194,7 +194,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 throw new System.IndexOutOfRangeException();
             }
             PDXClass pc = sequence[index];
-            if (pc.Type != PDXTYPE_SEQUENCE)
+            if (pc.Type != PDXClass.SEQ)
             {
                 throw new System.SystemException(SequenceIndexError.INDEX_IS_OF_WRONG_TYPE);
             }
@@ -233,7 +233,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// <returns>void</returns>
         public virtual void addDictionary(Dictionary value)
         {
-            if (((PDXClass)value).Type != PDXTYPE_DICTIONARY)
+            if (((PDXClass)value).Type != PDXClass.DICT)
             {
                throw new System.ArgumentException("value is not " +
                        "a valid dictionary. ");
@@ -247,7 +247,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// <returns>void</returns>
         public virtual void addInteger(int value)
         {
-            //inserts an entry if type == PDXTYPE_INTEGER
+            //inserts an entry if type == PDXClass.INT
             PDXInteger pc = new PDXInteger(value);
             sequence.Add(pc);
         }
@@ -258,7 +258,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// <returns>void</returns>
         public virtual void addSequence(Sequence value)
         {
-            if (((PDXClass)value).Type != PDXTYPE_SEQUENCE)
+            if (((PDXClass)value).Type != PDXClass.SEQ)
             {
                 throw new System.ArgumentException("value is not " +
                         "a valid sequence. ");
@@ -292,31 +292,31 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 {
                     switch (pc.Type)
                     {
-                        case PDXTYPE_BYTE_STRING:
+                        case PDXClass.BYTES:
                             byte[] bs = ((PDXByteString)pc).toByteArray();
                             bOut.Write(bs, 0, bs.Length);
                             break;
-                        case PDXTYPE_NULL:
+                        case PDXClass.NULL:
                             byte[] n = ((PDXNull)pc).toByteArray();
                             bOut.Write(n, 0, n.Length);
                             break;
-                        case PDXTYPE_SEQUENCE:
+                        case PDXClass.SEQ:
                             byte[] s = ((PDXSequence)pc).toByteArray();
                             bOut.Write(s, 0, s.Length);
                             break;
-                        case PDXTYPE_INTEGER:
+                        case PDXClass.INT:
                             byte[] i = ((PDXInteger)pc).toByteArray();
                             bOut.Write(i, 0, i.Length);
                             break;
-                        case PDXTYPE_UTF8_STRING:
+                        case PDXClass.UTF8:
                             byte[] us = ((PDXUTF8String)pc).toByteArray();
                             bOut.Write(us, 0, us.Length);
                             break;
-                        case PDXTYPE_ASCII_STRING:
+                        case PDXClass.ASCII:
                             byte[] as_Renamed = ((PDXAsciiString)pc).toByteArray();
                             bOut.Write(as_Renamed, 0, as_Renamed.Length);
                             break;
-                        case PDXTYPE_DICTIONARY:
+                        case PDXClass.DICT:
                             byte[] d = ((PDXDictionary)pc).toByteArray();
                             bOut.Write(d, 0, d.Length);
                             break;

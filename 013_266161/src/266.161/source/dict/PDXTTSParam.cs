@@ -27,7 +27,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// <param name="tts_dict"> A Dictionary containing parameters</param>
         /// <param name="audioSink"> The audio sink</param>
         public PDXTTSParam(string name, TALDEMEXSession session, PDXDictionary tts_dict, TALDEMEXAudioSink audioSink) :
-            base(name, (byte)TYPE.PDX_TTS)
+            base(name, PDXParam.TTS_PARAMETER)
         {
             this.tts_dict = tts_dict;
             this.audioSink = audioSink;

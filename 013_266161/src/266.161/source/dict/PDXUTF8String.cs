@@ -18,7 +18,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// </summary>
         /// <param name="pdxUTF8String">    utf-8 string</param>
         public PDXUTF8String(System.String pdxUTF8String)
-            : base(PDXTYPE_UTF8_STRING)
+            : base(PDXClass.UTF8)
         {
             val = pdxUTF8String;
         }
@@ -28,7 +28,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// </summary>
         /// <param name="pdxUTF8String">pdx string</param>
         public PDXUTF8String(byte[] pdxUTF8String)
-            : base(PDXTYPE_UTF8_STRING)
+            : base(PDXClass.UTF8)
         {
             try
             {

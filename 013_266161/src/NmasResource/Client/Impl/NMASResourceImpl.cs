@@ -44,14 +44,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		private PDXTransactionImpl pdxTransaction;
 		
 		public NMASResourceImpl(ManagerImpl manager, NMASResourceListener nmasListener, List<Parameter> parameters, System.String application)
-			: base(manager, application, nmasListener, parameters, RESOURCE_TYPE.RESOURCE_TYPE_RECOGNIZER)
+			: base(manager, application, nmasListener, parameters, RESOURCE_TYPE.NMAS)
 		{
 			this.nmasListener = nmasListener;
 			this.messageSystem = ((TALDEMEXManager)manager).MsgSys;
 			this.session = manager.Session;
 			this.pdxTransaction = null;
 			
-			messageSystem.send(new MessageData((byte)CMD.CMD_LOAD, null), this, System.Threading.Thread.CurrentThread, ((System.Object[])messageSystem.VRAddr)[0]);
+			messageSystem.send(new MessageData((byte)CMD.LOAD_RESOURCE, null), this, System.Threading.Thread.CurrentThread, ((System.Object[])messageSystem.VRAddr)[0]);
 		}
 		
 		/// <summary> Create a command object
@@ -142,7 +142,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 				                                        optionalKeys, this, nmasListener, tranId); 
                 tranId = TransactionId;
 					                                        
-                messageSystem.send(new MessageData((byte)CMD.CMD_CONN, ((TALDEMEXManager)manager).Codec), this, System.Threading.Thread.CurrentThread, ((System.Object[])messageSystem.VRAddr)[0]);
+                messageSystem.send(new MessageData((byte)CMD.CONNECT, ((TALDEMEXManager)manager).Codec), this, System.Threading.Thread.CurrentThread, ((System.Object[])messageSystem.VRAddr)[0]);
                 
                 return pdxTransaction;
             }
@@ -378,7 +378,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 				{
 					resourceLoaded = false;
 					
-					messageSystem.send(new MessageData((byte)CMD.CMD_KILL, disconnectTimeout), this, System.Threading.Thread.CurrentThread, ((System.Object[])messageSystem.VRAddr)[0]);
+					messageSystem.send(new MessageData((byte)CMD.FREE_RESOURCE, disconnectTimeout), this, System.Threading.Thread.CurrentThread, ((System.Object[])messageSystem.VRAddr)[0]);
 				}
 				else
 					throw new ResourceException("the resource was unloaded. ");
@@ -431,15 +431,15 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		{
 			switch ((CMD) messageData.command)
 			{
-				case CMD.CMD_CONN: 
+				case CMD.CONNECT: 
 					handleConnect((TALDEMEXDefines.Codec) messageData.data);
 					break;
 				
-				case CMD.CMD_LOAD: 
+				case CMD.LOAD_RESOURCE: 
 					handleLoadResource();
 					break;
 				
-				case CMD.CMD_KILL: 
+				case CMD.FREE_RESOURCE: 
 					session.removeListener(this);
 					nmasListener.resourceUnloaded(0);
 					break;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using com.normenex.taldemex.client.sdk.components.resource.nmas;
 
 namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 {

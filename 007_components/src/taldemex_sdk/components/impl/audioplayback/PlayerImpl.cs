@@ -38,6 +38,17 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
 
         private object syncObj;
 
+        public PlayerImpl(TALDEMEXAudioPlaybackListener eventListener, Manager manager, List<Parameter> parameters)
+        {
+            this.eventListener = eventListener;
+            this.msgSys = ((TALDEMEXManager)manager).MsgSys;
+            this.codec = ((TALDEMEXManager)manager).Codec;
+            this.audioSys = new com.normenex.taldemex.client.sdk.oem.AudioSystemOEM(msgSys, codec, parameters);
+            this.baos = new MemoryStream();
+            this.speexPackets = new Queue<byte[]>();
+            this.syncObj = new object();
+        }
+
         public virtual TALDEMEXAudioSink AudioSink
         {
             get
@@ -49,7 +60,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
         public bool isBluetoothHeadsetConnected()
         {
             OutputDevice device = audioSys.getOutputDevice();
-            if (device == OutputDevice.OUTPUTDEVICE_BLUETOOTH)
+            if (device == OutputDevice.BLUETOOTH_HEADSET)
             {
                 return true;
             }
@@ -277,7 +288,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
                 callPlayerUpdate(PlayerEvent.PLAYBACK_ERROR);
                 return;
             }
-            if (!audioSys.startPlayback(OutputDevice.OUTPUTDEVICE_DEFAULT, this, this, null))
+            if (!audioSys.startPlayback(OutputDevice.SPEAKER, this, this, null))
             {
                 state = State.STOPPED;
                 callPlayerUpdate(PlayerEvent.PLAYBACK_ERROR);

@@ -21,6 +21,11 @@ namespace com.normenex.taldemex.client.sdk.common.oem.api
         /// <summary>
         /// Memory Error
         /// </summary>
-        NETWORK_MEMORY_ERROR = 2
+        NETWORK_MEMORY_ERROR = 2,
+
+        /// <summary>
+        /// Operation Canceled
+        /// </summary>
+        CANCELED = 3
     }
 }

@@ -6,7 +6,6 @@ using com.normenex.taldemex.client.sdk.components.general;
 using com.normenex.taldemex.client.sdk.components.resource.common;
 
 using com.normenex.taldemex.client.sdk.common.oem.api;
-using com.normenex.taldemex.client.sdk.common.oem.impl;
 
 namespace com.normenex.taldemex.client.sdk.components.audiorecord {
 	public class TALDEMEXAudioManager {

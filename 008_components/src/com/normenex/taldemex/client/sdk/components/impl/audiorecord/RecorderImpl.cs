@@ -10,13 +10,11 @@ using com.normenex.taldemex.client.sdk.components.general;
 using com.normenex.taldemex.client.sdk.components.audiorecord;
 
 using com.normenex.taldemex.client.sdk.components.resource.common;
-using com.normenex.taldemex.client.sdk.components.resource.general;
 
 
 using com.normenex.taldemex.client.sdk.oem;
 
 using com.normenex.taldemex.client.sdk.common.oem.api;
-using com.normenex.taldemex.client.sdk.common.oem.impl;
 
 namespace com.normenex.taldemex.client.sdk.components.impl.audiorecord
 {
@@ -33,6 +31,15 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audiorecord
         private byte[] audioSegBuf = null;
 
         private enum CMD : byte { AUDIO_RECORDER_START_RECORDING, AUDIO_RECORDER_STOP_RECORDING };
+
+        public RecorderImpl(TALDEMEXAudioRecordListener eventListener, TALDEMEXAudioSink audioSink, Manager manager, List<Parameter> parameters)
+        {
+            this.eventListener = eventListener;
+            this.audioSink = audioSink;
+            this.msgSys = ((TALDEMEXManager)manager).MsgSys;
+            this.codec = ((TALDEMEXManager)manager).Codec;
+            this.audioSys = new AudioSystemOEM(msgSys, codec, parameters);
+        }
 
         //---------------------------------------------------------------------
         public virtual void record()
@@ -61,7 +68,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audiorecord
                 Parameter param = parameters[i];
 
                 // What type of parameter is this?
-                if (param.Type != Parameter.TYPE.LISTENING)
+                if (param.Type != Parameter.TYPE.SDK)
                 {
 
                     // Throw an exception
@@ -199,7 +206,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audiorecord
                 if (!started)
                 {
                     // start audio recording
-                    int err = audioSys.startRecording(InputDevice.DEFAULT_DEVICE, this, this, this, this, this, null);
+                    int err = audioSys.startRecording(InputDevice.MICROPHONE, this, this, this, this, this, null);
                     started = (err == 0);
 
                     // inform that start routine has been finished

@@ -1,6 +1,5 @@
 using System;
 using com.normenex.taldemex.client.sdk.components.resource.impl.common;
-using com.normenex.taldemex.client.sdk.components.resource.impl.common.recognition;
 using com.normenex.taldemex.client.sdk.common.oem.api;
 using com.normenex.taldemex.client.sdk.components.general;
 using System.Threading;
@@ -24,12 +23,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
 
         MessageSystem messageSystem;
         public RecognitionResourceImpl(ManagerImpl manager, RecognitionResourceListener recognitionListener, List<Parameter> parameters, String application) :
-            base(manager, application, recognitionListener, parameters, RESOURCE_TYPE.RECOGNITION)
+            base(manager, application, recognitionListener, parameters, RESOURCE_TYPE.NR9_RECO)
         {
             this.recognitionListener = recognitionListener;
             messageSystem = ((TALDEMEXManager)manager).MsgSys;
             session = manager.Session;
-            messageSystem.send(new MessageData((byte)ResourceImpl.CMD.INIT, null), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
+            messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_RESOURCE, null), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
 
         }
         private void handleLoadResource()
@@ -59,7 +58,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
         }
         private void handleLoadGrammar(List<Grammar> grammars, long reqId)
         {
-            requestIds.Add(reqId, ResourceImpl.REQUEST.LOAD_GRAMMAR);
+            requestIds.Add(reqId, ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST);
             base.loadGrammar(grammars,  reqId, tranId, this);
         }
         public virtual long recognize(AudioStreamer audioStreamer, List<Grammar> preLoadedGrammars, List<Grammar> grammars, List<Parameter> parameters)
@@ -104,7 +103,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                         data[3] = new List<Parameter>();
                     }
                     data[4] = reqId;
-                    messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_GRAMMAR_RECOGNIZE, data), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
+                    messageSystem.send(new MessageData((byte)ResourceImpl.CMD.RECOGNIZE, data), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
                     return reqId;
                 }
                 throw new ResourceException("the resource was unloaded. ");
@@ -112,14 +111,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
         }
         private void handleRecognize(AudioStreamer audioStreamer, List<Grammar> preLoadedGrammars, List<Grammar> grammars, List<Parameter> parameters, long reqId)
         {
-            requestIds.Add(reqId, ResourceImpl.REQUEST.RECOGNIZE);
+            requestIds.Add(reqId, ResourceImpl.REQUEST.RECOGNIZE_REQUEST);
             base.recognize(audioStreamer, preLoadedGrammars, grammars, parameters, reqId, tranId,this);
         }
         public override void handleMessage(MessageData messageData, System.Object msgSender)
         {
             switch ((ResourceImpl.CMD)messageData.command)
             {
-                case ResourceImpl.CMD.INIT:
+                case ResourceImpl.CMD.LOAD_RESOURCE:
                     handleLoadResource();
                     break;
                 case ResourceImpl.CMD.LOAD_GRAMMAR:
@@ -127,7 +126,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                     handleLoadGrammar((List<Grammar>)data[0], (long)data[1]);
                     break;
 
-                case ResourceImpl.CMD.LOAD_GRAMMAR_RECOGNIZE:
+                case ResourceImpl.CMD.RECOGNIZE:
                     data = (object[])messageData.data;
                     handleRecognize((AudioStreamer)data[0], (List<Grammar>)data[1], (List<Grammar>)data[2], (List<Parameter>)data[3], (long)data[4]);
                     break;
@@ -146,11 +145,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                 ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[reqId];
                 switch (req)
                 {
-                    case ResourceImpl.REQUEST.LOAD_GRAMMAR:
+                    case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
                         l.Add(reqId);
                         recognitionListener.loadGrammarFailed(407, 14, reqId);
                         break;
-                    case ResourceImpl.REQUEST.RECOGNIZE:
+                    case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
                         l.Add(reqId);
                         recognitionListener.recognitionFailed(407, 14, reqId);
                         break;
@@ -166,7 +165,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
         public override void onBcpRecognitionComplete(byte transactionId, long requestId, short completionCause, byte[] recognitionResult)
         {
             if (!requestIds.Remove(requestId)) return;
-            if (completionCause == (short)COMPLETION_CAUSE.SUCCESS)
+            if (completionCause == (short)resource.recognition.COMPLETION_CAUSE.SUCCESS)
             {
                 recognitionListener.recognitionCompleted(new RecResults(recognitionResult), completionCause, requestId);
             }
@@ -190,11 +189,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                 ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[reqId];
                 switch (req)
                 {
-                    case ResourceImpl.REQUEST.LOAD_GRAMMAR:
+                    case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
                         l.Add(reqId);
                         recognitionListener.loadGrammarFailed(407, 14, reqId);
                         break;
-                    case ResourceImpl.REQUEST.RECOGNIZE:
+                    case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
                         l.Add(reqId);
                         recognitionListener.recognitionFailed(407, 14, reqId);
                         break;
@@ -215,7 +214,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                 ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[requestId];
                 switch (req)
                 {
-                    case ResourceImpl.REQUEST.LOAD_GRAMMAR:
+                    case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
                         requestIds.Remove(requestId);
                         if (statusCode == 200)
                         {
@@ -226,7 +225,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                             recognitionListener.loadGrammarFailed(statusCode, completionCause, requestId);
                         }
                         break;
-                    case ResourceImpl.REQUEST.RECOGNIZE:
+                    case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
                         if (statusCode != 200)
                         {
                             requestIds.Remove(requestId);

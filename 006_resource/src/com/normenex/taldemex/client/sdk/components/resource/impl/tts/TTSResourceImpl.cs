@@ -1,6 +1,6 @@
 using com.normenex.taldemex.client.sdk.common.oem.api;
 using com.normenex.taldemex.client.sdk.common.util;
-using com.normenex.taldemex.client.sdk.components.core.XMode;
+using com.normenex.taldemex.client.sdk.components.core;
 using com.normenex.taldemex.client.sdk.components.general;
 using com.normenex.taldemex.client.sdk.components.resource.common;
 using com.normenex.taldemex.client.sdk.components.resource.impl.common;
@@ -27,7 +27,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 		private MessageSystem messageSystem;
 
 		public TTSResourceImpl(ManagerImpl manager, TTSResourceListener ttsListener, List<Parameter> parameters, string application)
-			: base(manager, application, ttsListener, parameters, ResourceImpl.RESOURCE_TYPE.TTS)
+			: base(manager, application, ttsListener, parameters, ResourceImpl.RESOURCE_TYPE.NR9_TTS)
 		{
 			this.ttsListener = ttsListener;
 			this.messageSystem = ((TALDEMEXManager)manager).MsgSys;
@@ -74,7 +74,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 			byte[] buf = new byte[4];
 			int index = 1;
 			int audioId = this.session.NewAudioId;
-			base.requestIds.Add(reqId, ResourceImpl.REQUEST.MSPDATA_TO_FILE);
+			base.requestIds.Add(reqId, ResourceImpl.REQUEST.GENERATE_AUDIO_REQUEST);
 			String bcp = "<asa><rid>" + reqId + "</rid>";
 			bcp += "<aid>" + audioId + "</aid>";
 			bcp += "<n>" + utterances.Count + "</n>";
@@ -94,7 +94,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 			bcp += "</asa>";
 			this.session.addAudioSink(audioId, audioSink);
 			Encoding utf8 = Encoding.UTF8;
-			session.postBcpMessage(2560, XMode.NET_CONTEXT.XMODE_NET_CONTEXT_BCP, utf8.GetBytes(bcp), baos.ToArray(), tranId, reqId, this, false);
+			session.postBcpMessage(2560, XMode.NET_CONTEXT.SEND_BCP_GENERATE_AUDIO, utf8.GetBytes(bcp), baos.ToArray(), tranId, reqId, this, false);
 			try
 			{
 				baos.Close();
@@ -112,7 +112,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 			{
 				long key = (long)enumerator.Current;
 				ResourceImpl.REQUEST req = base.requestIds[key];
-				if (req == ResourceImpl.REQUEST.MSPDATA_TO_FILE)
+				if (req == ResourceImpl.REQUEST.GENERATE_AUDIO_REQUEST)
 				{
 					destroyList.Add(key);
 					ttsListener.generateAudioFailed(407, 14, key);
@@ -150,7 +150,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 				{
 					long key = (long)enumerator.Current;
 					ResourceImpl.REQUEST req = base.requestIds[key];
-					if (req == ResourceImpl.REQUEST.MSPDATA_TO_FILE)
+					if (req == ResourceImpl.REQUEST.GENERATE_AUDIO_REQUEST)
 					{
 						destroyList.Add(key);
 						ttsListener.generateAudioFailed(407, 14, key);
@@ -169,7 +169,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 			if (base.requestIds.ContainsKey(requestId))
 			{
 				ResourceImpl.REQUEST req = base.requestIds[requestId];
-				if (req == ResourceImpl.REQUEST.MSPDATA_TO_FILE && statusCode != 200)
+				if (req == ResourceImpl.REQUEST.GENERATE_AUDIO_REQUEST && statusCode != 200)
 				{
 					base.requestIds.Remove(requestId);
 					ttsListener.generateAudioFailed(statusCode, completionCause, requestId);

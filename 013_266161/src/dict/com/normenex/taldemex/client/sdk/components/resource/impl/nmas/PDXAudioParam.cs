@@ -44,7 +44,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// Initializes the values of the attributes.
 		/// </summary>
 		public PDXAudioParam(string name, TALDEMEXSession session, MessageSystem msgSys)
-			: base(name, (byte)TYPE.PDX_AUDIO)
+			: base(name, PDXParam.AUDIO_PARAMETER)
 		{
 			this.session = session;
 			this.msgSys = msgSys;

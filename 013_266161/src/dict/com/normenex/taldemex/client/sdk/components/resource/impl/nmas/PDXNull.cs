@@ -14,7 +14,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// Initializes the values of the attributes.
 		/// </summary>
 		public PDXNull()
-			: base(PDXTYPE_NULL)
+			: base(PDXClass.NULL)
 		{
 		}
 	

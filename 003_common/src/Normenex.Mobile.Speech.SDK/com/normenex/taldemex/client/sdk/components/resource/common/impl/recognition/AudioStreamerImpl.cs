@@ -5,8 +5,6 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
     using com.normenex.taldemex.client.sdk.components.resource.impl.common;
     using com.normenex.taldemex.client.sdk.common.util;
     using com.normenex.taldemex.client.sdk.common.oem.api;
-    using com.normenex.taldemex.client.sdk.common.oem.impl.logging;
-    using com.normenex.taldemex.client.sdk.common.oem.api.log;
     using System;
     using System.IO;
     using System.Threading;

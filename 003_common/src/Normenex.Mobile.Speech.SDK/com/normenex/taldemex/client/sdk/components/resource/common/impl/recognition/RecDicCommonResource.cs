@@ -1,6 +1,5 @@
 namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recognition
 {
-    using com.normenex.taldemex.client.sdk.common.oem.api.log;
     using com.normenex.taldemex.client.sdk.components.core;
     using com.normenex.taldemex.client.sdk.components.general;
     using com.normenex.taldemex.client.sdk.components.resource.common.recognition;
@@ -99,7 +98,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
                     Grammar grammar = preLoadedGrammars[i];
 
                     //Weight support is for static reco only
-                    if (ResourceType == ResourceImpl.RESOURCE_TYPE.STATICC 
+                    if (ResourceType == ResourceImpl.RESOURCE_TYPE.NR9_RECO 
                         && grammar.Weight != 0)
                     {
                         multiPartText += " w=\"" + grammar.Weight + "\"";
@@ -115,7 +114,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
                 multiPartText += "<" + grammar.TypeToString + " p=\"grammar" + (i + 1) + "\" v=\"" + (grammarCount++) + "\"";
 
                 //Weight support is for static reco only
-                if (ResourceType == ResourceImpl.RESOURCE_TYPE.STATICC 
+                if (ResourceType == ResourceImpl.RESOURCE_TYPE.NR9_RECO 
                     && grammar.Type == Grammar.GrammarType.URI
                     && grammar.Weight != 0)
                 {

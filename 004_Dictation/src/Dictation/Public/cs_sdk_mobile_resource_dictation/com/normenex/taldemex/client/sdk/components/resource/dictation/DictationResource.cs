@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using com.normenex.taldemex.client.sdk.components.resource.common;
 using com.normenex.taldemex.client.sdk.components.resource.common.recognition;
-using com.normenex.taldemex.client.sdk.common.oem.recognition;
 
 using com.normenex.taldemex.client.sdk.components.general;
 namespace com.normenex.taldemex.client.sdk.components.resource.dictation

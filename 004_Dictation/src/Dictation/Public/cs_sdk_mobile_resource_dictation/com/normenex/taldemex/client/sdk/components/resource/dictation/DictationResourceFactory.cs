@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using com.normenex.taldemex.client.sdk.common.oem.recognition;
 
 using com.normenex.taldemex.client.sdk.components.general;
 using com.normenex.taldemex.client.sdk.components.resource.impl.common;

@@ -1,5 +1,4 @@
 using com.normenex.taldemex.client.sdk.components.resource.common;
-using com.normenex.taldemex.client.sdk.common.oem.recognition;
 
 using com.normenex.taldemex.client.sdk.components.resource.common.recognition;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using com.normenex.taldemex.client.sdk.common.oem.recognition;
 using com.normenex.taldemex.client.sdk.components.core;
 using com.normenex.taldemex.client.sdk.components.resource.common;
 using com.normenex.taldemex.client.sdk.components.resource.common.impl.recognition;
@@ -20,7 +19,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
         private TALDEMEXSession session;
         private MessageSystem messageSystem;
         public DictationResourceImpl(ManagerImpl manager, DictationResourceListener dictationListener, System.Collections.Generic.List<Parameter> parameters, String application)
-            : base(manager, application, dictationListener, parameters, RESOURCE_TYPE.DICTATION_RESOURCE)
+            : base(manager, application, dictationListener, parameters, RESOURCE_TYPE.DICT)
         {
             this.dictationListener = dictationListener;
             if (parameters != null)
@@ -44,15 +43,15 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
         private void handleLoadResource()
         {
             String codecString = "";
-            if (codec == TALDEMEXDefines.Codec.CODEC_PCM_16_8K)
+            if (codec == TALDEMEXDefines.Codec.PCM16Bit8K)
             {
                 codecString = "E_ENC_PCM_16_8K";
             }
-            else if (codec == TALDEMEXDefines.Codec.CODEC_PCM_16_11K)
+            else if (codec == TALDEMEXDefines.Codec.PCM16Bit11K)
             {
                 codecString = "E_ENC_PCM_16_11K";
             }
-            else if (codec == TALDEMEXDefines.Codec.CODEC_ULAW)
+            else if (codec == TALDEMEXDefines.Codec.ULAW)
             {
                 codecString = "E_ENC_ULAW";
             }
