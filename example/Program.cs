@@ -1,0 +1,34 @@
+using System;
+
+namespace Example
+{
+    /// <summary>
+    /// Plays the calling app of the SDK: one subcommand per job, each printing the callbacks as they arrive.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                return Usage();
+            }
+            int rc;
+            switch (args[0])
+            {
+                default:
+                    return Usage();
+            }
+            // the SDK's message thread keeps the process alive: end it here
+            Environment.Exit(rc);
+            return rc;
+        }
+
+        private static int Usage()
+        {
+            Console.Error.WriteLine("usage: example <subcommand> ...");
+            Console.Error.WriteLine("  see README.md for the subcommands");
+            return 2;
+        }
+    }
+}
