@@ -16,6 +16,7 @@ namespace Example
             int rc;
             switch (args[0])
             {
+                case "session": rc = SessionCommand.Run(args); break;
                 default:
                     return Usage();
             }

@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.Phone.InteropServices (the Windows Phone COM bridge): GCHandle and ComBridge.
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace Microsoft.Phone.InteropServices
@@ -10,19 +11,50 @@ namespace Microsoft.Phone.InteropServices
     /// </summary>
     public class GCHandle
     {
+        private static readonly Dictionary<int, object> pinned = new Dictionary<int, object>();
+        private static int lastToken;
+
+        private readonly int token;
+
+        private GCHandle(int token)
+        {
+            this.token = token;
+        }
+
         public static GCHandle Alloc(object value, GCHandleType type)
         {
-            throw new NotImplementedException();
+            lock (pinned)
+            {
+                do
+                {
+                    lastToken = lastToken == int.MaxValue ? 1 : lastToken + 1;
+                }
+                while (pinned.ContainsKey(lastToken));
+                pinned[lastToken] = value;
+                return new GCHandle(lastToken);
+            }
+        }
+
+        /// <summary>The object pinned under the token that AddrOfPinnedObject handed out.</summary>
+        public static object Target(int address)
+        {
+            lock (pinned)
+            {
+                return pinned[address];
+            }
         }
 
         public IntPtr AddrOfPinnedObject()
         {
-            throw new NotImplementedException();
+            return new IntPtr(token);
         }
 
         public void Free()
         {
-            throw new NotImplementedException();
+            lock (pinned)
+            {
+                pinned.Remove(token);
+            }
         }
     }
 

@@ -1,0 +1,62 @@
+using System;
+using System.Net.Sockets;
+using System.Text;
+using com.normenex.taldemex.client.sdk.common.defines;
+using com.normenex.taldemex.client.sdk.components.resource.common;
+using Example;
+using Gateway;
+using Xunit;
+
+namespace Taldemex.Tests
+{
+    /// <summary>
+    /// The gateway stand-in on a loopback port the SDK can take (a short). The SDK's message system keeps its
+    /// queue in a static field, so every test that creates a Manager is in this one collection.
+    /// </summary>
+    public class SpeechFixture : IDisposable
+    {
+        public const string AppKey = "test-app-key";
+        public const int Timeout = 20000;
+        public readonly GatewayServer Gateway;
+
+        public SpeechFixture()
+        {
+            Random random = new Random();
+            while (true)
+            {
+                try
+                {
+                    Gateway = new GatewayServer(random.Next(20000, 32000), Encoding.UTF8.GetBytes(AppKey));
+                    Gateway.Start();
+                    return;
+                }
+                catch (SocketException)
+                {
+                }
+            }
+        }
+
+        public Manager Connect(AppListener listener, TALDEMEXDefines.Codec codec, string appKey = AppKey, int port = 0)
+        {
+            return ManagerFactory.createManager("127.0.0.1", (short)(port == 0 ? Gateway.Port : port), "tests",
+                Encoding.UTF8.GetBytes(appKey), codec, null, listener);
+        }
+
+        public static AppListener.Event Wait(AppListener listener, params string[] names)
+        {
+            AppListener.Event e = listener.WaitFor(Timeout, names);
+            Assert.True(e != null, "no callback among " + string.Join(", ", names));
+            return e;
+        }
+
+        public void Dispose()
+        {
+            Gateway.Stop();
+        }
+    }
+
+    [CollectionDefinition("speech")]
+    public class SpeechCollection : ICollectionFixture<SpeechFixture>
+    {
+    }
+}
