@@ -16,6 +16,7 @@ namespace Example
             int rc;
             switch (args[0])
             {
+                case "lgcheck": rc = LgCheckCommand.Run(args); break;
                 default:
                     return Usage();
             }
