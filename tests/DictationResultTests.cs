@@ -185,6 +185,23 @@ namespace Taldemex.Tests
             Assert.Equal("yellow earth", result.ToString());
         }
 
+        [Fact]
+        public void TokensReportTheirSpacesAndNoSpaceMarkers()
+        {
+            Sentence sentence = Parse(Xml(Interpretation("0.9", "0-100,100-200,200-300,300-400",
+                "say (\\*no-space-after hi )\\*no-space-before"))).sentenceAt(0);
+
+            Token first = sentence.tokenAt(0);
+            Token last = sentence.tokenAt(3);
+            Assert.Equal("say ( hi )", sentence.ToString());
+            Assert.Equal(new[] { 0, 1 }, new[] { first.getLeadingSpaces(), first.getTrailingSpaces() });
+            Assert.Equal(new[] { 1, 0 }, new[] { last.getLeadingSpaces(), last.getTrailingSpaces() });
+            Assert.False(sentence.tokenAt(1).hasSpaceAfter());
+            Assert.False(last.hasSpaceBefore());
+            Assert.True(last.hasSpaceAfter());
+            Assert.Equal("hi", sentence.tokenAtCursorPosition(7).ToString());
+        }
+
         // --- errors ---
 
         [Fact]

@@ -1065,12 +1065,12 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
             int trailing = 0;
             if ((tokenIndex + 1 < tokens.Count) && getToken(tokenIndex + 1).WhiteSpace)
                 trailing = getToken(tokenIndex + 1).ToString().Length;
-            tok.setLeadingSpaces(trailing);
+            tok.setTrailingSpaces(trailing);
 
             int leading = 0;
             if ((tokenIndex != 0) && getToken(tokenIndex - 1).WhiteSpace)
                 leading = getToken(tokenIndex - 1).ToString().Length;
-            tok.setTrailingSpaces(leading);
+            tok.setLeadingSpaces(leading);
 
             return tok;
         }
