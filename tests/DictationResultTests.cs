@@ -175,6 +175,22 @@ namespace Taldemex.Tests
         }
 
         [Fact]
+        public void UpdateSentenceWithTextAddsTextTokensAndMergesTextGluedToAWord()
+        {
+            DictationResult result = Parse(TwoSentences);
+            Sentence best = result.sentenceAt(0);
+
+            best.updateSentence("yellowish big world", 13);
+
+            TokenImpl merged = (TokenImpl)best.tokenAt(0);
+            Assert.Equal("yellowish big world", result.ToString());
+            Assert.Equal(TokenType.TEXT_TOKEN, best.tokenAt(1).GetTokenType());
+            Assert.Equal("yellowish", merged.ToString());
+            Assert.Equal(400, merged.EndTime);
+            Assert.Equal("yellow world", result.sentenceAt(1).ToString());
+        }
+
+        [Fact]
         public void UpdateSentenceWithAnotherSentenceReplacesTheSelection()
         {
             DictationResult result = Parse(TwoSentences);

@@ -721,7 +721,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
         private TokenImpl mergeTokens(TokenImpl prevToken, TokenImpl token) {
             TokenType type = (prevToken.GetTokenType() == TokenType.TEXT_TOKEN
                     || token.GetTokenType() == TokenType.TEXT_TOKEN) ? TokenType.TEXT_TOKEN : TokenType.VOICE_TOKEN;
-            TokenImpl mergedToken = new TokenImpl(prevToken.Word + token.Word, prevToken.StartTime, prevToken.StartTime,
+            TokenImpl mergedToken = new TokenImpl(prevToken.Word + token.Word, prevToken.StartTime, token.EndTime,
                     System.Double.MaxValue, type);
             mergedToken.setDirtyBit();
             return mergedToken;
