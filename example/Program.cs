@@ -16,6 +16,7 @@ namespace Example
             int rc;
             switch (args[0])
             {
+                case "parse": rc = ParseCommand.Run(args); break;
                 default:
                     return Usage();
             }
