@@ -18,6 +18,7 @@ namespace Example
             {
                 case "session": rc = SessionCommand.Run(args); break;
                 case "lgcheck": rc = LgCheckCommand.Run(args); break;
+                case "parse": rc = ParseCommand.Run(args); break;
                 default:
                     return Usage();
             }
