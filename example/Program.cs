@@ -17,6 +17,7 @@ namespace Example
             switch (args[0])
             {
                 case "session": rc = SessionCommand.Run(args); break;
+                case "recognize": case "dictate": case "record": rc = AudioInCommand.Run(args); break;
                 case "lgcheck": rc = LgCheckCommand.Run(args); break;
                 case "parse": rc = ParseCommand.Run(args); break;
                 default:

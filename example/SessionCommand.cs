@@ -20,8 +20,8 @@ namespace Example
             return ManagerFactory.createManager(args[1], short.Parse(args[2]), "example", Encoding.UTF8.GetBytes(args[3]), codec, null, listener);
         }
 
-        /// <summary>Waits for the first of the named callbacks; true if it is the first name.</summary>
-        public static bool Expect(AppListener listener, string success, params string[] failures)
+        /// <summary>Waits for the first of the named callbacks; the event if it is the first name, else null.</summary>
+        public static AppListener.Event Expect(AppListener listener, string success, params string[] failures)
         {
             string[] names = new string[failures.Length + 1];
             names[0] = success;
@@ -31,7 +31,7 @@ namespace Example
             {
                 Console.WriteLine("no callback within " + TIMEOUT / 1000 + " s");
             }
-            return e != null && e.Name == success;
+            return e != null && e.Name == success ? e : null;
         }
 
         public static int Run(string[] args)
@@ -44,7 +44,7 @@ namespace Example
             AppListener listener = new AppListener(true);
             Manager manager = Connect(args, TALDEMEXDefines.Codec.PCM16Bit8K, listener);
             TTSResource resource = TTSResourceFactory.createTTSResource(manager, listener, null, "example");
-            if (!Expect(listener, "connected", "connectionFailed", "disconnected"))
+            if (null == Expect(listener, "connected", "connectionFailed", "disconnected"))
             {
                 return 1;
             }
@@ -52,7 +52,7 @@ namespace Example
             set.Add(new Parameter("app_version", Encoding.UTF8.GetBytes("2.5.1"), Parameter.TYPE.PARM_APP_VERSION));
             set.Add(new Parameter("source", Encoding.UTF8.GetBytes("headset"), Parameter.TYPE.PARM_SOURCE));
             resource.setParams(set);
-            if (!Expect(listener, "setParameterCompleted", "setParameterFailed", "resourceUnloaded"))
+            if (null == Expect(listener, "setParameterCompleted", "setParameterFailed", "resourceUnloaded"))
             {
                 return 1;
             }
@@ -61,7 +61,7 @@ namespace Example
             get.Add(new Parameter("app_version", Parameter.TYPE.PARM_APP_VERSION));
             get.Add(new Parameter("source", Parameter.TYPE.PARM_SOURCE));
             resource.getParams(get);
-            if (!Expect(listener, "getParameterCompleted", "getParameterFailed", "resourceUnloaded"))
+            if (null == Expect(listener, "getParameterCompleted", "getParameterFailed", "resourceUnloaded"))
             {
                 return 1;
             }

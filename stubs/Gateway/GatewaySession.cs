@@ -1,5 +1,5 @@
 // Stand-in for the speech gateway: one client connection. COP connect/confirm/disconnect, BCP resource
-// load/free and parameters; the other parts of this partial class add recognition, audio and PDX commands.
+// load/free and parameters; the other parts of this partial class add audio, recognition, synthesis and PDX.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -261,18 +261,17 @@ namespace Gateway
             SendParamsComplete(ProtocolDefines.XMODE_BCP_COMMAND_GET_PARAMS_COMPLETE, request, status, string.Join(";", values));
         }
 
-        partial void OnVapPart(short cmd, byte[] payload);
-
-        private void OnVap(short cmd, byte[] payload)
-        {
-            OnVapPart(cmd, payload);
-        }
-
-        partial void OnOtherBcpPart(BcpRequest request);
-
         private void OnOtherBcp(BcpRequest request)
         {
-            OnOtherBcpPart(request);
+            switch (request.Command)
+            {
+                case ProtocolDefines.XMODE_BCP_COMMAND_LOAD_GRAMMAR:
+                    OnLoadGrammar(request);
+                    break;
+                case ProtocolDefines.XMODE_BCP_COMMAND_RECOGNIZE:
+                    OnRecognize(request);
+                    break;
+            }
         }
 
         // -- replies
@@ -301,7 +300,7 @@ namespace Gateway
             }
         }
 
-        private void SendResponse(BcpRequest request, short status, short cause)
+        protected void SendResponse(BcpRequest request, short status, short cause)
         {
             SendBcp(ProtocolDefines.XMODE_BCP_COMMAND_RESPONSE, new[] { request.TranId }, Int(request.RequestId), Short(status), Short(0), Short(cause));
         }

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using com.normenex.taldemex.client.sdk.common.defines;
+using com.normenex.taldemex.client.sdk.components.audiorecord;
+using com.normenex.taldemex.client.sdk.components.general;
+using com.normenex.taldemex.client.sdk.components.resource.common;
+using com.normenex.taldemex.client.sdk.components.resource.common.recognition;
+using com.normenex.taldemex.client.sdk.components.resource.dictation;
+using com.normenex.taldemex.client.sdk.components.resource.recognition;
+using com.normenex.taldemex.client.util.dictationresult;
+using Example;
+using Microsoft.Xna.Framework.Audio;
+using Xunit;
+using recognition_cause = com.normenex.taldemex.client.sdk.components.resource.recognition.COMPLETION_CAUSE;
+
+namespace Taldemex.Tests
+{
+    [Collection("speech")]
+    public class AudioInTests
+    {
+        private static readonly string TwoWords = Path.Combine(AppContext.BaseDirectory, "data", "two-words.wav");
+        private static readonly string Silence = Path.Combine(AppContext.BaseDirectory, "data", "silence.wav");
+        private readonly SpeechFixture fixture;
+
+        public AudioInTests(SpeechFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        /// <summary>The WAV file as 16-bit PCM at 8 kHz, the app's own audio for PCM16Bit8K.</summary>
+        private static byte[] Pcm8K(string wav)
+        {
+            int rate;
+            short[] samples = Wav.Read(wav, out rate);
+            byte[] pcm = new byte[samples.Length / (rate / 8000) * 2];
+            for (int i = 0; i < pcm.Length / 2; i++)
+            {
+                BitConverter.GetBytes(samples[i * rate / 8000]).CopyTo(pcm, i * 2);
+            }
+            return pcm;
+        }
+
+        /// <summary>Adds the audio in 0.2 s buffers, the last one flagged.</summary>
+        private static void Stream(TALDEMEXAudioSink sink, byte[] pcm)
+        {
+            for (int pos = 0; pos < pcm.Length; pos += 3200)
+            {
+                byte[] buffer = new byte[Math.Min(3200, pcm.Length - pos)];
+                Array.Copy(pcm, pos, buffer, 0, buffer.Length);
+                sink.addAudioBuf(buffer, pos + 3200 >= pcm.Length);
+            }
+        }
+
+        private static Grammar XmlGrammar(string text)
+        {
+            return new Grammar(Encoding.UTF8.GetBytes(text), Grammar.GrammarType.XML);
+        }
+
+        private RecognitionResource Recognition(AppListener listener, TALDEMEXDefines.Codec codec)
+        {
+            manager = fixture.Connect(listener, codec);
+            return RecognitionResourceFactory.createRecognitionResource(manager, listener, null, "tests");
+        }
+
+        /// <summary>Recognizes with an inline grammar what the recorder records from the microphone.</summary>
+        private Recorder RecordAndRecognize(AppListener listener, TALDEMEXDefines.Codec codec, string wav)
+        {
+            Microphone.InputFile = wav;
+            RecognitionResource resource = Recognition(listener, codec);
+            AudioStreamer streamer = resource.createAudioStreamer();
+            resource.recognize(streamer, null, new List<Grammar> { XmlGrammar(AudioInCommand.DefaultGrammar) }, null);
+            Recorder recorder = TALDEMEXAudioManager.createRecorder(listener, streamer, manager,
+                new List<Parameter> { new Parameter(TALDEMEXDefines.TALDEMEX_DEFINES_ENDPOINTER, Encoding.UTF8.GetBytes("TRUE"), Parameter.TYPE.SDK) });
+            recorder.record();
+            SpeechFixture.Wait(listener, "STARTED");
+            SpeechFixture.Wait(listener, "BUFFER_RECORDED");
+            return recorder;
+        }
+
+        private static string Heard(AppListener listener)
+        {
+            AppListener.Event done = SpeechFixture.Wait(listener, "recognitionCompleted", "recognitionFailed");
+            Assert.Equal("recognitionCompleted", done.Name);
+            return Encoding.UTF8.GetString(((RecResults)done.Args[0]).getResult(RecResults.TYPE.NSS));
+        }
+
+        [Fact]
+        public void RecognitionWithALoadedGrammarReportsWhatWasHeard()
+        {
+            AppListener listener = new AppListener(false);
+            RecognitionResource resource = Recognition(listener, TALDEMEXDefines.Codec.PCM16Bit8K);
+            Grammar grammar = XmlGrammar(AudioInCommand.DefaultGrammar);
+            resource.loadGrammar(new List<Grammar> { grammar });
+            Assert.Equal("loadGrammarCompleted", SpeechFixture.Wait(listener, "loadGrammarCompleted", "loadGrammarFailed").Name);
+
+            AudioStreamer streamer = resource.createAudioStreamer();
+            resource.recognize(streamer, new List<Grammar> { grammar }, null, null);
+            Stream(streamer, Pcm8K(TwoWords));
+            AppListener.Event done = SpeechFixture.Wait(listener, "recognitionCompleted", "recognitionFailed");
+            Assert.Equal("recognitionCompleted", done.Name);
+            string result = Encoding.UTF8.GetString(((RecResults)done.Args[0]).getResult(RecResults.TYPE.NSS));
+            Assert.StartsWith("grammar=" + grammar.Id + " audio_ms=40", result);
+            Assert.Contains("sounds=2", result);
+        }
+
+        [Fact]
+        public void RecognitionFailurePaths()
+        {
+            AppListener listener = new AppListener(false);
+            RecognitionResource resource = Recognition(listener, TALDEMEXDefines.Codec.PCM16Bit8K);
+            resource.loadGrammar(new List<Grammar> { XmlGrammar("<grammar><rule>") });
+            AppListener.Event failed = SpeechFixture.Wait(listener, "loadGrammarCompleted", "loadGrammarFailed");
+            Assert.Equal(new object[] { (short)407, (short)recognition_cause.GRAMMAR_COMPILATION_FAILURE }, new[] { failed.Args[0], failed.Args[1] });
+
+            AudioStreamer silent = resource.createAudioStreamer();
+            resource.recognize(silent, null, new List<Grammar> { XmlGrammar(AudioInCommand.DefaultGrammar) }, null);
+            Stream(silent, Pcm8K(Silence));
+            failed = SpeechFixture.Wait(listener, "recognitionCompleted", "recognitionFailed");
+            Assert.Equal("recognitionFailed", failed.Name);
+            Assert.Equal((short)recognition_cause.NO_INPUT_TIMEOUT, failed.Args[1]);
+
+            resource.recognize(resource.createAudioStreamer(), new List<Grammar>(), null, null);
+            Assert.Equal((short)recognition_cause.NO_GRAMMAR_DEFINED, SpeechFixture.Wait(listener, "recognitionFailed").Args[1]);
+            Assert.Throws<NullReferenceException>(() => resource.recognize(null, new List<Grammar>(), null, null));
+        }
+
+        [Fact]
+        public void DictationResultParsesIntoOneWordPerSoundWithItsTiming()
+        {
+            AppListener listener = new AppListener(false);
+            Manager manager = fixture.Connect(listener, TALDEMEXDefines.Codec.PCM16Bit8K);
+            DictationResource resource = DictationResourceFactory.createDictationResource(manager, listener, null, "tests");
+            Assert.Throws<NullReferenceException>(() => resource.dictate(null, null, null));
+            AudioStreamer streamer = resource.createAudioStreamer();
+            resource.dictate(streamer, null, null);
+            Stream(streamer, Pcm8K(TwoWords));
+
+            AppListener.Event done = SpeechFixture.Wait(listener, "dictationCompleted", "dictationFailed");
+            Assert.Equal("dictationCompleted", done.Name);
+            DictationResult result = DictationResultFactory.createDictationResult(((RecResults)done.Args[0]).getResult(RecResults.TYPE.NSS));
+            Sentence sentence = result.sentenceAt(0);
+            Assert.Equal(2, sentence.size());
+            Assert.Matches("^sound[0-9]+ms sound[0-9]+ms$", sentence.ToString());
+        }
+
+        [Fact]
+        public void SpeexRecorderFindsStartAndEndOfSpeechAndStreamsTheAudio()
+        {
+            AppListener listener = new AppListener(false);
+            Recorder recorder = RecordAndRecognize(listener, TALDEMEXDefines.Codec.SPEEX_NB_R0, TwoWords);
+            SpeechFixture.Wait(listener, "START_OF_SPEECH");
+            SpeechFixture.Wait(listener, "STOPPED_END_OF_SPEECH");
+            Assert.Contains("sounds=2", Heard(listener));
+
+            List<Parameter> source = new List<Parameter> { new Parameter(TALDEMEXDefines.TALDEMEX_DEFINES_AUDIO_INPUTSOURCE, Parameter.TYPE.SDK) };
+            recorder.getParams(ref source);
+            Assert.Equal("Microphone", Encoding.UTF8.GetString(source[0].Value));
+            List<Parameter> app = new List<Parameter> { new Parameter("x", Parameter.TYPE.APP) };
+            Assert.Throws<ArgumentException>(() => recorder.getParams(ref app));
+        }
+
+        [Fact]
+        public void RecorderStoppedBeforeTheEndOfSpeechSendsWhatItHasAsPcm()
+        {
+            AppListener listener = new AppListener(false);
+            Recorder recorder = RecordAndRecognize(listener, TALDEMEXDefines.Codec.PCM16Bit8K, TwoWords);
+            for (int i = 0; i < 4; i++)
+            {
+                SpeechFixture.Wait(listener, "BUFFER_RECORDED");
+            }
+            recorder.stop();
+            SpeechFixture.Wait(listener, "STOPPED");
+            string heard = Heard(listener);
+            Assert.Null(listener.WaitFor(0, "STOPPED_END_OF_SPEECH", "START_OF_SPEECH"));
+            // the first word: five to seven 0.22 s buffers of 8 kHz PCM were sent before the stop
+            Assert.Matches("audio_ms=(1100|1320|1540) sounds=[12] ", heard);
+        }
+
+        private Manager manager;
+    }
+}
