@@ -31,8 +31,8 @@ namespace TelvaRa {
         private string _instance_id = string.Empty;
         private string _instance_token = string.Empty;
 
-        private string _URL_activate = DEFAULT_ACTIVATE_URL;
-        private string _URL_auth = DEFAULT_AUTH_URL;
+        private string _URL_activate = GALRALIO_SNS_Host.URL(DEFAULT_ACTIVATE_URL);
+        private string _URL_auth = GALRALIO_SNS_Host.URL(DEFAULT_AUTH_URL);
 
         public void GALRALIO_SNS_Activate() {
             if (_data.AllCancel.Equals("cancel")) {

@@ -21,8 +21,8 @@ namespace TelvaRa {
 
         private string _JSON_Profile_result = string.Empty;
 
-        private string _URL_FB_Get_Profile = DEFAULT_FB_GET_PROFILE_URL;
-        private string _URL_TW_Get_Profile = DEFAULT_TW_GET_PROFILE_URL;
+        private string _URL_FB_Get_Profile = GALRALIO_SNS_Host.URL(DEFAULT_FB_GET_PROFILE_URL);
+        private string _URL_TW_Get_Profile = GALRALIO_SNS_Host.URL(DEFAULT_TW_GET_PROFILE_URL);
         
         public void GALRALIO_SNS_FB_GetProfile() {
             if (_data.AllCancel.Equals("cancel")) {

@@ -21,8 +21,8 @@ namespace TelvaRa {
 
         private string _JSON_Login_result = string.Empty;
 
-        private string _URL_FB_login = DEFAULT_FB_LOGIN_URL;
-        private string _URL_TW_login = DEFAULT_TWITTER_LOGIN_URL;
+        private string _URL_FB_login = GALRALIO_SNS_Host.URL(DEFAULT_FB_LOGIN_URL);
+        private string _URL_TW_login = GALRALIO_SNS_Host.URL(DEFAULT_TWITTER_LOGIN_URL);
 
         private string _password = string.Empty;
         private string _username = string.Empty;
@@ -39,7 +39,7 @@ namespace TelvaRa {
                 return false;
             } else {
                 this._URL_FB_login = this._URL_FB_login + "n="
-                    + _data.RandomVal + " &sLoginId=" + HttpUtility.UrlEncode(_data.LoginID) + " &sLoginPw=" + HttpUtility.UrlEncode(_data.Password)
+                    + _data.RandomVal + "&sLoginId=" + WebUtility.UrlEncode(_data.LoginID) + "&sLoginPw=" + WebUtility.UrlEncode(_data.Password)
                     + "&sid=" + _data.SessionID + "&ts=" + _data.Time_Stamp;
 
                 try {
@@ -120,7 +120,7 @@ namespace TelvaRa {
             } else {
                 try {
                     this._URL_TW_login = this._URL_TW_login + "n="
-                        + _data.RandomVal + "&sLoginId=" + HttpUtility.UrlEncode(_data.LoginID) + "&sLoginPw=" + HttpUtility.UrlEncode(_data.Password)
+                        + _data.RandomVal + "&sLoginId=" + WebUtility.UrlEncode(_data.LoginID) + "&sLoginPw=" + WebUtility.UrlEncode(_data.Password)
                         + "&sid=" + _data.SessionID + "&ts=" + _data.Time_Stamp;
 
                     request = (HttpWebRequest)HttpWebRequest.Create(_URL_TW_login);

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
 using System.Net;
 
-using System.Windows.Interop;
 
 namespace TelvaRa
 {
@@ -23,12 +21,12 @@ namespace TelvaRa
 
         // Build URL - Facebook -
         private string _URL_FB_GetListbyID_Body	= string.Empty;
-		private string _URL_FB_GetListbyID =DEFAULT_FB_GETLISTBYID_URL;
+		private string _URL_FB_GetListbyID =GALRALIO_SNS_Host.URL(DEFAULT_FB_GETLISTBYID_URL);
 
 
         // Build URL - Twitter -
         private string _URL_TW_GetListbyID_Body = string.Empty;
-        private string _URL_TW_GetListbyID = DEFAULT_TWITTER_GETLISTBYID_URL;
+        private string _URL_TW_GetListbyID = GALRALIO_SNS_Host.URL(DEFAULT_TWITTER_GETLISTBYID_URL);
 
 
         // for HttpWebResponse

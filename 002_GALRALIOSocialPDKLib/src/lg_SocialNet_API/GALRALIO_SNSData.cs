@@ -186,8 +186,8 @@ namespace TelvaRa
 
         public string ActiveResult
         {
-            get{ return _authResult; }
-            set{ _authResult = value; }
+            get{ return _activeResult; }
+            set{ _activeResult = value; }
         }
 
         public string AuthResult
@@ -252,8 +252,8 @@ namespace TelvaRa
 
         public string PostLikeResult
         {
-            get { return _postCmtResult; }
-            set { _postCmtResult = value; }
+            get { return _postLikeResult; }
+            set { _postLikeResult = value; }
         }
 
         public string GetProfileResult

@@ -43,7 +43,7 @@ namespace TelvaRa
         public bool GALRALIO_SNS_FB_Like()
         {
             _JSON_Post_Like_result = string.Empty;
-            _URL_FB_post_like = DEFAULT_FB_POST_LIKE_URL;
+            _URL_FB_post_like = GALRALIO_SNS_Host.URL(DEFAULT_FB_POST_LIKE_URL);
             
             if (_data.AllCancel.Equals("cancel"))
             {
