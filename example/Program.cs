@@ -16,6 +16,7 @@ namespace Example
             int rc;
             switch (args[0])
             {
+                case "sns": rc = SnsCommand.Run(args); break;
                 default:
                     return Usage();
             }
