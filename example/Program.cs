@@ -20,6 +20,7 @@ namespace Example
                 case "recognize": case "dictate": case "record": rc = AudioInCommand.Run(args); break;
                 case "lgcheck": rc = LgCheckCommand.Run(args); break;
                 case "parse": rc = ParseCommand.Run(args); break;
+                case "sns": rc = SnsCommand.Run(args); break;
                 default:
                     return Usage();
             }
