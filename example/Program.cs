@@ -18,6 +18,7 @@ namespace Example
             {
                 case "session": rc = SessionCommand.Run(args); break;
                 case "recognize": case "dictate": case "record": rc = AudioInCommand.Run(args); break;
+                case "speak": rc = AudioOutCommand.Run(args); break;
                 case "lgcheck": rc = LgCheckCommand.Run(args); break;
                 case "parse": rc = ParseCommand.Run(args); break;
                 case "sns": rc = SnsCommand.Run(args); break;

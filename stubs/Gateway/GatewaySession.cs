@@ -271,6 +271,9 @@ namespace Gateway
                 case ProtocolDefines.XMODE_BCP_COMMAND_RECOGNIZE:
                     OnRecognize(request);
                     break;
+                case ProtocolDefines.XMODE_BCP_COMMAND_GENERATE_AUDIO:
+                    OnGenerateAudio(request);
+                    break;
             }
         }
 
