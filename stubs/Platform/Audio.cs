@@ -197,8 +197,8 @@ namespace Microsoft.Xna.Framework.Audio
 
     /// <summary>
     /// The phone's speaker: plays the submitted 16-bit mono buffers at the real-time pace, asks for more with
-    /// BufferNeeded while fewer than two are pending; when stopped, writes what it played to the WAV file named
-    /// by OutputFile (or the environment variable SPEAKER_WAV).
+    /// BufferNeeded while fewer than two are pending; when stopped, writes what it played (up to the moment of
+    /// the stop) to the WAV file named by OutputFile (or the environment variable SPEAKER_WAV).
     /// </summary>
     public sealed class DynamicSoundEffectInstance : IDisposable
     {
@@ -208,7 +208,10 @@ namespace Microsoft.Xna.Framework.Audio
         private readonly Queue<byte[]> pending = new Queue<byte[]>();
         private readonly MemoryStream played = new MemoryStream();
         private readonly object sync = new object();
+        private readonly Stopwatch clock = new Stopwatch();
         private Thread thread;
+        private byte[] playing;
+        private TimeSpan playingSince;
 
         public DynamicSoundEffectInstance(int sampleRate, AudioChannels channels)
         {
@@ -223,6 +226,7 @@ namespace Microsoft.Xna.Framework.Audio
             {
                 if (thread == null)
                 {
+                    clock.Start();
                     thread = new Thread(PlayLoop);
                     thread.IsBackground = true;
                     thread.Start();
@@ -234,6 +238,12 @@ namespace Microsoft.Xna.Framework.Audio
         {
             lock (sync)
             {
+                if (thread != null && playing != null)
+                {
+                    int samples = (int)((clock.Elapsed - playingSince).TotalSeconds * sampleRate);
+                    played.Write(playing, 0, Math.Min(playing.Length, samples * 2));
+                    playing = null;
+                }
                 if (thread != null && OutputFile != null)
                 {
                     Wav.Write(OutputFile, played.ToArray(), sampleRate);
@@ -261,7 +271,6 @@ namespace Microsoft.Xna.Framework.Audio
         private void PlayLoop()
         {
             Thread self = Thread.CurrentThread;
-            Stopwatch clock = Stopwatch.StartNew();
             TimeSpan playedTime = TimeSpan.Zero;
             while (true)
             {
@@ -278,18 +287,15 @@ namespace Microsoft.Xna.Framework.Audio
                 {
                     Microphone.Raise(BufferNeeded, this);
                 }
-                byte[] buffer = null;
+                byte[] buffer;
                 lock (sync)
                 {
                     if (thread != self)
                     {
                         return;
                     }
-                    if (pending.Count > 0)
-                    {
-                        buffer = pending.Dequeue();
-                        played.Write(buffer, 0, buffer.Length);
-                    }
+                    buffer = playing = pending.Count > 0 ? pending.Dequeue() : null;
+                    playingSince = clock.Elapsed;
                 }
                 // the buffer takes its own length of time to play
                 playedTime += TimeSpan.FromSeconds(buffer == null ? 0.02 : buffer.Length / 2.0 / sampleRate);
@@ -297,6 +303,18 @@ namespace Microsoft.Xna.Framework.Audio
                 if (wait > TimeSpan.Zero)
                 {
                     Thread.Sleep(wait);
+                }
+                lock (sync)
+                {
+                    if (thread != self)
+                    {
+                        return;
+                    }
+                    if (playing != null)
+                    {
+                        played.Write(playing, 0, playing.Length);
+                        playing = null;
+                    }
                 }
             }
         }
