@@ -5,7 +5,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
     public class PDXQueryResult : PDXMessage, QueryResult
     {
         public PDXQueryResult(byte[] input)
-            : base(29185, input)
+            : base(PDXMessage.QueryResult, input)
         {
         }
 

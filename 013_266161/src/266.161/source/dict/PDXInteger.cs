@@ -33,14 +33,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             if (value.Length == 1)
             {
-                this.value_Renamed = ((value[0] & 0xff));
+                this.value_Renamed = ((sbyte)value[0]);
             } else if (value.Length == 2)
             {
-                this.value_Renamed = ((value[1] & 0xff) << 8) +
+                this.value_Renamed = ((sbyte)value[1] << 8) +
                     ((value[0] & 0xff));
             } else if (value.Length == 3)
             {
-                this.value_Renamed = ((value[2] & 0xff) << 16) +
+                this.value_Renamed = ((sbyte)value[2] << 16) +
                     ((value[1] & 0xff) << 8) +
                     ((value[0] & 0xff));
             } else // size should be 4

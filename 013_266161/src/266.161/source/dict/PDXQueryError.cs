@@ -55,7 +55,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// <param name="input">    A byte array of input data
 		/// 
 		/// </param>
-		public PDXQueryError(byte[] input):base((System.Int16) 29186, input)
+		public PDXQueryError(byte[] input):base(PDXMessage.QueryError, input)
 		{
 		}
 	}

@@ -30,7 +30,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 
                 case 4:
                     PDXDataParam pd = (PDXDataParam)param;
-                    put("data", pd.Data, (System.Int16)0XC1);
+                    put("data", pd.Data, (System.Int16)0X04);
                     break;
 
                 case 5:

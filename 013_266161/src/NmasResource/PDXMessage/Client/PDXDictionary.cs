@@ -126,7 +126,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		
 		public virtual int getInteger(System.String key)
 		{
-			PDXClass entry = dictionary[key];
+			PDXClass entry = dictionary.GetValueOrDefault(key);
 			if (entry == null)
                 throw new System.SystemException(DictionaryKeyError.KEY_DOES_NOT_EXIST);
 			if (entry.Type != INT)
@@ -137,7 +137,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		
 		public virtual byte[] getByteString(System.String key)
 		{
-			PDXClass entry = dictionary[key];
+			PDXClass entry = dictionary.GetValueOrDefault(key);
 			if (entry == null)
                 throw new System.SystemException(DictionaryKeyError.KEY_DOES_NOT_EXIST);
             if (entry.Type != BYTES)
@@ -148,7 +148,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		
 		public virtual System.String getUTF8String(System.String key)
 		{
-			PDXClass entry = dictionary[key];
+			PDXClass entry = dictionary.GetValueOrDefault(key);
 			if (entry == null)
                 throw new System.SystemException(DictionaryKeyError.KEY_DOES_NOT_EXIST);
             if (entry.Type != UTF8)
@@ -159,7 +159,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		
 		public virtual System.String getAsciiString(System.String key)
 		{
-			PDXClass entry = dictionary[key];
+			PDXClass entry = dictionary.GetValueOrDefault(key);
 			if (entry == null)
                 throw new System.SystemException(DictionaryKeyError.KEY_DOES_NOT_EXIST);
 			if(entry.Type != ASCII)
@@ -170,7 +170,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		
 		public virtual Dictionary getDictionary(System.String key)
 		{
-			PDXClass entry = dictionary[key];
+			PDXClass entry = dictionary.GetValueOrDefault(key);
 			if (entry == null)
                 throw new System.SystemException(DictionaryKeyError.KEY_DOES_NOT_EXIST);
             if (entry.Type != DICT)
@@ -181,7 +181,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		
 		public virtual Sequence getSequence(System.String key)
 		{
-			PDXClass entry = dictionary[key];
+			PDXClass entry = dictionary.GetValueOrDefault(key);
 			if (entry == null)
                 throw new System.SystemException(DictionaryKeyError.KEY_DOES_NOT_EXIST);
             if (entry.Type != SEQ)
