@@ -169,7 +169,8 @@ namespace Gateway
             }
             int xmlLen = ByteConversion.bytesToInt(payload, pos);
             pos += 4;
-            if (cmd == ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA)
+            // BCP data and BCP begin (the QueryBegin dictionary, no request id) carry binary data, not XML
+            if (cmd == ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA || cmd == ProtocolDefines.XMODE_BCP_COMMAND_BCP_BEGIN)
             {
                 request.Data = new byte[xmlLen];
                 Array.Copy(payload, pos, request.Data, 0, xmlLen);
@@ -273,6 +274,12 @@ namespace Gateway
                     break;
                 case ProtocolDefines.XMODE_BCP_COMMAND_GENERATE_AUDIO:
                     OnGenerateAudio(request);
+                    break;
+                case ProtocolDefines.XMODE_BCP_COMMAND_BCP_BEGIN:
+                    OnPdxBegin(request);
+                    break;
+                case ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA:
+                    OnPdxData(request);
                     break;
             }
         }
