@@ -22,6 +22,7 @@ namespace Example
                 case "lgcheck": rc = LgCheckCommand.Run(args); break;
                 case "parse": rc = ParseCommand.Run(args); break;
                 case "sns": rc = SnsCommand.Run(args); break;
+                case "nmas": rc = NmasCommand.Run(args); break;
                 default:
                     return Usage();
             }
