@@ -18,7 +18,7 @@ using recognition_cause = com.normenex.taldemex.client.sdk.components.resource.r
 namespace Taldemex.Tests
 {
     [Collection("speech")]
-    public class AudioInTests
+    public class AudioInTests : IDisposable
     {
         private static readonly string TwoWords = Path.Combine(AppContext.BaseDirectory, "data", "two-words.wav");
         private static readonly string Silence = Path.Combine(AppContext.BaseDirectory, "data", "silence.wav");
@@ -27,6 +27,11 @@ namespace Taldemex.Tests
         public AudioInTests(SpeechFixture fixture)
         {
             this.fixture = fixture;
+        }
+
+        public void Dispose()
+        {
+            fixture.CloseLast();
         }
 
         /// <summary>The WAV file as 16-bit PCM at 8 kHz, the app's own audio for PCM16Bit8K.</summary>

@@ -16,7 +16,7 @@ using tts_cause = com.normenex.taldemex.client.sdk.components.resource.tts.COMPL
 namespace Taldemex.Tests
 {
     [Collection("speech")]
-    public class AudioOutTests
+    public class AudioOutTests : IDisposable
     {
         private const string Short = "hello there";
         private const string Long = "a much longer sentence for the speaker to say";
@@ -25,6 +25,11 @@ namespace Taldemex.Tests
         public AudioOutTests(SpeechFixture fixture)
         {
             this.fixture = fixture;
+        }
+
+        public void Dispose()
+        {
+            fixture.CloseLast();
         }
 
         /// <summary>The app's own sink: keeps the audio it is given.</summary>

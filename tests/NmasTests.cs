@@ -13,7 +13,7 @@ using Xunit;
 namespace Taldemex.Tests
 {
     [Collection("speech")]
-    public class NmasTests
+    public class NmasTests : IDisposable
     {
         private static readonly string TwoWords = Path.Combine(AppContext.BaseDirectory, "data", "two-words.wav");
         private static readonly string Silence = Path.Combine(AppContext.BaseDirectory, "data", "silence.wav");
@@ -26,6 +26,11 @@ namespace Taldemex.Tests
         public NmasTests(SpeechFixture fixture)
         {
             this.fixture = fixture;
+        }
+
+        public void Dispose()
+        {
+            fixture.CloseLast();
         }
 
         private void Open(AppListener listener)
@@ -226,6 +231,19 @@ namespace Taldemex.Tests
             // a missing key and a wrong type are reported as the getters say
             Assert.Equal(DictionaryKeyError.KEY_DOES_NOT_EXIST, Assert.Throws<SystemException>(() => back.getUTF8String("absent")).Message);
             Assert.Equal(DictionaryKeyError.KEY_IS_OF_WRONG_TYPE, Assert.Throws<SystemException>(() => back.getInteger("ascii")).Message);
+        }
+
+        [Fact]
+        public void RepliesWithoutTheirTextKeysReadAsEmpty()
+        {
+            PDXMessage reply = new PDXMessage(0x7102);
+            reply.addInteger("error", 3);
+            byte[] bytes = reply.Message;
+            PDXQueryError error = new PDXQueryError(bytes);
+            Assert.Equal(new object[] { 3, "", "" }, new object[] { error.Error, error.Description, error.Parameter });
+            PDXQueryRetry retry = new PDXQueryRetry(bytes);
+            Assert.Equal(new object[] { "", 0, "" }, new object[] { retry.Name, retry.Cause, retry.Prompt });
+            Assert.Equal("", new PDXQueryResult(bytes).ResultType);
         }
     }
 }

@@ -36,10 +36,28 @@ namespace Taldemex.Tests
             }
         }
 
+        private Manager lastManager;
+        private AppListener lastListener;
+
         public Manager Connect(AppListener listener, TALDEMEXDefines.Codec codec, string appKey = AppKey, int port = 0)
         {
-            return ManagerFactory.createManager("127.0.0.1", (short)(port == 0 ? Gateway.Port : port), "tests",
+            lastListener = listener;
+            return lastManager = ManagerFactory.createManager("127.0.0.1", (short)(port == 0 ? Gateway.Port : port), "tests",
                 Encoding.UTF8.GetBytes(appKey), codec, null, listener);
+        }
+
+        /// <summary>
+        /// Shuts the last Manager down and waits until it is (a Manager already down answers connectionFailed), so that
+        /// no message of it is left in the message system the next one shares.
+        /// </summary>
+        public void CloseLast()
+        {
+            if (lastManager != null)
+            {
+                lastManager.shutdown();
+                Wait(lastListener, "disconnected", "connectionFailed");
+                lastManager = null;
+            }
         }
 
         public static AppListener.Event Wait(AppListener listener, params string[] names)

@@ -13,7 +13,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             get
             {
-                string temp = getUTF8String("result_type");
+                string temp = containsKey("result_type") ? getUTF8String("result_type") : null;
                 return temp ?? "";
             }
         }

@@ -27,7 +27,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             get
             {
-                string ret = getUTF8String("description");
+                string ret = containsKey("description") ? getUTF8String("description") : null;
 
                 return ret != null ? ret : "";
             }
@@ -44,7 +44,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             {
 
 
-                string ret = getUTF8String("parameter");
+                string ret = containsKey("parameter") ? getUTF8String("parameter") : null;
                 return ret != null ? ret : "";
             }
 			

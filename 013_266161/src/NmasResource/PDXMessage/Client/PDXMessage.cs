@@ -80,7 +80,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		{
 			get
 			{
-				System.String name = getUTF8String("name");
+				System.String name = containsKey("name") ? getUTF8String("name") : null;
 				if (name != null)
 					return name;
 				return "";
