@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using com.normenex.taldemex.client.sdk.common.defines;
 using com.normenex.taldemex.client.sdk.components.audiorecord;
@@ -112,6 +113,29 @@ namespace Example
                 }
             }
             return 0;
+        }
+
+        /// <summary>The WAV file's samples as 16-bit PCM at this rate.</summary>
+        public static byte[] Pcm(string wav, int rate)
+        {
+            int wavRate;
+            short[] samples = Wav.Read(wav, out wavRate);
+            byte[] pcm = new byte[(int)((long)samples.Length * rate / wavRate) * 2];
+            for (int i = 0; i < pcm.Length / 2; i++)
+            {
+                BitConverter.GetBytes(samples[(long)i * wavRate / rate]).CopyTo(pcm, i * 2);
+            }
+            return pcm;
+        }
+
+        /// <summary>Adds the audio in 0.2 s buffers, the last one flagged.</summary>
+        public static void Feed(TALDEMEXAudioSink sink, byte[] pcm)
+        {
+            int size = 8000 * 2 / 5;
+            for (int pos = 0; pos < pcm.Length; pos += size)
+            {
+                sink.addAudioBuf(pcm.Skip(pos).Take(size).ToArray(), pos + size >= pcm.Length);
+            }
         }
     }
 }

@@ -134,7 +134,7 @@ namespace Example
                 case "audio":
                     AudioParam audio = resource.createPDXAudioParam(name);
                     command.sendParam(audio);
-                    Feed(audio, Pcm(value, RATE));
+                    AudioInCommand.Feed(audio, AudioInCommand.Pcm(value, RATE));
                     break;
                 case "tts":
                     Dictionary tts = resource.createPDXDictionary();
@@ -143,7 +143,7 @@ namespace Example
                     command.sendParam(resource.createPDXTTSParam(name, tts, speech[name]));
                     break;
                 case "enroll":
-                    command.sendEnrollmentAudio(Pcm(value, RATE));
+                    command.sendEnrollmentAudio(AudioInCommand.Pcm(value, RATE));
                     break;
                 default:
                     throw new ArgumentException("unknown parameter kind: " + arg);
@@ -168,29 +168,6 @@ namespace Example
                 }
             }
             return d;
-        }
-
-        /// <summary>The WAV file's samples as 16-bit PCM at this rate.</summary>
-        public static byte[] Pcm(string wav, int rate)
-        {
-            int wavRate;
-            short[] samples = Wav.Read(wav, out wavRate);
-            byte[] pcm = new byte[(int)((long)samples.Length * rate / wavRate) * 2];
-            for (int i = 0; i < pcm.Length / 2; i++)
-            {
-                BitConverter.GetBytes(samples[(long)i * wavRate / rate]).CopyTo(pcm, i * 2);
-            }
-            return pcm;
-        }
-
-        /// <summary>Adds the audio in 0.2 s buffers, the last one flagged.</summary>
-        public static void Feed(TALDEMEXAudioSink sink, byte[] pcm)
-        {
-            int size = RATE * 2 / 5;
-            for (int pos = 0; pos < pcm.Length; pos += size)
-            {
-                sink.addAudioBuf(pcm.Skip(pos).Take(size).ToArray(), pos + size >= pcm.Length);
-            }
         }
 
         /// <summary>A dictionary's entries by their PDX type (a sequence is shown as the dictionaries it holds).</summary>

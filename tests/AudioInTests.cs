@@ -34,30 +34,6 @@ namespace Taldemex.Tests
             fixture.CloseLast();
         }
 
-        /// <summary>The WAV file as 16-bit PCM at 8 kHz, the app's own audio for PCM16Bit8K.</summary>
-        private static byte[] Pcm8K(string wav)
-        {
-            int rate;
-            short[] samples = Wav.Read(wav, out rate);
-            byte[] pcm = new byte[samples.Length / (rate / 8000) * 2];
-            for (int i = 0; i < pcm.Length / 2; i++)
-            {
-                BitConverter.GetBytes(samples[i * rate / 8000]).CopyTo(pcm, i * 2);
-            }
-            return pcm;
-        }
-
-        /// <summary>Adds the audio in 0.2 s buffers, the last one flagged.</summary>
-        private static void Stream(TALDEMEXAudioSink sink, byte[] pcm)
-        {
-            for (int pos = 0; pos < pcm.Length; pos += 3200)
-            {
-                byte[] buffer = new byte[Math.Min(3200, pcm.Length - pos)];
-                Array.Copy(pcm, pos, buffer, 0, buffer.Length);
-                sink.addAudioBuf(buffer, pos + 3200 >= pcm.Length);
-            }
-        }
-
         private static Grammar XmlGrammar(string text)
         {
             return new Grammar(Encoding.UTF8.GetBytes(text), Grammar.GrammarType.XML);
@@ -102,7 +78,7 @@ namespace Taldemex.Tests
 
             AudioStreamer streamer = resource.createAudioStreamer();
             resource.recognize(streamer, new List<Grammar> { grammar }, null, null);
-            Stream(streamer, Pcm8K(TwoWords));
+            AudioInCommand.Feed(streamer, AudioInCommand.Pcm(TwoWords, 8000));
             AppListener.Event done = SpeechFixture.Wait(listener, "recognitionCompleted", "recognitionFailed");
             Assert.Equal("recognitionCompleted", done.Name);
             string result = Encoding.UTF8.GetString(((RecResults)done.Args[0]).getResult(RecResults.TYPE.NSS));
@@ -121,7 +97,7 @@ namespace Taldemex.Tests
 
             AudioStreamer silent = resource.createAudioStreamer();
             resource.recognize(silent, null, new List<Grammar> { XmlGrammar(AudioInCommand.DefaultGrammar) }, null);
-            Stream(silent, Pcm8K(Silence));
+            AudioInCommand.Feed(silent, AudioInCommand.Pcm(Silence, 8000));
             failed = SpeechFixture.Wait(listener, "recognitionCompleted", "recognitionFailed");
             Assert.Equal("recognitionFailed", failed.Name);
             Assert.Equal((short)recognition_cause.NO_INPUT_TIMEOUT, failed.Args[1]);
@@ -140,7 +116,7 @@ namespace Taldemex.Tests
             Assert.Throws<NullReferenceException>(() => resource.dictate(null, null, null));
             AudioStreamer streamer = resource.createAudioStreamer();
             resource.dictate(streamer, null, null);
-            Stream(streamer, Pcm8K(TwoWords));
+            AudioInCommand.Feed(streamer, AudioInCommand.Pcm(TwoWords, 8000));
 
             AppListener.Event done = SpeechFixture.Wait(listener, "dictationCompleted", "dictationFailed");
             Assert.Equal("dictationCompleted", done.Name);

@@ -78,7 +78,7 @@ namespace Taldemex.Tests
             }
             AudioParam speech = resource.createPDXAudioParam("speech");
             command.sendParam(speech);
-            NmasCommand.Feed(speech, NmasCommand.Pcm(TwoWords, 8000));
+            AudioInCommand.Feed(speech, AudioInCommand.Pcm(TwoWords, 8000));
             Dictionary tts = resource.createPDXDictionary();
             tts.addUTF8String("text", "hello there");
             NmasCommand.AudioCounter sink = new NmasCommand.AudioCounter();
@@ -128,7 +128,7 @@ namespace Taldemex.Tests
             command.sendParam(resource.createPDXTextParam("city", "Oslo"));
             AudioParam speech = resource.createPDXAudioParam("speech");
             command.sendParam(speech);
-            NmasCommand.Feed(speech, NmasCommand.Pcm(Silence, 8000));
+            AudioInCommand.Feed(speech, AudioInCommand.Pcm(Silence, 8000));
             command.end();
             QueryRetry retry = (QueryRetry)Reply(listener, "PDXQueryRetryReturned");
             Assert.Equal(new object[] { "weather", 0, "no speech in speech" }, new object[] { retry.Name, retry.Cause, retry.Prompt });
