@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using com.normenex.taldemex.client.util.dictationresult;
@@ -125,6 +126,27 @@ namespace Taldemex.Tests
         }
 
         [Fact]
+        public void ConfidencesReadTheSameUnderACultureWithADecimalComma()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Sentence xml = Parse(Xml(Interpretation("0.8", "0-400", "high").Replace("timing=", "word_confidence=\"0.75\" timing="))).sentenceAt(0);
+                DictationResult binary = DictationResultFactory.createDictationResult(
+                    DnsBin(Encoding.Latin1, new[] { "one" }, new[] { new[] { 0, 0, 100 } }, new[] { "CFD0=0.7" }));
+
+                Assert.Equal(0.8, xml.getConfidenceScore());
+                Assert.Equal(0.75, xml.tokenAt(0).ConfidenceScore);
+                Assert.Equal(0.7, binary.sentenceAt(0).getConfidenceScore());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void BinaryExtensionBlocksGiveWideTimingsWordConfidencesAndEncoding()
         {
             int[][] sentences = { new[] { 0, 0, 100, 1, 100, 200 }, new[] { 2, 0, 200 } };
@@ -202,6 +224,22 @@ namespace Taldemex.Tests
         }
 
         [Fact]
+        public void SentencesAppendedByAnUpdateBelongToThisResult()
+        {
+            DictationResult result = Parse(TwoSentences);
+            DictationResult other = Parse(Xml(Interpretation("0.9", "0-300", "earth"), Interpretation("0.8", "0-300", "birth"),
+                Interpretation("0.7", "0-300", "worth")));
+            result.sentenceAt(0).updateSentence(other.sentenceAt(0), 7, 12);
+            Assert.Equal(3, result.size());
+
+            Sentence appended = result.sentenceAt(2);
+            appended.updateSentence(appended + " now", appended.ToString().Length + 4);
+
+            Assert.Same(appended, result.sentenceAt(0));
+            Assert.Equal(4, result.size());
+        }
+
+        [Fact]
         public void TokensReportTheirSpacesAndNoSpaceMarkers()
         {
             Sentence sentence = Parse(Xml(Interpretation("0.9", "0-100,100-200,200-300,300-400",
@@ -216,6 +254,11 @@ namespace Taldemex.Tests
             Assert.False(last.hasSpaceBefore());
             Assert.True(last.hasSpaceAfter());
             Assert.Equal("hi", sentence.tokenAtCursorPosition(7).ToString());
+            Assert.Equal("say", sentence.tokenAtCursorPosition(-1).ToString());
+
+            // a line break or tab between the words before the cursor
+            sentence.updateSentence("say (\nhi\t)", 10);
+            Assert.Equal(")", sentence.tokenAtCursorPosition(9).ToString());
         }
 
         // --- errors ---

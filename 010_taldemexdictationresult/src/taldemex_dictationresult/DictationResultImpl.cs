@@ -135,6 +135,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                 SentenceImpl newSentence = (SentenceImpl)newDR.sentenceAt(i);
                 // We need to retime the newSentence in order for it to fit in the time range we were trying to correct
                 newSentence.shiftTimingsStartingAtToken(timingBegin, 0);
+                newSentence.ParentDictationResult = this;
                 addSentence(newSentence);
             }
         }

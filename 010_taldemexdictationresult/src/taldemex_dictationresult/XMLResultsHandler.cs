@@ -84,7 +84,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.parser.xml.xmlR
             this.wordconfidences = wordconfidenceTmp;
             try
             {
-                sentenceConf = Double.Parse(confidenceTmp);
+                sentenceConf = Double.Parse(confidenceTmp, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (FormatException e)
             {
@@ -201,7 +201,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.parser.xml.xmlR
         private TokenImpl parseWord(String tokenString, String timingString, String confidenceString)
         {
             double confidence = 0;
-            if (confidenceString != null) confidence = Double.Parse(confidenceString);
+            if (confidenceString != null) confidence = Double.Parse(confidenceString, System.Globalization.CultureInfo.InvariantCulture);
             long timingBegin = Int64.Parse(timingString.Substring(0, timingString.IndexOf(SEP_HYPHEN)));
             long timingEnd = Int64.Parse(timingString.Substring(timingString.IndexOf(SEP_HYPHEN) + 1));
             return new TokenImpl(tokenString, timingBegin, timingEnd, confidence);

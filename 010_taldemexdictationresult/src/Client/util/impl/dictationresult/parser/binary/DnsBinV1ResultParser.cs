@@ -384,7 +384,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.parser.binary
 					Double value = 0.0;
 					try
 					{
-						value = Double.Parse(key);
+						value = Double.Parse(key, System.Globalization.CultureInfo.InvariantCulture);
 					}
 					catch (FormatException)
 					{

@@ -166,14 +166,14 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
             if (tokens.Count <= 0)
                 return null;
 
-            if (cursorPos == 0)
+            if (cursorPos <= 0)
                 return tokenAt(0);
 
 
             String curSentence = ToString();
             curSentence = curSentence.Substring(0, cursorPos + 1);
 
-            String[] splittedStrs = (curSentence).Split(new String[] { " "}, System.StringSplitOptions.RemoveEmptyEntries);
+            String[] splittedStrs = (curSentence).Split(new char[] { ' ', '\t', '\n', '\r' }, System.StringSplitOptions.RemoveEmptyEntries);
 
 
             int tokenCount = 0;
