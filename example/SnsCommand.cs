@@ -77,7 +77,7 @@ namespace Example
                     data.SessionID = sid;
                     data.Time_Stamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
                     new GALRALIO_SNS_GetListbyID(data).GALRALIO_SNS_TW_GetListbyID();
-                    result = Show("tweets", "started", delegate { return data.GetListResult; });
+                    result = Show("tweets", "started", delegate { return data.GetListbyIDResult; });
                     Rows(data.TWGetList);
                     break;
                 default:

@@ -23,7 +23,7 @@ namespace Taldemex.Tests
             int port = FreePort();
             _base = "http://127.0.0.1:" + port;
             _server = new SnsServer(new[] { "--port", port.ToString(), "--user", "alice:secret:Alice Liddell",
-                "--user", "bob:hunter2:Bob Builder", "--photo", "501:beach.jpg" });
+                "--user", "bob:hunter2:Bob Builder", "--user", "carol:pw:", "--photo", "501:beach.jpg" });
             _server.Start();
             GALRALIO_SNS_Host.BaseURL = _base;
         }
@@ -94,6 +94,15 @@ namespace Taldemex.Tests
             Assert.Equal(new[] { "Alice Liddell" }, feed[1]);
             Assert.Equal(_base + "/img/100001.jpg", feed[2][0]);
             Assert.Equal("0", feed[5][0]);
+
+            // a user without a name, a text with quotes and a backslash: each value whole, an empty one empty
+            string[] carol = Login(mgr, "carol", "pw", 0);
+            Assert.Equal("", carol[3]);
+            Call(mgr, () => mgr.GALRALIO_SNS_Mgr_Post("carol", "pw", carol[2], 0, "say \"hi\" \\o/", carol[0], carol[1]), mgr.GALRALIO_SNS_Mgr_Post_Result);
+            feed = Feed(mgr, carol, 0);
+            Assert.Equal("say \"hi\" \\o/", feed[3][0]);
+            Assert.Equal("", feed[1][0]);
+            Assert.Equal(_base + "/img/100003.jpg", feed[2][0]);
         }
 
         [Fact]
@@ -136,7 +145,7 @@ namespace Taldemex.Tests
         {
             GALRALIO_SNS_Mgr alice = new GALRALIO_SNS_Mgr(), bob = new GALRALIO_SNS_Mgr();
             string[] a = Login(alice, "alice", "secret", 1), b = Login(bob, "bob", "hunter2", 1);
-            Call(alice, () => alice.GALRALIO_SNS_Mgr_Post("alice", "secret", a[2], 1, "mine", a[0], a[1]), alice.GALRALIO_SNS_Mgr_Post_Result);
+            Call(alice, () => alice.GALRALIO_SNS_Mgr_Post("alice", "secret", a[2], 1, "my \"own\"", a[0], a[1]), alice.GALRALIO_SNS_Mgr_Post_Result);
             Call(bob, () => bob.GALRALIO_SNS_Mgr_Post("bob", "hunter2", b[2], 1, "not mine", b[0], b[1]), bob.GALRALIO_SNS_Mgr_Post_Result);
 
             GALRALIO_SNS_Data data = new GALRALIO_SNS_Data();
@@ -147,10 +156,15 @@ namespace Taldemex.Tests
             data.Time_Stamp = "1";
             new GALRALIO_SNS_GetListbyID(data).GALRALIO_SNS_TW_GetListbyID();
 
-            Assert.Equal("success", Poll(() => data.GetListResult));
-            Assert.Equal(new[] { "mine" }, data.TWGetList[3]);
+            Assert.Equal("success", Poll(() => data.GetListbyIDResult));
+            Assert.Equal(new[] { "my \"own\"" }, data.TWGetList[3]);
             Assert.Equal(new[] { "alice" }, data.TWGetList[5]);
             Assert.True(long.Parse(data.TWGetList[4][0]) > 0);
+
+            data.SessionKey += "0";
+            data.GetListbyIDResult = "";
+            new GALRALIO_SNS_GetListbyID(data).GALRALIO_SNS_TW_GetListbyID();
+            Assert.Equal("GetListError", Poll(() => data.GetListbyIDResult));
         }
 
         [Fact]

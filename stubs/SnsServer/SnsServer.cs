@@ -1,7 +1,7 @@
 // Stand-in for the SNS gateway the TelvaRa library (folder 002) calls: activate, authenticate, AuthLogin,
 // GetProfile, the Facebook feed, tweets, comments, likes and photos. HTTP on 127.0.0.1 at the given port;
 // users and photos come from the command line, everything else is kept in memory.
-// Replies are flat JSON the library's parsers read: values quoted, nTime and nLikeCount unquoted, "status" first.
+// Replies are flat JSON the library's parsers read: values quoted (" and \ escaped), nTime and nLikeCount unquoted, "status" first.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -230,7 +230,7 @@ namespace SnsStandIn
             {
                 if (i > 0) sb.Append(", ");
                 bool number = kv[i] == "nTime" || kv[i] == "nLikeCount";
-                sb.Append('"').Append(kv[i]).Append("\": ").Append(number ? kv[i + 1] : "\"" + kv[i + 1] + "\"");
+                sb.Append('"').Append(kv[i]).Append("\": ").Append(number ? kv[i + 1] : "\"" + kv[i + 1].Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
             }
             return sb.ToString();
         }

@@ -7,8 +7,8 @@ using TelvaRa;
 namespace TelvaRa {
     public class GALRALIO_SNS_GetProfile {
         
-        private static readonly string DEFAULT_FB_GET_PROFILE_URL = "http://isa.example/isa/fb/GetProfile?";
-        private static readonly string DEFAULT_TW_GET_PROFILE_URL = "http://isa.example/isa/tw/GetProfile?";
+        private static readonly string DEFAULT_FB_GET_PROFILE_URL = "https://isa.example/isa/fb/GetProfile?";
+        private static readonly string DEFAULT_TW_GET_PROFILE_URL = "https://isa.example/isa/tw/GetProfile?";
         private GALRALIO_SNS_Data _data;
 
         private HttpWebRequest request;
@@ -64,7 +64,7 @@ namespace TelvaRa {
                 char[] JSONseparator = new char[1] {'\"'};
                 _JSON_Profile_result = reader.ReadToEnd();
                 _JSON_Profile_result = _JSON_Profile_result.Replace("\n", "");
-                string[] JSON_Result = _JSON_Profile_result.Split(JSONseparator, StringSplitOptions.RemoveEmptyEntries);
+                string[] JSON_Result = GALRALIO_SNS_Request.SplitAnswer(_JSON_Profile_result);
 
                 string[] login = new string[4];
 
@@ -137,7 +137,7 @@ namespace TelvaRa {
                 char[] JSONseparator = new char[1] { '\"' };
                 _JSON_Profile_result = reader.ReadToEnd();
                 _JSON_Profile_result = _JSON_Profile_result.Replace("\n", "");
-                string[] JSON_Result = _JSON_Profile_result.Split(JSONseparator, StringSplitOptions.RemoveEmptyEntries);
+                string[] JSON_Result = GALRALIO_SNS_Request.SplitAnswer(_JSON_Profile_result);
 
                 string[] login = new string[4];
 

@@ -9,8 +9,8 @@ namespace TelvaRa
     public class GALRALIO_SNS_GetListbyID
     {
 
-        private static readonly string DEFAULT_FB_GETLISTBYID_URL = "http://sns.example/isa/fb/GetLiveFeed?";
-	    private static readonly string DEFAULT_TWITTER_GETLISTBYID_URL = "http://sns.example/isa/tw/GetTweetAllById?";
+        private static readonly string DEFAULT_FB_GETLISTBYID_URL = "https://sns.example/isa/fb/GetLiveFeed?";
+	    private static readonly string DEFAULT_TWITTER_GETLISTBYID_URL = "https://sns.example/isa/tw/GetTweetAllById?";
 
         private GALRALIO_SNS_Data _data = null;
 
@@ -96,7 +96,7 @@ namespace TelvaRa
                     _JSON_GetList_result = _JSON_GetList_result.Replace("\n", "");
 
 
-                    string[] words = _JSON_GetList_result.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+                    string[] words = GALRALIO_SNS_Request.SplitAnswer(_JSON_GetList_result);
 
                     List<string> tweetId = new List<string>();
                     List<string> nickName = new List<string>();
@@ -143,7 +143,7 @@ namespace TelvaRa
                             else
                             {
                                 // Server 결과 에러일 시
-                                _data.GetListResult = "GetListError";
+                                _data.GetListbyIDResult = "GetListError";
                                 GALRALIO_SNS_Close_GetListbyID();
                                 return;
                             }
@@ -162,14 +162,14 @@ namespace TelvaRa
                 }
                 catch (Exception)
                 {
-                    _data.GetListResult = "GetListError";
+                    _data.GetListbyIDResult = "GetListError";
                     GALRALIO_SNS_Close_GetListbyID();
                     return;
                 }
 
                 GALRALIO_SNS_Close_GetListbyID();
 
-                _data.GetListResult = "success";
+                _data.GetListbyIDResult = "success";
 
             }
         }

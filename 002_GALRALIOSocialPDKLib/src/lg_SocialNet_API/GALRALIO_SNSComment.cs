@@ -10,11 +10,11 @@ namespace TelvaRa
         private GALRALIO_SNS_Data _data;
 
         private static readonly string DEFAULT_FB_POST_CMT_URL
-            = "http://sns.example/isa/fb/PostComment?";
+            = "https://sns.example/isa/fb/PostComment?";
         private static readonly string DEFAULT_TW_POST_CMT_URL
-            = "http://sns.example/isa/tw/PostReply?";
+            = "https://sns.example/isa/tw/PostReply?";
         private static readonly string DEFAULT_FB_GET_CMT_URL
-            = "http://sns.example/isa/fb/GetComment?";
+            = "https://sns.example/isa/fb/GetComment?";
 
         private string _URL_FB_post_cmt;
         private string _URL_TW_post_cmt;

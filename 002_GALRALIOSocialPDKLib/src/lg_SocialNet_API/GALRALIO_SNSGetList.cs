@@ -9,9 +9,9 @@ namespace TelvaRa
         private GALRALIO_SNS_Data _data;
 
         private static readonly string DEFAULT_FB_GETLIST_URL
-            = "http://sns.example/isa/fb/GetLiveFeed?";
+            = "https://sns.example/isa/fb/GetLiveFeed?";
         private static readonly string DEFAULT_TW_GETLIST_URL
-            = "http://sns.example/isa/tw/GetTweetAll?";
+            = "https://sns.example/isa/tw/GetTweetAll?";
 
         private string _URL_GetList;
 

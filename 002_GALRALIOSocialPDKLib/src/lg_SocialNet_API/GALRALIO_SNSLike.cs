@@ -17,7 +17,7 @@ namespace TelvaRa
         private GALRALIO_SNS_Data _data;
 
         private static readonly string DEFAULT_FB_POST_LIKE_URL 
-            = "http://sns-gateway.example/isa/fb/PostLikeMark?";
+            = "https://sns-gateway.example/isa/fb/PostLikeMark?";
 
         private string _JSON_Post_Like_result;
 

@@ -53,7 +53,7 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.Now - new DateTime(1970, 1, 1);
+            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
             _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
          
             //Setting Data.
@@ -87,7 +87,7 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.Now - new DateTime(1970, 1, 1);
+            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
             _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
 
             //Setting Data.
@@ -122,7 +122,7 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.Now - new DateTime(1970, 1, 1);
+            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
             _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
 
             //Setting Data.
@@ -170,7 +170,7 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.Now - new DateTime(1970, 1, 1);
+            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
             _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
 
             //Setting Data.
@@ -205,7 +205,7 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.Now - new DateTime(1970, 1, 1);
+            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
             _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
 
             //Setting Data.
@@ -239,7 +239,7 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.Now - new DateTime(1970, 1, 1);
+            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
             _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
 
             //Setting Data.
@@ -277,7 +277,7 @@ namespace TelvaRa
                 _data.RandomVal += "000000";
 
                 //Creating Time Stamp Value.
-                TimeSpan def = DateTime.Now - new DateTime(1970, 1, 1);
+                TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
                 _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
 
                 //Setting Data.
@@ -326,7 +326,7 @@ namespace TelvaRa
                 _data.RandomVal += "000000";
 
                 //Creating Time Stamp Value.
-                TimeSpan def = DateTime.Now - new DateTime(1970, 1, 1);
+                TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
                 _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
 
                 //Setting Data.

@@ -10,11 +10,11 @@ namespace TelvaRa
         private GALRALIO_SNS_Data _data;
 
         private static readonly string DEFAULT_FB_GET_PHOTO_URL
-            = "http://sns.example/isa/fb/GetPhoto?";
+            = "https://sns.example/isa/fb/GetPhoto?";
         private static readonly string DEFAULT_FB_GET_PHOTO_CMT_URL
-            = "http://sns.example/isa/fb/GetPhotoComment?";
+            = "https://sns.example/isa/fb/GetPhotoComment?";
         private static readonly string DEFAULT_FB_POST_PHOTO_CMT_URL
-            = "http://sns.example/isa/fb/PostPhotoComment?";
+            = "https://sns.example/isa/fb/PostPhotoComment?";
 
         private string _URL_FB_get_photo;
         private string _URL_FB_get_photo_cmt;

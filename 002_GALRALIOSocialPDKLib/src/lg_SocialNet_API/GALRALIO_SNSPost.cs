@@ -10,9 +10,9 @@ namespace TelvaRa
         private GALRALIO_SNS_Data _data;
 
         private static readonly string DEFAULT_FB_POST_URL
-            = "http://sns.example/isa/fb/PostFeed?";
+            = "https://sns.example/isa/fb/PostFeed?";
         private static readonly string DEFAULT_TW_POST_URL
-            = "http://sns.example/isa/tw/PostTweet?";
+            = "https://sns.example/isa/tw/PostTweet?";
 
         private string _URL_FB_post;
         private string _URL_TW_post;

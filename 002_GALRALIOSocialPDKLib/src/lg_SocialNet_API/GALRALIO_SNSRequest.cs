@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace TelvaRa
 {
@@ -76,7 +77,6 @@ namespace TelvaRa
         // handler function handling httpWebRequest's response
         private void responseHandler(IAsyncResult asyncResult)
         {
-            char[] delimiterChars = { '"' };
             List<string>[] values = new List<string>[_keys.Length];
             string[][] lists = new string[_keys.Length][];
 
@@ -96,7 +96,7 @@ namespace TelvaRa
                 _JSON_result = reader.ReadToEnd();
                 _JSON_result = _JSON_result.Replace("\n", "");
 
-                string[] words = _JSON_result.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+                string[] words = SplitAnswer(_JSON_result);
 
                 for (int k = 0; k < _keys.Length; k++)
                 {
@@ -154,6 +154,18 @@ namespace TelvaRa
                 _values(lists);
             }
             _result("success");
+        }
+
+        // The answer split at each '"' that is not escaped, empty pieces kept (an empty value is one),
+        // with \" and \\ in each piece read back as " and \.
+        internal static string[] SplitAnswer(string answer)
+        {
+            string[] words = Regex.Split(answer, @"(?<=(?:^|[^\\])(?:\\\\)*)""");
+            for (int i = 0; i < words.Length; i++)
+            {
+                words[i] = Regex.Replace(words[i], @"\\([""\\])", "$1");
+            }
+            return words;
         }
 
         private void GALRALIO_SNS_Close_Request()
