@@ -1,6 +1,7 @@
 // Stand-in for the speech gateway the SDK connects to: a TCP server on 127.0.0.1 that speaks XMode
 // (COP session set-up, BCP requests, VAP audio) as the client code builds and parses it.
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -12,6 +13,7 @@ namespace Gateway
     {
         private readonly TcpListener listener;
         private readonly byte[] appKey;
+        private readonly List<TcpClient> clients = new List<TcpClient>();
 
         public GatewayServer(int port, byte[] appKey)
         {
@@ -37,6 +39,16 @@ namespace Gateway
             listener.Stop();
         }
 
+        /// <summary>Closes every session's connection, as a network failure would.</summary>
+        public void DropClients()
+        {
+            lock (clients)
+            {
+                clients.ForEach(c => c.Close());
+                clients.Clear();
+            }
+        }
+
         private void AcceptLoop()
         {
             try
@@ -44,6 +56,10 @@ namespace Gateway
                 while (true)
                 {
                     TcpClient client = listener.AcceptTcpClient();
+                    lock (clients)
+                    {
+                        clients.Add(client);
+                    }
                     Thread session = new Thread(new GatewaySession(client, appKey).Run);
                     session.IsBackground = true;
                     session.Start();

@@ -492,7 +492,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			}
 			
 			// parse parameter
-			string paramsString = new System.String(System.Text.Encoding.UTF8.GetChars(result));
+			string paramsString = result == null ? "" : new System.String(System.Text.Encoding.UTF8.GetChars(result));
 			
 			int fromIndex = 0;
 			int searchIndex;

@@ -576,6 +576,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		{
 			if (state == STATE.CONNECTING)
 			{
+				socketClosedReason = XMODE_SOCKET_CLOSED.SESSION_IDLE_FOR_TOO_LONG; //a new session: no disconnect asked for yet.
 				sendCmdMsg(CMD.OPEN_SOCKET, null);
 				return;
 			}

@@ -134,38 +134,41 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
 
             if (Util.isSpeexCodec(codec))
             {
-                if (speexPackets.Count == 0)
+                lock (syncObj)
                 {
-                    if (doneAddingBuffers)
+                    if (speexPackets.Count == 0)
                     {
-                        numBytesWritten = -1;
-                    }
-                    else
-                    {
-                        numBytesWritten = 0;
-                    }
-                }
-                else
-                {
-                    byte[] speexBuf = null;
-                    try
-                    {
-                        speexBuf = speexPackets.Dequeue();
-
-                        if (tmpVocoderDataLen < speexBuf.Length)
+                        if (doneAddingBuffers)
                         {
-                            numBytesWritten = 0;
+                            numBytesWritten = -1;
                         }
                         else
                         {
-                            numBytesWritten = speexBuf.Length;
-                            System.Array.Copy(speexBuf, 0, bufToFill, 0, numBytesWritten);
-                            speexBuf = null;
+                            numBytesWritten = 0;
                         }
                     }
-                    catch (Exception)
+                    else
                     {
-                        numBytesWritten = 0;
+                        byte[] speexBuf = null;
+                        try
+                        {
+                            speexBuf = speexPackets.Dequeue();
+
+                            if (tmpVocoderDataLen < speexBuf.Length)
+                            {
+                                numBytesWritten = 0;
+                            }
+                            else
+                            {
+                                numBytesWritten = speexBuf.Length;
+                                System.Array.Copy(speexBuf, 0, bufToFill, 0, numBytesWritten);
+                                speexBuf = null;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            numBytesWritten = 0;
+                        }
                     }
                 }
             }
