@@ -4,7 +4,10 @@ using System.IO;
 using System.Text;
 using com.normenex.taldemex.client.sdk.common.defines;
 using com.normenex.taldemex.client.sdk.components.audiorecord;
+using com.normenex.taldemex.client.sdk.common.oem.api;
 using com.normenex.taldemex.client.sdk.components.general;
+using com.normenex.taldemex.client.sdk.components.impl.audiorecord;
+using com.normenex.taldemex.client.sdk.oem;
 using com.normenex.taldemex.client.sdk.components.resource.common;
 using com.normenex.taldemex.client.sdk.components.resource.common.recognition;
 using com.normenex.taldemex.client.sdk.components.resource.dictation;
@@ -12,6 +15,7 @@ using com.normenex.taldemex.client.sdk.components.resource.recognition;
 using com.normenex.taldemex.client.util.dictationresult;
 using Example;
 using Microsoft.Xna.Framework.Audio;
+using org.xiph.speex;
 using Xunit;
 using recognition_cause = com.normenex.taldemex.client.sdk.components.resource.recognition.COMPLETION_CAUSE;
 
@@ -46,14 +50,15 @@ namespace Taldemex.Tests
         }
 
         /// <summary>Recognizes with an inline grammar what the recorder records from the microphone.</summary>
-        private Recorder RecordAndRecognize(AppListener listener, TALDEMEXDefines.Codec codec, string wav)
+        private Recorder RecordAndRecognize(AppListener listener, TALDEMEXDefines.Codec codec, string wav, params Parameter[] more)
         {
             Microphone.InputFile = wav;
             RecognitionResource resource = Recognition(listener, codec);
             AudioStreamer streamer = resource.createAudioStreamer();
             resource.recognize(streamer, null, new List<Grammar> { XmlGrammar(AudioInCommand.DefaultGrammar) }, null);
-            Recorder recorder = TALDEMEXAudioManager.createRecorder(listener, streamer, manager,
-                new List<Parameter> { new Parameter(TALDEMEXDefines.TALDEMEX_DEFINES_ENDPOINTER, Encoding.UTF8.GetBytes("TRUE"), Parameter.TYPE.SDK) });
+            List<Parameter> parameters = new List<Parameter> { new Parameter(TALDEMEXDefines.TALDEMEX_DEFINES_ENDPOINTER, Encoding.UTF8.GetBytes("TRUE"), Parameter.TYPE.SDK) };
+            parameters.AddRange(more);
+            Recorder recorder = TALDEMEXAudioManager.createRecorder(listener, streamer, manager, parameters);
             recorder.record();
             SpeechFixture.Wait(listener, "STARTED");
             SpeechFixture.Wait(listener, "BUFFER_RECORDED");
@@ -126,11 +131,14 @@ namespace Taldemex.Tests
             Assert.Matches("^sound[0-9]+ms sound[0-9]+ms$", sentence.ToString());
         }
 
-        [Fact]
-        public void SpeexRecorderFindsStartAndEndOfSpeechAndStreamsTheAudio()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("80")]
+        public void SpeexRecorderFindsStartAndEndOfSpeechAndStreamsTheAudio(string vadHistoryLength)
         {
             AppListener listener = new AppListener(false);
-            Recorder recorder = RecordAndRecognize(listener, TALDEMEXDefines.Codec.SPEEX_NB_R0, TwoWords);
+            Recorder recorder = RecordAndRecognize(listener, TALDEMEXDefines.Codec.SPEEX_NB_R0, TwoWords, vadHistoryLength == null ? new Parameter[0]
+                : new[] { new Parameter("ep.VadHistoryLength", Encoding.UTF8.GetBytes(vadHistoryLength), Parameter.TYPE.SDK) });
             SpeechFixture.Wait(listener, "START_OF_SPEECH");
             SpeechFixture.Wait(listener, "STOPPED_END_OF_SPEECH");
             Assert.Contains("sounds=2", Heard(listener));
@@ -142,11 +150,13 @@ namespace Taldemex.Tests
             Assert.Throws<ArgumentException>(() => recorder.getParams(ref app));
         }
 
-        [Fact]
-        public void RecorderStoppedBeforeTheEndOfSpeechSendsWhatItHasAsPcm()
+        [Theory]
+        [InlineData(TALDEMEXDefines.Codec.PCM16Bit8K)]
+        [InlineData(TALDEMEXDefines.Codec.PCM16_16K)]
+        public void RecorderStoppedBeforeTheEndOfSpeechSendsWhatItHasAsPcm(TALDEMEXDefines.Codec codec)
         {
             AppListener listener = new AppListener(false);
-            Recorder recorder = RecordAndRecognize(listener, TALDEMEXDefines.Codec.PCM16Bit8K, TwoWords);
+            Recorder recorder = RecordAndRecognize(listener, codec, TwoWords);
             for (int i = 0; i < 4; i++)
             {
                 SpeechFixture.Wait(listener, "BUFFER_RECORDED");
@@ -155,8 +165,52 @@ namespace Taldemex.Tests
             SpeechFixture.Wait(listener, "STOPPED");
             string heard = Heard(listener);
             Assert.Null(listener.WaitFor(0, "STOPPED_END_OF_SPEECH", "START_OF_SPEECH"));
-            // the first word: five to seven 0.22 s buffers of 8 kHz PCM were sent before the stop
+            // the first word: five to seven 0.22 s buffers of PCM were sent before the stop
             Assert.Matches("audio_ms=(1100|1320|1540) sounds=[12] ", heard);
+        }
+
+        [Fact]
+        public void AudioSystemRecordsAgainAfterAStop()
+        {
+            AppListener listener = new AppListener(false);
+            Microphone.InputFile = TwoWords;
+            manager = fixture.Connect(listener, TALDEMEXDefines.Codec.PCM16Bit8K);
+            // the recorder's callbacks, on an audio system of the app's own that it starts twice
+            RecorderImpl recorder = (RecorderImpl)TALDEMEXAudioManager.createRecorder(listener, new AudioOutTests.Sink(), manager, null);
+            AudioSystemOEM audio = new AudioSystemOEM(((TALDEMEXManager)manager).MsgSys, TALDEMEXDefines.Codec.PCM16Bit8K, null);
+            for (int run = 0; run < 2; run++)
+            {
+                Assert.Equal(0, audio.startRecording(InputDevice.MICROPHONE, recorder, recorder, recorder, recorder, recorder, null));
+                SpeechFixture.Wait(listener, "BUFFER_RECORDED");
+                audio.stopRecording(recorder, null);
+                SpeechFixture.Wait(listener, "STOPPED");
+                while (listener.WaitFor(0, "BUFFER_RECORDED") != null) { }
+            }
+        }
+
+        [Fact]
+        public void SpeexPacketOfAnyLengthReachesTheGatewayWhole()
+        {
+            AppListener listener = new AppListener(false);
+            RecognitionResource resource = Recognition(listener, TALDEMEXDefines.Codec.SPEEX_NB_R0);
+            // the two words four times over, one packet of more than 16 KiB
+            byte[] pcm = AudioInCommand.Pcm(TwoWords, 8000);
+            short[] samples = new short[pcm.Length * 2];
+            for (int i = 0; i < 4; i++) { Buffer.BlockCopy(pcm, 0, samples, i * pcm.Length, pcm.Length); }
+            SpeexEncoder encoder = new SpeexEncoder();
+            encoder.init(0, 10, 8000, 1);
+            for (int pos = 0; pos + encoder.getFrameSize() <= samples.Length; pos += encoder.getFrameSize())
+            {
+                encoder.processData(samples, pos, encoder.getFrameSize());
+            }
+            byte[] packet = new byte[1 << 16];
+            Array.Resize(ref packet, encoder.getProcessedData(packet, 0));
+            Assert.InRange(packet.Length, 16384, 65535);
+
+            AudioStreamer streamer = resource.createAudioStreamer();
+            resource.recognize(streamer, null, new List<Grammar> { XmlGrammar(AudioInCommand.DefaultGrammar) }, null);
+            streamer.addAudioBuf(packet, true);
+            Assert.Contains("sounds=8", Heard(listener));
         }
 
         private Manager manager;

@@ -33,7 +33,7 @@ namespace Taldemex.Tests
         }
 
         /// <summary>The app's own sink: keeps the audio it is given.</summary>
-        private class Sink : TALDEMEXAudioSink
+        internal class Sink : TALDEMEXAudioSink
         {
             public readonly MemoryStream Audio = new MemoryStream();
             public bool Last;
@@ -130,6 +130,28 @@ namespace Taldemex.Tests
             int played = PlayedSamples(DynamicSoundEffectInstance.OutputFile);
             Assert.InRange(played, spoken - rate / 50, spoken + rate);
             File.Delete(DynamicSoundEffectInstance.OutputFile);
+        }
+
+        [Fact]
+        public void WithoutAMicrophoneThePlayerPlaysAndTheRecorderFails()
+        {
+            Microphone.Present = false;
+            try
+            {
+                AppListener listener = new AppListener(false);
+                Manager manager;
+                TTSResource resource = Tts(listener, TALDEMEXDefines.Codec.PCM16Bit8K, out manager);
+                com.normenex.taldemex.client.sdk.components.audiorecord.TALDEMEXAudioManager.createRecorder(listener, new Sink(), manager, null).record();
+                Assert.Equal("RECORD_ERROR", SpeechFixture.Wait(listener, "STARTED", "RECORD_ERROR").Name);
+                Player player = TALDEMEXAudioManager.createPlayer(listener, manager, null);
+                player.start();
+                resource.generateAudio(new List<Utterance> { Text(Short) }, player);
+                Assert.Equal("STOPPED", SpeechFixture.Wait(listener, "STOPPED", "PLAYBACK_ERROR").Name);
+            }
+            finally
+            {
+                Microphone.Present = true;
+            }
         }
 
         [Fact]

@@ -102,10 +102,13 @@ using System.Threading;
       AudioSystemOEM.codec = audioCodec;
       this.parameters = parameters; //pass this to the end pointer ini
       mic = Microphone.Default;
-      mic.BufferDuration = TimeSpan.FromMilliseconds(220.0);
-      buffer = new byte[mic.GetSampleSizeInBytes(mic.BufferDuration)];
-      eventHandler = new EventHandler<EventArgs>(this.OnBufferReady);
-      mic.BufferReady += eventHandler;
+      if (mic != null)
+      {
+        mic.BufferDuration = TimeSpan.FromMilliseconds(220.0);
+        buffer = new byte[mic.GetSampleSizeInBytes(mic.BufferDuration)];
+        eventHandler = new EventHandler<EventArgs>(this.OnBufferReady);
+        mic.BufferReady += eventHandler;
+      }
 
       if (isSpeexCodec(codec))
       {
@@ -137,7 +140,7 @@ using System.Threading;
         return -1;
       }
 
-      if (inputDevice != InputDevice.MICROPHONE) { return -1; }
+      if (inputDevice != InputDevice.MICROPHONE || mic == null) { return -1; }
 
       this.audioCbRec = audioCallback;
       this.stopCallback = stopCallback;
@@ -163,6 +166,8 @@ using System.Threading;
         speexEncoder.getEncoder().setVbr(true);
         speexEncoder.getEncoder().setVad(true);
       }
+      mic.BufferReady -= eventHandler;
+      mic.BufferReady += eventHandler;
       mic.Start();
       return 0;
     }
@@ -225,6 +230,32 @@ using System.Threading;
           outputBuffer[j] = (byte)(sample & 0xFF);
           outputBuffer[j + 1] = (byte)((sample & 0xFF00) >> 8);
         }
+
+        audioLength = outputBuffer.Length;
+        byte[] resource = new byte[0];
+        audioCbRec.audioCallback(ref outputBuffer, ref resource, ref audioLength, ref status, 0, contextStartRec);
+      }
+      else if (AudioSystemOEM.codec == TALDEMEXDefines.Codec.PCM16_16K)
+      {
+        byte[] outputBuffer = (byte[])buffer.Clone();
+        if (mic.SampleRate == 44100)
+        {
+          // Change sample rate from 44100 (11*4*1000) to 16000 (4*4*1000) : up 4 times, down 11 times
+          FIR fir = new FIR((uint)ps16FilterCoeff_up8_down11.Length, ps16FilterCoeff_up8_down11, 15, 4, 11);
+          outputBuffer = new byte[buffer.Length * fir.factor_up / fir.factor_down];
+          short[] pcmShortInterpolatedBuffer = new short[buffer.Length * fir.factor_up / 2]; //2 bytes per sample
+          for (uint x = 0, y = 0; x < pcmShortInterpolatedBuffer.Length; x += fir.factor_up, y += 2)
+          {
+            pcmShortInterpolatedBuffer[x] = (short)(((buffer[y + 1] & 0xFF) << 8) | (buffer[y] & 0xFF));
+          }
+          for (uint i = 0, j = 0; i < pcmShortInterpolatedBuffer.Length; i += fir.factor_down, j += 2)
+          {
+            short sample = fir.downsample(fir.factor_down, ref pcmShortInterpolatedBuffer, i);
+            outputBuffer[j] = (byte)(sample & 0xFF);
+            outputBuffer[j + 1] = (byte)((sample & 0xFF00) >> 8);
+          }
+        }
+        // else the microphone already records at 16000: the buffer goes as it is
 
         audioLength = outputBuffer.Length;
         byte[] resource = new byte[0];
@@ -468,8 +499,11 @@ using System.Threading;
         case CALLBACK_TYPE.AUDIO_REC:
           break;
         case CALLBACK_TYPE.STOP_REC:
-          mic.Stop();
-          mic.BufferReady -= eventHandler;
+          if (mic != null)
+          {
+            mic.Stop();
+            mic.BufferReady -= eventHandler;
+          }
           stopCbRec.stopCallback(AudioStatus.AUDIO_OK, contextStopRec);
           break;
         case CALLBACK_TYPE.AUDIO_PLA:

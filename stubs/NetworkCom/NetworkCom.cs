@@ -51,7 +51,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                 bytesWritten = 0;
                 try
                 {
-                    stream.Write((byte[])GCHandle.Target(buffer), 0, bufferlen);
+                    stream.Write((byte[])GCHandle.Target(buffer), GCHandle.Offset(buffer), bufferlen);
                     bytesWritten = bufferlen;
                     errorcode = 0;
                 }
@@ -66,7 +66,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                 byteRead = 0;
                 try
                 {
-                    byteRead = stream.Read((byte[])GCHandle.Target(buffer), offset, bufferLen);
+                    byteRead = stream.Read((byte[])GCHandle.Target(buffer), GCHandle.Offset(buffer) + offset, bufferLen);
                     errorcode = byteRead > 0 ? 0 : PEER_CLOSED;
                 }
                 catch (Exception)

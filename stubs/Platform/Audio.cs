@@ -78,9 +78,12 @@ namespace Microsoft.Xna.Framework.Audio
         private Thread thread;
         private byte[] ready = new byte[0];
 
+        /// <summary>Whether the phone has a microphone (a setting); without one Default is null.</summary>
+        public static bool Present = true;
+
         public static Microphone Default
         {
-            get { return defaultMicrophone; }
+            get { return Present ? defaultMicrophone : null; }
         }
 
         public TimeSpan BufferDuration

@@ -7,10 +7,12 @@ namespace Microsoft.Phone.InteropServices
 {
     /// <summary>
     /// Pins an array for a native call. A 64-bit address does not fit in the int the callers pass on,
-    /// so AddrOfPinnedObject hands out a small token that Target(int) turns back into the array.
+    /// so AddrOfPinnedObject hands out a small address (a token times SPAN) that Target(int) and Offset(int)
+    /// turn back into the array and the index in it, an address plus an offset as a native caller adds them.
     /// </summary>
     public class GCHandle
     {
+        private const int SPAN = 1 << 20;
         private static readonly Dictionary<int, object> pinned = new Dictionary<int, object>();
         private static int lastToken;
 
@@ -27,7 +29,7 @@ namespace Microsoft.Phone.InteropServices
             {
                 do
                 {
-                    lastToken = lastToken == int.MaxValue ? 1 : lastToken + 1;
+                    lastToken = lastToken == int.MaxValue / SPAN ? 1 : lastToken + 1;
                 }
                 while (pinned.ContainsKey(lastToken));
                 pinned[lastToken] = value;
@@ -35,18 +37,24 @@ namespace Microsoft.Phone.InteropServices
             }
         }
 
-        /// <summary>The object pinned under the token that AddrOfPinnedObject handed out.</summary>
+        /// <summary>The object pinned at the address that AddrOfPinnedObject handed out (plus an offset).</summary>
         public static object Target(int address)
         {
             lock (pinned)
             {
-                return pinned[address];
+                return pinned[address / SPAN];
             }
+        }
+
+        /// <summary>The offset into the pinned object that the address carries.</summary>
+        public static int Offset(int address)
+        {
+            return address % SPAN;
         }
 
         public IntPtr AddrOfPinnedObject()
         {
-            return new IntPtr(token);
+            return new IntPtr(token * SPAN);
         }
 
         public void Free()

@@ -136,6 +136,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                     }
                 }
             }
+            vadHistory = new Byte[vadparams.vadHistoryLength];
         }
 
 

@@ -216,7 +216,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                                
                     pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 
-                    networkCom.socketWrite(pin.AddrOfPinnedObject().ToInt32(), bufferLen, out bytesWritten, out errNo);
+                    networkCom.socketWrite(pin.AddrOfPinnedObject().ToInt32() + offset, bufferLen, out bytesWritten, out errNo);
    
                     switch (errNo)
                     {
@@ -425,6 +425,7 @@ namespace com.normenex.taldemex.client.sdk.oem
 
                         if (stopping || queue == null)
                         {
+                            Monitor.Exit(Enclosing_Instance.syncObj);
                             break;
                         }
 
@@ -652,7 +653,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                     }
                     else
                     {
-                        if (m_queue.Count == 0)
+                        while (m_queue.Count == 0 && !m_closed)
                         {
                             if (m_autoClose)
                                 return 0;

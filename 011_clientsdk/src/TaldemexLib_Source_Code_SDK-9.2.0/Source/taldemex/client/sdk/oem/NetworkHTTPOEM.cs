@@ -414,7 +414,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                         {
                             try
                             {
-                                if (!(getRequestContext.inputStream as PipeStream).DataAvailable)
+                                if (!(getRequestContext.inputStream as PipeStream).DataAvailable && (getRequestContext.inputStream as PipeStream).IsOpen)
                                 {
                                     Enclosing_Instance.msgSys.scheduleTask(new ReadHttpTimerTask(getRequestContext, job), 20);
                                 }
@@ -1046,7 +1046,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                     else
                     {
 
-                        if (m_queue.Count == 0)
+                        while (m_queue.Count == 0 && !m_closed)
                         {
                             if (m_autoClose)
                                 return 0;

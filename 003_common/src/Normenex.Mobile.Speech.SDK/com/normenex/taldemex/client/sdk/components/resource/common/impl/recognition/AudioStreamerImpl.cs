@@ -119,15 +119,15 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
                     {
                         //if 16384 <= buffer.Length < 2097152
                         speexStream.WriteByte((byte)((buffer.Length >> 14) & 0x7F | 0x80));
-                        speexStream.WriteByte((byte)((buffer.Length >> 7) & 0x7F));
+                        speexStream.WriteByte((byte)((buffer.Length >> 7) & 0x7F | 0x80));
                         speexStream.WriteByte((byte)(buffer.Length & 0x7F));
                     } 
                     else if (buffer.Length < (int)Math.Pow(2, 28))
                     {
                         //if 2097152 <= buffer.Length < 268435456
                         speexStream.WriteByte((byte)((buffer.Length >> 21) & 0x7F | 0x80));
-                        speexStream.WriteByte((byte)((buffer.Length >> 14) & 0x7F));
-                        speexStream.WriteByte((byte)((buffer.Length >> 7) & 0x7F));
+                        speexStream.WriteByte((byte)((buffer.Length >> 14) & 0x7F | 0x80));
+                        speexStream.WriteByte((byte)((buffer.Length >> 7) & 0x7F | 0x80));
                         speexStream.WriteByte((byte)(buffer.Length & 0x7F));
                     } 
                     else
