@@ -130,10 +130,7 @@ namespace Taldemex.Tests
         public void HttpReadFailsWhenThePollingGetFails()
         {
             HttpListener server = new HttpListener();
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = SnsTests.FreePort();
             server.Prefixes.Add("http://127.0.0.1:" + port + "/");
             server.Start();
             // the POST of the writes is taken, the GET that polls for the answer fails

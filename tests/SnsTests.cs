@@ -249,7 +249,7 @@ namespace Taldemex.Tests
             Assert.Null(mgr.GALRALIO_SNS_Mgr_FBGetList());
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
