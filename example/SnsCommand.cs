@@ -6,7 +6,7 @@ using TelvaRa;
 namespace Example
 {
     /// <summary>
-    /// sns: plays the calling app of the social-network client (folder 002, J11-J18). Every subcommand logs in
+    /// sns: plays the calling app of the social-network client (TelvaRa, J11-J18). Every subcommand logs in
     /// first, then starts its call and polls the result getters until the answer lands.
     /// </summary>
     public static class SnsCommand

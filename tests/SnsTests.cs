@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Taldemex.Tests
 {
-    // J11-J18: the social-network client (folder 002) through GALRALIO_SNS_Mgr against the SNS stand-in.
+    // J11-J18: the social-network client (TelvaRa) through GALRALIO_SNS_Mgr against the SNS stand-in.
     // One collection: GALRALIO_SNS_Host.BaseURL is static.
     [Collection("SNS")]
     public class SnsTests : IDisposable

@@ -1,4 +1,4 @@
-// Stand-in for the SNS gateway the TelvaRa library (folder 002) calls: activate, authenticate, AuthLogin,
+// Stand-in for the SNS gateway the TelvaRa library calls: activate, authenticate, AuthLogin,
 // GetProfile, the Facebook feed, tweets, comments, likes and photos. HTTP on 127.0.0.1 at the given port;
 // users and photos come from the command line, everything else is kept in memory.
 // Replies are flat JSON the library's parsers read: values quoted (" and \ escaped), nTime and nLikeCount unquoted, "status" first.
