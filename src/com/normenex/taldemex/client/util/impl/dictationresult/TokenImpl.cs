@@ -11,7 +11,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
         private String word;
         private long startTime, endTime;
         private double confidence;
-        private bool isOriginalData_Renamed_Field = true, isWhiteSpace_Renamed_Field = false;
+        private bool isOriginalData = true, isWhiteSpace = false;
 		private int leadingSpaces, trailingSpaces;
 		private TokenType type;
 		private bool noSpaceBeforeToken = false, noSpaceAfterToken = false;
@@ -41,8 +41,8 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
 				}
 			}
 			if (this.word.Length != 0 && this.word.Trim().Length == 0) {
-				isOriginalData_Renamed_Field = false;
-				isWhiteSpace_Renamed_Field = true;
+				isOriginalData = false;
+				isWhiteSpace = true;
 			}
 		}
 		
@@ -106,7 +106,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
         {
             get
             {
-                return isOriginalData_Renamed_Field;
+                return isOriginalData;
             }
         }
 
@@ -114,7 +114,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
         {
             get
             {
-                return isWhiteSpace_Renamed_Field;
+                return isWhiteSpace;
             }
         }
 
@@ -130,7 +130,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
 
         public virtual void setDirtyBit()
 		{
-			isOriginalData_Renamed_Field = false;
+			isOriginalData = false;
 		}
 
         public virtual void append(String word)
