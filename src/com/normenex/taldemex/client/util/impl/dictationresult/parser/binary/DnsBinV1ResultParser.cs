@@ -237,9 +237,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.parser.binary
 				wordConfidence = this.getConfidenceValue(ref confidenceOffset);
 			}
 
-			TokenImpl token = new TokenImpl(word, startTime, endTime, wordConfidence);
-
-			return token;
+			return new TokenImpl(word, startTime, endTime, wordConfidence);
 		}
 
 		private TokenImpl parseToken32Bits(ref int offset, ref int confidenceOffset, List<String> wordList)
@@ -373,18 +371,18 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.parser.binary
 			//Set confidence score in the sentences
 			for (int i = 0; i < nbestList.Count; ++i)
 			{
-				String key = null;
+				String confidenceText = null;
 				if (keyValue.ContainsKey("CFD" + i))
 				{
-					key = keyValue["CFD" + i];
+					confidenceText = keyValue["CFD" + i];
 				}
-				if (key != null)
+				if (confidenceText != null)
 				{
 
 					Double value = 0.0;
 					try
 					{
-						value = Double.Parse(key, System.Globalization.CultureInfo.InvariantCulture);
+						value = Double.Parse(confidenceText, System.Globalization.CultureInfo.InvariantCulture);
 					}
 					catch (FormatException)
 					{
@@ -447,16 +445,16 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.parser.binary
 		}
 		private long GetExtensionId(ref int offset)
 		{
-			long nbKeyValuePairs = Util.bytesToUInt(this.Buffer, offset);
+			long extensionId = Util.bytesToUInt(this.Buffer, offset);
 			offset = offset + INT_SIZE;
-			return nbKeyValuePairs;
+			return extensionId;
 		}
 
 		private long GetPayloadSize(ref int offset)
 		{
-			long nbKeyValuePairs = Util.bytesToUInt(this.Buffer, offset);
+			long payloadSize = Util.bytesToUInt(this.Buffer, offset);
 			offset = offset + INT_SIZE;
-			return nbKeyValuePairs;
+			return payloadSize;
 		}
 	}
 }
