@@ -170,15 +170,15 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.parser.xml.xmlR
 
             String inputChars = inputBuf.ToString();
             String[] inputs = inputChars.Split(SEP_SPACE.ToCharArray());
-            String[] timingss = timings.Split(SEP_COMMA.ToCharArray());
+            String[] wordTimings = timings.Split(SEP_COMMA.ToCharArray());
             String[] confidences = null;
             if (wordconfidences != null) confidences = wordconfidences.Split(SEP_COMMA.ToCharArray());
             inputBuf = null;
             timings = null;
             wordconfidences = null;
-            if (inputs.Length != timingss.Length)
+            if (inputs.Length != wordTimings.Length)
             {
-                throw new System.Xml.XmlException("timing(" + timingss.Length + ") and inputs(" + (inputs.Length) + ") information"
+                throw new System.Xml.XmlException("timing(" + wordTimings.Length + ") and inputs(" + (inputs.Length) + ") information"
                         + " does not have the same number of items");
             }
             else
@@ -188,7 +188,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.parser.xml.xmlR
                 for (int i = 0; i < inputs.Length; i++)
                 {
                     String word = inputs[i];
-                    String timing = timingss[i];
+                    String timing = wordTimings[i];
                     String confidence = null;
                     if (confidences != null) confidence = confidences[i];
                     TokenImpl token = parseWord(word, timing, confidence);
