@@ -48,8 +48,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.util
             int b2 = (0xFF & from[pos + 1]);
             int b1 = (0xFF & from[pos]);
 
-            long until = ((b4 << 24) | (b3 << 16) | (b2 << 8) | (b1 << 0)) & 0xFFFFFFFFL;
-            return until;
+            return ((b4 << 24) | (b3 << 16) | (b2 << 8) | (b1 << 0)) & 0xFFFFFFFFL;
         }
 
         /**
