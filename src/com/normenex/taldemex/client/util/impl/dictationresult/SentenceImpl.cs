@@ -58,7 +58,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                 return new AlternativesImpl(cursorPositionBegin, cursorPositionEnd, new List<Alternative>());
             }
 
-            List<Alternative> alls = dictationResultImpl.getOtherAlternatives(this, alternativeToWordForward);
+            List<Alternative> otherAlternatives = dictationResultImpl.getOtherAlternatives(this, alternativeToWordForward);
 
             int pos = 0;
             int beginPosition = 0;
@@ -74,12 +74,12 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                 }
             }
 
-            return new AlternativesImpl(beginPosition, endPosition, alls);
+            return new AlternativesImpl(beginPosition, endPosition, otherAlternatives);
         }
 
         private List<Token> getAlternativesOnSingleIndexSelection(int curPos) {
 
-            List<Token> alternativeToBestSentenceForawrd = new List<Token>();
+            List<Token> alternativeToBestSentenceForward = new List<Token>();
 
             int sentenceLength = ToString().Length;
 
@@ -91,10 +91,10 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                 TokenImpl tokenImpl = (TokenImpl)tokenForRegion[i];
 
                 if (tokenImpl.OriginalData) {
-                    alternativeToBestSentenceForawrd.Add(tokenImpl);
+                    alternativeToBestSentenceForward.Add(tokenImpl);
                 }
             }
-            return alternativeToBestSentenceForawrd;
+            return alternativeToBestSentenceForward;
         }
 
         private List<Token> getAlternativesOnRegionSelection(int cursorPositionBegin, int cursorPositionEnd) {
@@ -209,11 +209,11 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
 
         private void removeRepetitionOfWordsFromTheLeft(List<Token> alterTokens, int index) {
 
-            int existingRightTokenIndex = findNextNonWhiteSpaceTokensFromIndexToLeft(tokens, index);
-            if (existingRightTokenIndex == -1) {
+            int existingLeftTokenIndex = findNextNonWhiteSpaceTokensFromIndexToLeft(tokens, index);
+            if (existingLeftTokenIndex == -1) {
                 return;
             }
-            matchTailRefFromIndexAndHeadAlternativeAndRemoveCommonFromTokensToMatch(tokens, existingRightTokenIndex,
+            matchTailRefFromIndexAndHeadAlternativeAndRemoveCommonFromTokensToMatch(tokens, existingLeftTokenIndex,
                     alterTokens);
         }
 
@@ -269,27 +269,27 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                 List<Token> tokensToMatch, int indexInRefToStartFrom, int indexInTokensToMatch) {
 
             int ref_index = indexInRefToStartFrom;
-            int alr_index = indexInTokensToMatch;
+            int alt_index = indexInTokensToMatch;
 
-            while (ref_index >= 0 && alr_index >= 0) {
+            while (ref_index >= 0 && alt_index >= 0) {
                 TokenImpl refToken = (TokenImpl)refTokens[ref_index];
-                TokenImpl altToken = (TokenImpl)tokensToMatch[alr_index];
+                TokenImpl altToken = (TokenImpl)tokensToMatch[alt_index];
 
                 if (refToken.WhiteSpace) {
                     ref_index--;
                 }
                 else if (altToken.WhiteSpace) {
-                    alr_index--;
+                    alt_index--;
                 }
                 else {
                     if (!refToken.ToString().Equals(altToken.ToString())) {
                         return false;
                     }
-                    if (alr_index == 0) {
+                    if (alt_index == 0) {
                         return true;
                     }
                     ref_index--;
-                    alr_index--;
+                    alt_index--;
                 }
             }
 
@@ -362,27 +362,27 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                 List<Token> tokensToMatch, int indexInRefToStartFrom, int indexInTokensToMatch) {
 
             int ref_index = indexInRefToStartFrom;
-            int alr_index = indexInTokensToMatch;
+            int alt_index = indexInTokensToMatch;
 
-            while (ref_index < refTokens.Count && alr_index < tokensToMatch.Count) {
+            while (ref_index < refTokens.Count && alt_index < tokensToMatch.Count) {
                 TokenImpl refToken = (TokenImpl)refTokens[ref_index];
-                TokenImpl altToken = (TokenImpl)tokensToMatch[alr_index];
+                TokenImpl altToken = (TokenImpl)tokensToMatch[alt_index];
 
                 if (refToken.WhiteSpace) {
                     ref_index++;
                 }
                 else if (altToken.WhiteSpace) {
-                    alr_index++;
+                    alt_index++;
                 }
                 else {
                     if (!refToken.ToString().Equals(altToken.ToString())) {
                         return false;
                     }
-                    if (alr_index == tokensToMatch.Count - 1) {
+                    if (alt_index == tokensToMatch.Count - 1) {
                         return true;
                     }
                     ref_index++;
-                    alr_index++;
+                    alt_index++;
                 }
             }
 
@@ -460,14 +460,14 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                 int indexTokenBegin = indexTokenEnd;
                 indexTokenEnd += token.ToString().Length;
 
-                bool b1 = isChangesWithinToken(indexChangeBeginRef, indexCompleteRef, indexTokenBegin, indexTokenEnd);
-                bool b2 = isChangesOverlapingToken(indexChangeBeginRef, indexCompleteRef, indexTokenBegin, indexTokenEnd);
-                bool b3 = isBeginTokenRegionOverlapingEndOfChangeRegion(indexChangeBeginRef, indexCompleteRef, indexTokenBegin,
+                bool changesWithinToken = isChangesWithinToken(indexChangeBeginRef, indexCompleteRef, indexTokenBegin, indexTokenEnd);
+                bool changesOverlapToken = isChangesOverlapingToken(indexChangeBeginRef, indexCompleteRef, indexTokenBegin, indexTokenEnd);
+                bool tokenBeginOverlapsChangeEnd = isBeginTokenRegionOverlapingEndOfChangeRegion(indexChangeBeginRef, indexCompleteRef, indexTokenBegin,
                         indexTokenEnd);
-                bool b4 = isEndTokenRegionOverlapingBeginningOfChangeRegion(indexChangeBeginRef, indexCompleteRef,
+                bool tokenEndOverlapsChangeBegin = isEndTokenRegionOverlapingBeginningOfChangeRegion(indexChangeBeginRef, indexCompleteRef,
                         indexTokenBegin, indexTokenEnd);
 
-                if (b1 || b2 || b3 || b4) {
+                if (changesWithinToken || changesOverlapToken || tokenBeginOverlapsChangeEnd || tokenEndOverlapsChangeBegin) {
                     this.tokens.RemoveAt(i);
                     i--;
                 }
@@ -563,30 +563,30 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
             // the length of newSentence and newSentenceIndex is greater than refIndexStart.
             if (refIndexStart < newSentence.Length && newSentenceIndex <= newSentence.Length && newSentenceIndex > refIndexStart) {
 
-                String strings = newSentence.Substring(refIndexStart, newSentenceIndex - refIndexStart);
+                String changedText = newSentence.Substring(refIndexStart, newSentenceIndex - refIndexStart);
 
                 int index = 0;
 
-                for (int i1 = 0; i1 < tokens.Count + 1; i1++) {
+                for (int tokenIndex = 0; tokenIndex < tokens.Count + 1; tokenIndex++) {
 
                     if (index >= refIndexStart) {
                         // fix timings
                         long timings = 0;
-                        if (i1 != 0) {
-                            timings = getToken(i1 - 1).EndTime;
+                        if (tokenIndex != 0) {
+                            timings = getToken(tokenIndex - 1).EndTime;
                         }
 
-                        List<String> tokenized = getTokenizedChanges(strings);
+                        List<String> tokenized = getTokenizedChanges(changedText);
                         for (int i = 0; i < tokenized.Count; i++) {
                             TokenImpl tokenImpl = new TokenImpl(tokenized[i], timings, timings, System.Double.MaxValue, TokenType.TEXT_TOKEN);
                             tokenImpl.setDirtyBit();
-                            tokens.Insert(i1 + i, tokenImpl);
+                            tokens.Insert(tokenIndex + i, tokenImpl);
                         }
                         return;
                     }
                     else {
 
-                        TokenImpl value = getToken(i1);
+                        TokenImpl value = getToken(tokenIndex);
                         index = index + value.ToString().Length;
                     }
                 }
@@ -761,29 +761,29 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
             }
 
             // Get the Tokens for the cursor position
-            List<Token> tokens = getTokenForRegion(beginCursorPos, endCursorPos);
+            List<Token> regionTokens = getTokenForRegion(beginCursorPos, endCursorPos);
             long timingsBegin;
             long timingsEnd;
-            if (tokens.Count == 0) {
+            if (regionTokens.Count == 0) {
                 if (beginCursorPos == 0) {
                     if (this.tokens.Count == 0) {
                         timingsBegin = 0; timingsEnd = timingsBegin;
                     }
                     else {
-                        tokens = getTokenForRegion(0, 1);
-                        TokenImpl lastToken = (TokenImpl)tokens[0];
-                        timingsBegin = lastToken.StartTime; timingsEnd = timingsBegin;
+                        regionTokens = getTokenForRegion(0, 1);
+                        TokenImpl firstToken = (TokenImpl)regionTokens[0];
+                        timingsBegin = firstToken.StartTime; timingsEnd = timingsBegin;
                     }
                 }
                 else if (beginCursorPos == length) {
-                    tokens = getTokenForRegion(length - 1, length);
-                    TokenImpl lastToken = (TokenImpl)tokens[0];
+                    regionTokens = getTokenForRegion(length - 1, length);
+                    TokenImpl lastToken = (TokenImpl)regionTokens[0];
                     timingsBegin = lastToken.EndTime; timingsEnd = timingsBegin;
                 }
                 else {
-                    tokens = getTokenForRegion(beginCursorPos - 1, beginCursorPos + 1);
-                    TokenImpl preToken = (TokenImpl)tokens[0];
-                    TokenImpl postToken = (TokenImpl)tokens[tokens.Count - 1];
+                    regionTokens = getTokenForRegion(beginCursorPos - 1, beginCursorPos + 1);
+                    TokenImpl preToken = (TokenImpl)regionTokens[0];
+                    TokenImpl postToken = (TokenImpl)regionTokens[regionTokens.Count - 1];
                     if (preToken == postToken) {
                         timingsBegin = preToken.StartTime; timingsEnd = preToken.EndTime;
                     }
@@ -793,8 +793,8 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                 }
             }
             else {
-                TokenImpl tokenImplStart = (TokenImpl)tokens[0];
-                TokenImpl tokenImplEnd = (TokenImpl)tokens[tokens.Count - 1];
+                TokenImpl tokenImplStart = (TokenImpl)regionTokens[0];
+                TokenImpl tokenImplEnd = (TokenImpl)regionTokens[regionTokens.Count - 1];
                 timingsBegin = tokenImplStart.StartTime;
                 timingsEnd = tokenImplEnd.EndTime;
             }
@@ -802,11 +802,11 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
             long timings = timingsEnd - timingsBegin;
 
             long newSentenceTimings = ((TokenImpl)sentenceImpl.tokens[sentenceImpl.tokens.Count - 1]).EndTime - ((TokenImpl)sentenceImpl.tokens[0]).StartTime;
-            long i2 = newSentenceTimings - timings;
+            long timeShift = newSentenceTimings - timings;
 
             // merge the updated sentence
             ((DictationResultImpl)dictationResultImpl).mergeDictationResult(((DictationResultImpl)sentenceImpl.dictationResultImpl), timingsBegin, timingsEnd,
-                    i2);
+                    timeShift);
         }
 
         /// <summary>
@@ -839,10 +839,10 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
 
             mergeWhiteSpacesTokens();
 
-            List<Token> tokensInTimimgSpace = getTokensOverlappingTimespace(timingBegin, timingEnd);
-            if (tokensInTimimgSpace.Count != 0) {
-                for (int i = 0; i < tokensInTimimgSpace.Count; i++) {
-                    tokens.Remove(tokensInTimimgSpace[i]);
+            List<Token> tokensInTimeSpace = getTokensOverlappingTimespace(timingBegin, timingEnd);
+            if (tokensInTimeSpace.Count != 0) {
+                for (int i = 0; i < tokensInTimeSpace.Count; i++) {
+                    tokens.Remove(tokensInTimeSpace[i]);
                 }
             }
 
