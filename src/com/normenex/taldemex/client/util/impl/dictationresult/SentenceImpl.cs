@@ -148,8 +148,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                 this.tokens.RemoveAt(i);
             }
 
-            List<Token> alternativeTokens = alternativeImpl.Tokens;
-            insertAlternativeTokensInSentenceAtIndex(alternativeTokens, firstIndex);
+            insertAlternativeTokensInSentenceAtIndex(alternativeImpl.Tokens, firstIndex);
         }
 
         /// <summary>
@@ -176,8 +175,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
             String[] splittedStrs = (curSentence).Split(new char[] { ' ', '\t', '\n', '\r' }, System.StringSplitOptions.RemoveEmptyEntries);
 
 
-            int tokenCount = 0;
-            tokenCount = splittedStrs.Length;
+            int tokenCount = splittedStrs.Length;
 
             var regex = new System.Text.RegularExpressions.Regex("\\s+", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             int matches = regex.Matches(curSentence).Count;
@@ -586,8 +584,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                     }
                     else {
 
-                        TokenImpl value = getToken(tokenIndex);
-                        index = index + value.ToString().Length;
+                        index = index + getToken(tokenIndex).ToString().Length;
                     }
                 }
             }
@@ -805,7 +802,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
             long timeShift = newSentenceTimings - timings;
 
             // merge the updated sentence
-            ((DictationResultImpl)dictationResultImpl).mergeDictationResult(((DictationResultImpl)sentenceImpl.dictationResultImpl), timingsBegin, timingsEnd,
+            dictationResultImpl.mergeDictationResult(sentenceImpl.dictationResultImpl, timingsBegin, timingsEnd,
                     timeShift);
         }
 
@@ -929,7 +926,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
         }
 
         private void promoteToBestSentenceInDictationResult() {
-            ((DictationResultImpl)dictationResultImpl).promoteSentenceToTop(this);
+            dictationResultImpl.promoteSentenceToTop(this);
         }
 
         public virtual void appendTokenToSentence(TokenImpl token) {
@@ -965,8 +962,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
 
         internal virtual AlternativeImpl getAlternativeByTimings(long startTime, long endTime) {
 
-            List<Token> tokensInTimespace = getTokensOverlappingTimespace(startTime, endTime);
-            return new AlternativeImpl(tokensInTimespace);
+            return new AlternativeImpl(getTokensOverlappingTimespace(startTime, endTime));
         }
 
         private List<Token> getTokensOverlappingTimespace(long startTime, long endTime) {
@@ -1039,8 +1035,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
         }
 
         private TokenImpl getToken(int index) {
-            TokenImpl tok = (TokenImpl)tokens[index];
-            return tok;
+            return (TokenImpl)tokens[index];
         }
 
         //  Get the total number of words in this sentence
@@ -1114,8 +1109,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
 
             if ((firstIndex != -1) && (lastIndex != -1)) {
                 for (int i = firstIndex; i <= lastIndex; i++) {
-                    TokenImpl value = getToken(i);
-                    ret.Add(value);
+                    ret.Add(getToken(i));
                 }
             }
             // else: one of the index wasn't found, it might be out of bounds.
@@ -1134,7 +1128,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
                 // when the caller specifies "\n" we still need to replace that with the system line separator
                 String origWord = token.Word;
                 String newWord = origWord.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
-                token.Word = newWord.ToString();
+                token.Word = newWord;
             }
         }
     }
