@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
+using com.normenex.taldemex.client.sdk.common.defines;
 using com.normenex.taldemex.client.sdk.common.oem.api;
 using com.normenex.taldemex.client.sdk.common.protocols;
 using com.normenex.taldemex.client.sdk.common.util;
@@ -223,11 +224,11 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			int val;
 			foreach (Parameter param in this.parameters)
 			{
-				if (param.Type != (Parameter.TYPE) 0)
+				if (param.Type != Parameter.TYPE.SDK)
 				{
 					continue;
 				}
-				if (param.Name.Equals("IdleSessionTimeout"))
+				if (param.Name.Equals(TALDEMEXDefines.IdleSessionTimeout))
 				{
 					val = Int32.Parse(new string(System.Text.Encoding.UTF8.GetChars(param.Value)));
 					if (val > 0)
@@ -235,11 +236,11 @@ namespace com.normenex.taldemex.client.sdk.components.core
 						idleSessionTimeout = val;
 					}
 				}
-				if (param.Name.Equals("ConnectionTimeout"))
+				if (param.Name.Equals(TALDEMEXDefines.ConnectionTimeout))
 				{
 					connectionTimeout = Int32.Parse(new string(System.Text.Encoding.UTF8.GetChars(param.Value)));
 				}
-				if (param.Name.Equals("ProductID"))
+				if (param.Name.Equals(TALDEMEXDefines.ProductID))
 				{
 					productID = new string(System.Text.Encoding.UTF8.GetChars(param.Value));
 				}
@@ -600,17 +601,17 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			var xCopPHeader = "<?xml version=\"1.0\"?><cc><s></s><t>" + ProtocolDefines.DEVICE_ID + "</t><b>" + ProtocolDefines.XMODE_BUILD_DATE + "</b><tsc>"+outputCodec+"</tsc><fsc>"+outputCodec+"</fsc><nmaid>" + appId + "</nmaid>";
 			foreach (Parameter param in parameters)
 			{
-				if (param.Type == (Parameter.TYPE) 1)
+				if (param.Type == Parameter.TYPE.TALDEMEX)
 				{
 					var val = new string(System.Text.Encoding.UTF8.GetChars(param.Value));
 					var entry = "<taldemex p=\"" + param.Name + "\" v=\"" + Util.escapeXML(val) + "\"/>";
 					xCopPHeader += entry;
-					if (param.Name.Equals("Ping_IntervalSecs"))
+					if (param.Name.Equals(ProtocolDefines.XMODE_TALDEMEX_PARAM_PING_INTERVAL_SECS))
 					{
 						pingExists = true;
 					}
 				}
-				if (param.Type == (Parameter.TYPE) 2)
+				if (param.Type == Parameter.TYPE.APP)
 				{
 					var val = new string(System.Text.Encoding.UTF8.GetChars(param.Value));
 					var entry = "<app p=\"" + param.Name + "\" v=\"" + Util.escapeXML(val) + "\"/>";
@@ -657,7 +658,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		private void handleSendCopDisconnect()
 		{
 			var payloadBuf = new byte[ProtocolDefines.XMODE_CLIENT_COP_DISCONNECT_CODE_SIZE];
-			ByteConversion.shortToBytes(0, payloadBuf, 0); //normal disconnect.
+			ByteConversion.shortToBytes(ProtocolDefines.XMODE_DISCONNECT_CODE_NORMAL, payloadBuf, 0); //normal disconnect.
 			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_COP, ProtocolDefines.XMODE_VERSION_COP, ProtocolDefines.XMODE_COP_COMMAND_DISCONNECT, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_COP_DISCONNECT);
 		}
@@ -700,7 +701,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		{
 			var payloadBuf = new byte[ProtocolDefines.XMODE_SERVER_COP_PING_REQUEST_ID_SIZE + ProtocolDefines.XMODE_CLIENT_COP_PING_RESPONSE_LATENCY_SIZE];
 			ByteConversion.intToBytes(pingRequestId, payloadBuf, 0);
-			ByteConversion.intToBytes(0, payloadBuf, ProtocolDefines.XMODE_SERVER_COP_PING_REQUEST_ID_SIZE);
+			ByteConversion.intToBytes(ProtocolDefines.XMODE_PING_RESPONSE_ZERO_LATENCY, payloadBuf, ProtocolDefines.XMODE_SERVER_COP_PING_REQUEST_ID_SIZE);
 			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_COP, ProtocolDefines.XMODE_VERSION_COP, ProtocolDefines.XMODE_COP_COMMAND_PING_RESPONSE, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_COP_PING_RESPONSE);
 		}
