@@ -360,10 +360,10 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		/// <param name="context">the context</param>
 		public virtual void sendXModeMsg(byte[] buffer, Object context)
 		{
-			if (idleSessionTask != null && msgSys.cancelTask((ITimerSystemTask)idleSessionTask))
+			if (idleSessionTask != null && msgSys.cancelTask(idleSessionTask))
 			{
 				idleSessionTask = new IdleSessionTimerSystemTask(this);
-				msgSys.scheduleTask((ITimerSystemTask)idleSessionTask, idleSessionTimeout * 1000);
+				msgSys.scheduleTask(idleSessionTask, idleSessionTimeout * 1000);
 			}
 			if (netSys != null && socket != null)
 			{
@@ -458,7 +458,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 						return;
 					}
 				}
-				else if (((byte) context) == ((byte) NET_CONTEXT.READ_XMODE_PAYLOAD))
+				else if (contextByte == ((byte) NET_CONTEXT.READ_XMODE_PAYLOAD))
 				{ // when context is 5.
 					if (bytesRead == 0)
 					{
@@ -511,7 +511,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 					sendCmdMsg(CMD.READ_SOCKET_MSG_HEADER, null);
 					return;
 				}
-				if (((byte) context) == ((byte) NET_CONTEXT.SEND_COP_DISCONNECT))
+				if (contextByte == ((byte) NET_CONTEXT.SEND_COP_DISCONNECT))
 				{
 					state = STATE.CLOSING;
 					netSys.closeSocket(socket);
@@ -777,10 +777,8 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		private void parseXModeMsgCopConnected(byte[] payloadBuf)
 		{
 			msgSys.cancelTask(copConnectTask);	// Cancel the connection timeout task.
-			int offset = 0;
 			sessionId = new byte[ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE];
 			Array.Copy(payloadBuf, 0, sessionId, 0, ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE);
-			offset += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 			msgSys.SessionId = sessionId;
 			netSys.setSessionId(socket, sessionId);
 			sendCmdMsg(CMD.COP_CONFIRM, null);
