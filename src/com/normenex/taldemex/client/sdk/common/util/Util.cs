@@ -4,7 +4,7 @@ using System.Text;
 namespace com.normenex.taldemex.client.sdk.common.util
 {
 	using Debug = System.Diagnostics.Debug;
-	using tts_codec_t = com.normenex.taldemex.client.sdk.common.defines.TALDEMEXDefines.Codec;
+	using Codec = com.normenex.taldemex.client.sdk.common.defines.TALDEMEXDefines.Codec;
 	/// <summary>
 	/// Util is an helper class that has some static utility methods:
 	/// getCodecStr converts the codec to a string, also used on debugPrint messages.
@@ -22,18 +22,18 @@ namespace com.normenex.taldemex.client.sdk.common.util
 		/// </PARAM>
 		/// <returns> the loggable name of the codec as a String
 		/// </returns>
-		public static System.String getCodecStr(tts_codec_t codec)
+		public static System.String getCodecStr(Codec codec)
 		{
 			
-			if (codec >= tts_codec_t.AMR0 && codec <= tts_codec_t.AMR7)
+			if (codec >= Codec.AMR0 && codec <= Codec.AMR7)
 			{
-				return E_ENC_AMR_0 + (short) (codec - tts_codec_t.AMR0);
+				return E_ENC_AMR_0 + (codec - Codec.AMR0);
 			}
-			else if (codec == tts_codec_t.PCM16Bit8K)
+			else if (codec == Codec.PCM16Bit8K)
 			{
 				return E_ENC_PCM_16_8K;
 			}
-			else if (codec == tts_codec_t.PCM16Bit11K)
+			else if (codec == Codec.PCM16Bit11K)
 			{
 				return E_ENC_PCM_16_11K;
 			}
@@ -47,27 +47,27 @@ namespace com.normenex.taldemex.client.sdk.common.util
 		/// </PARAM>
 		/// <returns> true if it is
 		/// </returns>
-		public static bool isAMRCodec(tts_codec_t codec)
+		public static bool isAMRCodec(Codec codec)
 		{
-			return codec >= tts_codec_t.AMR0 && codec <= tts_codec_t.AMR7;
+			return codec >= Codec.AMR0 && codec <= Codec.AMR7;
 		}
 		
 		/// <PARAM name="codec">is the codec to check
 		/// </PARAM>
 		/// <returns> true if it is
 		/// </returns>
-		public static bool isPCMCodec(tts_codec_t codec)
+		public static bool isPCMCodec(Codec codec)
 		{
-			return codec == tts_codec_t.PCM16Bit8K || codec == tts_codec_t.PCM16Bit11K || codec == tts_codec_t.PCM16_16K;
+			return codec == Codec.PCM16Bit8K || codec == Codec.PCM16Bit11K || codec == Codec.PCM16_16K;
 		}
 		
 		/// <PARAM name="codec">is the codec to check
 		/// </PARAM>
 		/// <returns> true if it is
 		/// </returns>
-		public static bool isSpeexCodec(tts_codec_t codec)
+		public static bool isSpeexCodec(Codec codec)
 		{
-			return codec >= tts_codec_t.SPEEX_NB_R0 && codec <= tts_codec_t.SPEEX_WB_R10;
+			return codec >= Codec.SPEEX_NB_R0 && codec <= Codec.SPEEX_WB_R10;
 		}
 		
 		/// <summary> escape XML string(mask out XML reserved char)
@@ -121,9 +121,7 @@ namespace com.normenex.taldemex.client.sdk.common.util
 				}
 			}
 			
-			System.String s = sb.ToString();
-			
-			return s;
+			return sb.ToString();
 		}
 		
 		// 
