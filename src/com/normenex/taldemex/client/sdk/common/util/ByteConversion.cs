@@ -9,34 +9,32 @@ namespace com.normenex.taldemex.client.sdk.common.util
 	{
 		public static void  shortToBytes(short s, byte[] to, int pos)
 		{
-			byte a = (byte) ((s & 0x000000FF));
-			byte b = (byte) ((s >> 8 & 0x000000FF) );
-			to[pos] = a;
-			to[pos + 1] = b;
+			byte low = (byte) ((s & 0x000000FF));
+			byte high = (byte) ((s >> 8 & 0x000000FF) );
+			to[pos] = low;
+			to[pos + 1] = high;
 		}
 		public static short bytesToShort(byte[] from, int pos)
 		{
-			int a = from[pos] & 0x000000FF;
-			int b = from[pos + 1] & 0x000000FF;
+			int low = from[pos] & 0x000000FF;
+			int high = from[pos + 1] & 0x000000FF;
 			
-			short val = (short) (b << 8 | a);
-			return val;
+			return (short) (high << 8 | low);
 		}
 		public static void  intToBytes(int i, byte[] to, int pos)
 		{
-			short a = (short) (i & 0x0000FFFF);
-			short b = (short) (i >> 16 & 0x0000FFFF);
-			ByteConversion.shortToBytes(a, to, pos);
-			ByteConversion.shortToBytes(b, to, pos + 2);
+			short low = (short) (i & 0x0000FFFF);
+			short high = (short) (i >> 16 & 0x0000FFFF);
+			ByteConversion.shortToBytes(low, to, pos);
+			ByteConversion.shortToBytes(high, to, pos + 2);
 		}
 		
 		public static int bytesToInt(byte[] from, int pos)
 		{
-			int a = ByteConversion.bytesToShort(from, pos) & 0x0000FFFF;
-			int b = ByteConversion.bytesToShort(from, pos + 2) & 0x0000FFFF;
+			int low = ByteConversion.bytesToShort(from, pos) & 0x0000FFFF;
+			int high = ByteConversion.bytesToShort(from, pos + 2) & 0x0000FFFF;
 			
-			int val = b << 16 | a;
-			return val;
+			return high << 16 | low;
 		}
 	}
 }
