@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
+using com.normenex.taldemex.client.sdk.common.defines;
 using com.normenex.taldemex.client.sdk.common.oem.api;
 using com.normenex.taldemex.client.sdk.common.protocols;
 using com.normenex.taldemex.client.sdk.common.util;
@@ -223,11 +224,11 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			int val;
 			foreach (Parameter param in this.parameters)
 			{
-				if (param.Type != (Parameter.TYPE) 0)
+				if (param.Type != Parameter.TYPE.SDK)
 				{
 					continue;
 				}
-				if (param.Name.Equals("IdleSessionTimeout"))
+				if (param.Name.Equals(TALDEMEXDefines.IdleSessionTimeout))
 				{
 					val = Int32.Parse(new string(System.Text.Encoding.UTF8.GetChars(param.Value)));
 					if (val > 0)
@@ -235,11 +236,11 @@ namespace com.normenex.taldemex.client.sdk.components.core
 						idleSessionTimeout = val;
 					}
 				}
-				if (param.Name.Equals("ConnectionTimeout"))
+				if (param.Name.Equals(TALDEMEXDefines.ConnectionTimeout))
 				{
 					connectionTimeout = Int32.Parse(new string(System.Text.Encoding.UTF8.GetChars(param.Value)));
 				}
-				if (param.Name.Equals("ProductID"))
+				if (param.Name.Equals(TALDEMEXDefines.ProductID))
 				{
 					productID = new string(System.Text.Encoding.UTF8.GetChars(param.Value));
 				}
@@ -359,10 +360,10 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		/// <param name="context">the context</param>
 		public virtual void sendXModeMsg(byte[] buffer, Object context)
 		{
-			if (idleSessionTask != null && msgSys.cancelTask((ITimerSystemTask)idleSessionTask))
+			if (idleSessionTask != null && msgSys.cancelTask(idleSessionTask))
 			{
 				idleSessionTask = new IdleSessionTimerSystemTask(this);
-				msgSys.scheduleTask((ITimerSystemTask)idleSessionTask, idleSessionTimeout * 1000);
+				msgSys.scheduleTask(idleSessionTask, idleSessionTimeout * 1000);
 			}
 			if (netSys != null && socket != null)
 			{
@@ -457,7 +458,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 						return;
 					}
 				}
-				else if (((byte) context) == ((byte) NET_CONTEXT.READ_XMODE_PAYLOAD))
+				else if (contextByte == ((byte) NET_CONTEXT.READ_XMODE_PAYLOAD))
 				{ // when context is 5.
 					if (bytesRead == 0)
 					{
@@ -510,7 +511,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 					sendCmdMsg(CMD.READ_SOCKET_MSG_HEADER, null);
 					return;
 				}
-				if (((byte) context) == ((byte) NET_CONTEXT.SEND_COP_DISCONNECT))
+				if (contextByte == ((byte) NET_CONTEXT.SEND_COP_DISCONNECT))
 				{
 					state = STATE.CLOSING;
 					netSys.closeSocket(socket);
@@ -600,17 +601,17 @@ namespace com.normenex.taldemex.client.sdk.components.core
 			var xCopPHeader = "<?xml version=\"1.0\"?><cc><s></s><t>" + ProtocolDefines.DEVICE_ID + "</t><b>" + ProtocolDefines.XMODE_BUILD_DATE + "</b><tsc>"+outputCodec+"</tsc><fsc>"+outputCodec+"</fsc><nmaid>" + appId + "</nmaid>";
 			foreach (Parameter param in parameters)
 			{
-				if (param.Type == (Parameter.TYPE) 1)
+				if (param.Type == Parameter.TYPE.TALDEMEX)
 				{
 					var val = new string(System.Text.Encoding.UTF8.GetChars(param.Value));
 					var entry = "<taldemex p=\"" + param.Name + "\" v=\"" + Util.escapeXML(val) + "\"/>";
 					xCopPHeader += entry;
-					if (param.Name.Equals("Ping_IntervalSecs"))
+					if (param.Name.Equals(ProtocolDefines.XMODE_TALDEMEX_PARAM_PING_INTERVAL_SECS))
 					{
 						pingExists = true;
 					}
 				}
-				if (param.Type == (Parameter.TYPE) 2)
+				if (param.Type == Parameter.TYPE.APP)
 				{
 					var val = new string(System.Text.Encoding.UTF8.GetChars(param.Value));
 					var entry = "<app p=\"" + param.Name + "\" v=\"" + Util.escapeXML(val) + "\"/>";
@@ -657,7 +658,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		private void handleSendCopDisconnect()
 		{
 			var payloadBuf = new byte[ProtocolDefines.XMODE_CLIENT_COP_DISCONNECT_CODE_SIZE];
-			ByteConversion.shortToBytes(0, payloadBuf, 0); //normal disconnect.
+			ByteConversion.shortToBytes(ProtocolDefines.XMODE_DISCONNECT_CODE_NORMAL, payloadBuf, 0); //normal disconnect.
 			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_COP, ProtocolDefines.XMODE_VERSION_COP, ProtocolDefines.XMODE_COP_COMMAND_DISCONNECT, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_COP_DISCONNECT);
 		}
@@ -700,7 +701,7 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		{
 			var payloadBuf = new byte[ProtocolDefines.XMODE_SERVER_COP_PING_REQUEST_ID_SIZE + ProtocolDefines.XMODE_CLIENT_COP_PING_RESPONSE_LATENCY_SIZE];
 			ByteConversion.intToBytes(pingRequestId, payloadBuf, 0);
-			ByteConversion.intToBytes(0, payloadBuf, ProtocolDefines.XMODE_SERVER_COP_PING_REQUEST_ID_SIZE);
+			ByteConversion.intToBytes(ProtocolDefines.XMODE_PING_RESPONSE_ZERO_LATENCY, payloadBuf, ProtocolDefines.XMODE_SERVER_COP_PING_REQUEST_ID_SIZE);
 			var dataBuf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_COP, ProtocolDefines.XMODE_VERSION_COP, ProtocolDefines.XMODE_COP_COMMAND_PING_RESPONSE, payloadBuf);
 			sendXModeMsg(dataBuf, (byte) NET_CONTEXT.SEND_COP_PING_RESPONSE);
 		}
@@ -776,10 +777,8 @@ namespace com.normenex.taldemex.client.sdk.components.core
 		private void parseXModeMsgCopConnected(byte[] payloadBuf)
 		{
 			msgSys.cancelTask(copConnectTask);	// Cancel the connection timeout task.
-			int offset = 0;
 			sessionId = new byte[ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE];
 			Array.Copy(payloadBuf, 0, sessionId, 0, ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE);
-			offset += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 			msgSys.SessionId = sessionId;
 			netSys.setSessionId(socket, sessionId);
 			sendCmdMsg(CMD.COP_CONFIRM, null);
