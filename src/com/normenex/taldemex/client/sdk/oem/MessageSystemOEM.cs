@@ -119,8 +119,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                 msgQ.Add(msg);
 
             }
-            TimerSystemTask task = new TimerSystemTask();
-            this.scheduleTask(task, 0);
+            this.scheduleTask(new TimerSystemTask(), 0);
         }
 
         public void stop()

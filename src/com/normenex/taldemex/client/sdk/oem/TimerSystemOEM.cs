@@ -12,7 +12,7 @@ namespace com.normenex.taldemex.client.sdk.oem
 		private List<TimerTaskElement> tasks = new List<TimerTaskElement>();
 
 		private Object syncObj = new Object();
-        private AutoResetEvent ar = new AutoResetEvent(false);
+        private AutoResetEvent tasksChanged = new AutoResetEvent(false);
 
 		private class TimerTaskElement
 		{
@@ -39,8 +39,8 @@ namespace com.normenex.taldemex.client.sdk.oem
 
 				if (tasks.Count > 0)
 				{
-					TimerTaskElement element = (TimerTaskElement)(tasks[0]);
-					if (element.expirationTime < DateTime.Now.Ticks/10000)
+					TimerTaskElement element = tasks[0];
+					if (element.expirationTime < DateTime.Now.Ticks/TimeSpan.TicksPerMillisecond)
 					{
 						timerCallbackTask = element;
 
@@ -50,11 +50,11 @@ namespace com.normenex.taldemex.client.sdk.oem
 					{
 						try
 						{							
-							long waitTime = element.expirationTime - DateTime.Now.Ticks/10000;
+							long waitTime = element.expirationTime - DateTime.Now.Ticks/TimeSpan.TicksPerMillisecond;
 							if(waitTime > 0)
 							{
 								Monitor.Exit(syncObj);
-								ar.WaitOne((int) waitTime);
+								tasksChanged.WaitOne((int) waitTime);
 							}
 							else
 							{
@@ -73,7 +73,7 @@ namespace com.normenex.taldemex.client.sdk.oem
 					try
 					{
 						System.Threading.Monitor.Exit(syncObj);
-						ar.WaitOne();
+						tasksChanged.WaitOne();
 					}
 					catch(Exception e)
 					{
@@ -102,8 +102,7 @@ namespace com.normenex.taldemex.client.sdk.oem
 
 		public  void schedule(ITimerSystemTask task, int delay)
 		{
-			DateTime d = DateTime.Now;
-			long expirationTime = d.Ticks/ 10000 + delay;
+			long expirationTime = DateTime.Now.Ticks/ TimeSpan.TicksPerMillisecond + delay;
 
 			TimerTaskElement newTaskElement = new TimerTaskElement(task,expirationTime);
 
@@ -112,19 +111,19 @@ namespace com.normenex.taldemex.client.sdk.oem
 				int count = tasks.Count;
 				for(int i=0;i<count; i++)
 				{
-					TimerTaskElement element = (TimerTaskElement)(tasks[i]);
+					TimerTaskElement element = tasks[i];
 
 					if (element.expirationTime > newTaskElement.expirationTime)
 					{
 						tasks.Insert(i, newTaskElement);
-					    ar.Set();
+					    tasksChanged.Set();
 
 						return;
 					}
 
 				}
 				tasks.Add(newTaskElement);
-				ar.Set();
+				tasksChanged.Set();
 				
 			}
 		}
@@ -135,7 +134,7 @@ namespace com.normenex.taldemex.client.sdk.oem
 			{
 				for(int i=0; i<tasks.Count; i++)
 				{
-					if (((TimerTaskElement)tasks[i]).task == task)
+					if (tasks[i].task == task)
 					{
 						cancelled = true;
 						tasks.RemoveAt(i);
@@ -150,7 +149,7 @@ namespace com.normenex.taldemex.client.sdk.oem
             stopping = true;
 
             lock(syncObj) {
-                ar.Set();
+                tasksChanged.Set();
             }
         }
     }
