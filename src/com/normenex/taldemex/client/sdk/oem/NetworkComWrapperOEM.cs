@@ -17,7 +17,7 @@ namespace com.normenex.taldemex.client.sdk.oem
         internal CloseSocketCallback closeCallback;
         internal WriteSocketCallback writeCallback;
         private Object syncObj = new Object();
-        public AutoResetEvent ar = new AutoResetEvent(false);
+        public AutoResetEvent jobsChanged = new AutoResetEvent(false);
                 
 		internal INetworkCom networkCom;
         internal NetworkCom networkComObject;
@@ -196,8 +196,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                 }                
             }
 
-            int theType = (int)CALLBACK_TYPE.CLOSE;
-            postCallbackMsg(new MessageData((byte)theType, new object[] { this.closeCallback, NetworkStatus.NETWORK_OK, this, 0 }));                        
+            postCallbackMsg(new MessageData((byte)CALLBACK_TYPE.CLOSE, new object[] { this.closeCallback, NetworkStatus.NETWORK_OK, this, 0 }));                        
 
         }
 
@@ -262,9 +261,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                 {
                     if (!socketReadWorkerThread.stopping)
                     {
-                        ReadJob job = new ReadJob(mode, buffer, offset, readLen, readCallback, context);
-
-                        return socketReadWorkerThread.addNewJob(job);
+                        return socketReadWorkerThread.addNewJob(new ReadJob(mode, buffer, offset, readLen, readCallback, context));
 
                     }
                     else
@@ -373,7 +370,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                             queue.Add(j);
                         }
 
-                        Enclosing_Instance.ar.Set();
+                        Enclosing_Instance.jobsChanged.Set();
                         return retVal;
                     }
                 }
@@ -391,7 +388,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                     Enclosing_Instance.inputStream.Close();
                     Enclosing_Instance.inputStream.Dispose();
 
-                    Enclosing_Instance.ar.Set();
+                    Enclosing_Instance.jobsChanged.Set();
                 }
                     
             }
@@ -415,7 +412,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                             try
                             {
                                 Monitor.Exit(Enclosing_Instance.syncObj);
-                                Enclosing_Instance.ar.WaitOne();
+                                Enclosing_Instance.jobsChanged.WaitOne();
                                 Monitor.Enter(Enclosing_Instance.syncObj);
                             }
                             catch (Exception e)
@@ -465,16 +462,14 @@ namespace com.normenex.taldemex.client.sdk.oem
                                         else
                                         {
                                             status = NetworkStatus.NETWORK_ERROR;
-                                            int tmp = (int)CALLBACK_TYPE.READ;
-                                            Enclosing_Instance.postCallbackMsg(new MessageData((byte)tmp, new object[] { currentJob.readSocketCallback, NetworkStatus.NETWORK_ERROR, Enclosing_Instance, currentJob.buffer, currentJob.offset, currentJob.bufferLen, 0, currentJob.context }));
+                                            Enclosing_Instance.postCallbackMsg(new MessageData((byte)CALLBACK_TYPE.READ, new object[] { currentJob.readSocketCallback, NetworkStatus.NETWORK_ERROR, Enclosing_Instance, currentJob.buffer, currentJob.offset, currentJob.bufferLen, 0, currentJob.context }));
                                             Enclosing_Instance.closeSocket(Enclosing_Instance.networkCom);
                                             break;
                                         }
                                     }
                                     if (status == NetworkStatus.NETWORK_OK)
                                     {
-                                        int tmp = (int)CALLBACK_TYPE.READ;
-                                        Enclosing_Instance.postCallbackMsg(new MessageData((byte)tmp, new object[] { currentJob.readSocketCallback, NetworkStatus.NETWORK_OK, Enclosing_Instance, currentJob.buffer, currentJob.offset, currentJob.bufferLen, currentJob.bufferLen, currentJob.context }));
+                                        Enclosing_Instance.postCallbackMsg(new MessageData((byte)CALLBACK_TYPE.READ, new object[] { currentJob.readSocketCallback, NetworkStatus.NETWORK_OK, Enclosing_Instance, currentJob.buffer, currentJob.offset, currentJob.bufferLen, currentJob.bufferLen, currentJob.context }));
                                     }
                                 }
                                 catch (Exception e)
@@ -483,8 +478,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                                     {
                                         return;
                                     }
-                                    int tmp = (int)CALLBACK_TYPE.READ;
-                                    Enclosing_Instance.postCallbackMsg(new MessageData((byte)tmp, new object[] { currentJob.readSocketCallback, NetworkStatus.NETWORK_ERROR, Enclosing_Instance, currentJob.buffer, currentJob.offset, currentJob.bufferLen, 0, currentJob.context }));
+                                    Enclosing_Instance.postCallbackMsg(new MessageData((byte)CALLBACK_TYPE.READ, new object[] { currentJob.readSocketCallback, NetworkStatus.NETWORK_ERROR, Enclosing_Instance, currentJob.buffer, currentJob.offset, currentJob.bufferLen, 0, currentJob.context }));
                                     Enclosing_Instance.closeSocket(Enclosing_Instance.networkCom);
                                 }
                                 break;
@@ -565,7 +559,7 @@ namespace com.normenex.taldemex.client.sdk.oem
             private bool m_closed = false;
             private bool m_autoClose = false;
 
-            private AutoResetEvent par = new AutoResetEvent(false);
+            private AutoResetEvent dataWritten = new AutoResetEvent(false);
 
             public PipeStream()
                 : base()
@@ -628,7 +622,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                         Buffer.BlockCopy(buffer, start, tmp, 0, end - start);
                         m_queue.Enqueue(tmp);
                     }
-                    par.Set();
+                    dataWritten.Set();
                 }
             }
             public void Write(byte[] buffer)
@@ -659,7 +653,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                                 return 0;
                             //data wasn't available
                             Monitor.Exit(m_readLock);
-                            par.WaitOne();
+                            dataWritten.WaitOne();
                             Monitor.Enter(m_readLock);
                         }
                         leftover = m_queue.Dequeue();
@@ -703,7 +697,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                     m_leftOver = null;
                     m_closed = true;
 
-                    par.Set();
+                    dataWritten.Set();
                 }
             }
 
@@ -726,9 +720,9 @@ namespace com.normenex.taldemex.client.sdk.oem
                     lock (m_readLock)
                     {
                         long ret = (m_leftOver == null ? 0 : m_leftOver.Length);
-                        foreach (byte[] var in m_queue)
+                        foreach (byte[] chunk in m_queue)
                         {
-                            ret += var.Length;
+                            ret += chunk.Length;
                         }
                         return ret;
                     }
