@@ -13,7 +13,7 @@ namespace com.normenex.taldemex.client.sdk.oem
 
 
         private readonly object syncObj  = new object( );
-	    public AutoResetEvent ar = new AutoResetEvent(false);
+	    public AutoResetEvent jobsChanged = new AutoResetEvent(false);
  
 		public virtual bool NetworkHealthy
 		{
@@ -73,7 +73,6 @@ namespace com.normenex.taldemex.client.sdk.oem
 		    }
 		    catch (Exception e)
 		    {
-		        const int MESSAGE_TYPE_NORMENEX_OPEN_SOCKET_CALLBACK = (int) CALLBACK_TYPE.OPEN;
 		        Object[] outMsg = new Object[4];
 		        outMsg[0] = openCallback;
 		        outMsg[1] = NetworkStatus.NETWORK_ERROR;
@@ -81,7 +80,7 @@ namespace com.normenex.taldemex.client.sdk.oem
 
 
 
-		        postCallbackMsg(new MessageData((byte) MESSAGE_TYPE_NORMENEX_OPEN_SOCKET_CALLBACK, outMsg));
+		        postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.OPEN, outMsg));
 		    }
 		}
 		public virtual void  setSessionId(System.Object socketStruct, byte[] sessionId)
@@ -126,7 +125,6 @@ namespace com.normenex.taldemex.client.sdk.oem
 				catch (System.Exception e)
 				{
 
-					const int MESSAGE_TYPE_NORMENEX_CLOSE_SOCKET_ERROR_CALLBACK = (int) CALLBACK_TYPE.CLOSE;
 					Object[] outMsg2 = new Object[4];
 					outMsg2[0] = getCtx.closeCallback;
 					outMsg2[1] = NetworkStatus.NETWORK_ERROR;
@@ -134,20 +132,19 @@ namespace com.normenex.taldemex.client.sdk.oem
 					outMsg2[3] = getCtx.context;
 
 
-					postCallbackMsg(new MessageData((byte) MESSAGE_TYPE_NORMENEX_CLOSE_SOCKET_ERROR_CALLBACK, outMsg2));
+					postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.CLOSE, outMsg2));
 
 
 					return ;
 				}
 
-                const int MESSAGE_TYPE_NORMENEX_CLOSE_SOCKET_CALLBACK = (int)CALLBACK_TYPE.CLOSE;
                 Object[] outMsg = new Object[4];
                 outMsg[0] = getCtx.closeCallback;
                 outMsg[1] = NetworkStatus.NETWORK_OK;
                 outMsg[2] = getCtx;
                 outMsg[3] = getCtx.context;
 
-				postCallbackMsg(new MessageData((byte) MESSAGE_TYPE_NORMENEX_CLOSE_SOCKET_CALLBACK, outMsg));
+				postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.CLOSE, outMsg));
 			}
 		}
 		public virtual NetworkStatus socketRead(object httpCtx, NetworkReadMode mode, byte[] buffer, int offset, int bufferLen, ReadSocketCallback socketCallback, System.Object context)
@@ -165,8 +162,7 @@ namespace com.normenex.taldemex.client.sdk.oem
             {
                 if (!httpWorkerThread.stopping)
                 {
-                    ReadWriteJob job = new ReadWriteJob(mode, buffer, offset, bufferLen, socketCallback, context);
-                    return httpWorkerThread.addNewJob(job);
+                    return httpWorkerThread.addNewJob(new ReadWriteJob(mode, buffer, offset, bufferLen, socketCallback, context));
                 }
                 else
                 {
@@ -183,12 +179,10 @@ namespace com.normenex.taldemex.client.sdk.oem
 			var getCtx = (GetRequestContext) httpCtx;
 			if (getCtx.httpWorkerThread != null)
 			{
-				ReadWriteJob job = new ReadWriteJob(buffer, offset, bufferLen, socketCallback, context);
-				return getCtx.httpWorkerThread.addNewJob(job);
+				return getCtx.httpWorkerThread.addNewJob(new ReadWriteJob(buffer, offset, bufferLen, socketCallback, context));
 			}
 			else
 			{
-				const int MESSAGE_TYPE_NORMENEX_WRITE_SOCKET_CALLBACK = (int) CALLBACK_TYPE.WRITE;
 				Object[] outMsg2 = new Object[8];
 				outMsg2[0] = socketCallback;
 				outMsg2[1] = NetworkStatus.NETWORK_ERROR;
@@ -200,7 +194,7 @@ namespace com.normenex.taldemex.client.sdk.oem
 				outMsg2[7] = context;
 
 
-				postCallbackMsg(new MessageData((byte) MESSAGE_TYPE_NORMENEX_WRITE_SOCKET_CALLBACK, outMsg2));
+				postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.WRITE, outMsg2));
 
 
 
@@ -323,7 +317,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                         {
                             queue.Add(j);
                         }
-                        this.Enclosing_Instance.ar.Set();
+                        this.Enclosing_Instance.jobsChanged.Set();
                         return status;
                     }
                 }
@@ -340,21 +334,20 @@ namespace com.normenex.taldemex.client.sdk.oem
                     stopping = true;
                     queue.Clear();
                     queue = null;
-                    this.Enclosing_Instance.ar.Set();
+                    this.Enclosing_Instance.jobsChanged.Set();
                 }
             }
 
             public override void Run()
             {
                 getRequestContext.inputStream = new PipeStream();
-                const int MESSAGE_TYPE_NORMENEX_OPEN_SOCKET_CALLBACK =  (int)CALLBACK_TYPE.OPEN;
                 Object[] outMsg = new Object[4];
                 outMsg[0] = getRequestContext.openCallback;
                 outMsg[1] = NetworkStatus.NETWORK_OK;
                 outMsg[2] = getRequestContext;
                 outMsg[3] = getRequestContext.context;
 
-                Enclosing_Instance.postCallbackMsg(new MessageData((byte)MESSAGE_TYPE_NORMENEX_OPEN_SOCKET_CALLBACK, outMsg));
+                Enclosing_Instance.postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.OPEN, outMsg));
 
 
                 ReadWriteJob job = null;
@@ -370,7 +363,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                                 try
                                 {
                                     Monitor.Exit(Enclosing_Instance.syncObj);
-                                    Enclosing_Instance.ar.WaitOne();
+                                    Enclosing_Instance.jobsChanged.WaitOne();
                                     Monitor.Enter(Enclosing_Instance.syncObj);
                                 }
                                 catch (Exception e1)
@@ -423,11 +416,10 @@ namespace com.normenex.taldemex.client.sdk.oem
                                     int total = 0;
                                     while (total < job.bufferLen)
                                     {
-                                        int k = getRequestContext.inputStream.Read(job.buffer, job.offset + total, job.bufferLen - total);
-                                        if (k <= 0)
+                                        int read = getRequestContext.inputStream.Read(job.buffer, job.offset + total, job.bufferLen - total);
+                                        if (read <= 0)
                                         {
                                             status = NetworkStatus.NETWORK_ERROR;
-                                            var messageType = (int) CALLBACK_TYPE.READ;
                                             var outMsgn = new Object[8];
                                             outMsgn[0] = job.readSocketCallback;
                                             outMsgn[1] = NetworkStatus.NETWORK_ERROR;
@@ -438,15 +430,14 @@ namespace com.normenex.taldemex.client.sdk.oem
                                             outMsgn[6] = 0;
                                             outMsgn[7] = job.context;
 
-                                            Enclosing_Instance.postCallbackMsg(new MessageData((byte)messageType, outMsgn));
+                                            Enclosing_Instance.postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.READ, outMsgn));
                                             Enclosing_Instance.closeSocket(getRequestContext);
                                             break;
                                         }
-                                        total += k;
+                                        total += read;
                                     }
                                     if (status == NetworkStatus.NETWORK_OK)
                                     {
-                                        var messageType = (int)CALLBACK_TYPE.READ;
                                         var outMsgn = new Object[8];
                                         outMsgn[0] = job.readSocketCallback;
                                         outMsgn[1] = NetworkStatus.NETWORK_OK;
@@ -456,13 +447,12 @@ namespace com.normenex.taldemex.client.sdk.oem
                                         outMsgn[5] = job.bufferLen;
                                         outMsgn[6] = job.bufferLen;
                                         outMsgn[7] = job.context;
-                                        Enclosing_Instance.postCallbackMsg(new MessageData((byte)messageType, outMsgn));
+                                        Enclosing_Instance.postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.READ, outMsgn));
                                     }
                                 }
                             }
                             catch (Exception e)
                             {
-                                const int MESSAGE_TYPE_NORMENEX_READ_SOCKET_CALLBACK = (int)CALLBACK_TYPE.READ;
                                 var outMsg1 = new Object[8];
                                 outMsg1[0] = job.readSocketCallback;
                                 outMsg1[1] = NetworkStatus.NETWORK_ERROR;
@@ -474,7 +464,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                                 outMsg1[7] = job.context;
 
 
-                                Enclosing_Instance.postCallbackMsg(new MessageData((byte) MESSAGE_TYPE_NORMENEX_READ_SOCKET_CALLBACK, outMsg1));
+                                Enclosing_Instance.postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.READ, outMsg1));
 
 
                                 Enclosing_Instance.closeSocket(getRequestContext);
@@ -640,7 +630,6 @@ namespace com.normenex.taldemex.client.sdk.oem
                     for ( int i = 0; i < state.writeJobs.Count; i++)
                     {
                         ReadWriteJob job = state.writeJobs[i];
-                        const int MESSAGE_TYPE_NORMENEX_WRITE_SOCKET_CALLBACK =  (int)CALLBACK_TYPE.WRITE;
                         
                         Object[] outMsg = new Object[8];
                         outMsg[0] = job.writeSocketCallback;
@@ -651,7 +640,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                         outMsg[5] = job.bufferLen;
                         outMsg[6] = 0;
                         outMsg[7] = job.context;
-                        state.getRequestContext.networkHTTPOEM.postCallbackMsg(new MessageData((byte)MESSAGE_TYPE_NORMENEX_WRITE_SOCKET_CALLBACK, outMsg));;
+                        state.getRequestContext.networkHTTPOEM.postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.WRITE, outMsg));;
                     }
                 }
                 finally
@@ -685,7 +674,6 @@ namespace com.normenex.taldemex.client.sdk.oem
                         {
                             ReadWriteJob job = state.writeJobs[i];
 
-                            const int MESSAGE_TYPE_NORMENEX_WRITE_SOCKET_CALLBACK =  (int)CALLBACK_TYPE.WRITE;
 
                             Object[] outMsg = new Object[8];
                             outMsg[0] = job.writeSocketCallback;
@@ -697,7 +685,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                             outMsg[6] = job.bufferLen;
                             outMsg[7] = job.context;
 
-                            state.getRequestContext.networkHTTPOEM.postCallbackMsg(new MessageData((byte)MESSAGE_TYPE_NORMENEX_WRITE_SOCKET_CALLBACK, outMsg));
+                            state.getRequestContext.networkHTTPOEM.postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.WRITE, outMsg));
                         }
                     }
                     else
@@ -708,7 +696,6 @@ namespace com.normenex.taldemex.client.sdk.oem
                         {
                             ReadWriteJob job = state.writeJobs[i];
 
-                            const int MESSAGE_TYPE_NORMENEX_WRITE_SOCKET_CALLBACK =  (int)CALLBACK_TYPE.WRITE;
 
                             Object[] outMsg = new Object[8];
                             outMsg[0] = job.writeSocketCallback;
@@ -720,7 +707,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                             outMsg[6] = 0;
                             outMsg[7] = job.context;
 
-                            state.getRequestContext.networkHTTPOEM.postCallbackMsg(new MessageData((byte)MESSAGE_TYPE_NORMENEX_WRITE_SOCKET_CALLBACK, outMsg));
+                            state.getRequestContext.networkHTTPOEM.postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.WRITE, outMsg));
                         }
                     }
 
@@ -733,7 +720,6 @@ namespace com.normenex.taldemex.client.sdk.oem
                     {
                         ReadWriteJob job = state.writeJobs[i];
 
-                        const int MESSAGE_TYPE_NORMENEX_WRITE_SOCKET_CALLBACK =  (int)CALLBACK_TYPE.WRITE;
 
                         Object[] outMsg = new Object[8];
                         outMsg[0] = job.writeSocketCallback;
@@ -745,7 +731,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                         outMsg[6] = 0;
                         outMsg[7] = job.context;
 
-                        state.getRequestContext.networkHTTPOEM.postCallbackMsg(new MessageData((byte)MESSAGE_TYPE_NORMENEX_WRITE_SOCKET_CALLBACK, outMsg));
+                        state.getRequestContext.networkHTTPOEM.postCallbackMsg(new MessageData((byte) CALLBACK_TYPE.WRITE, outMsg));
                     }
 
                 }
@@ -870,7 +856,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                         long responseLength = state.response.ContentLength;
                         if (responseLength > 0)
                         {
-                            state.buffer = new byte[(int) System.Math.Min(responseLength, (long) READ_CHUNK_SIZE)];
+                            state.buffer = new byte[(int) System.Math.Min(responseLength, READ_CHUNK_SIZE)];
                             state.responseStream.BeginRead(state.buffer, 0, state.buffer.Length, ReadCallback, state);
                             return ;
                         }
@@ -921,7 +907,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                         long responseLength = state.response.ContentLength;
                         if (responseLength > 0)
                         {
-                            byte[] b = new byte[(int) System.Math.Min(responseLength, (long) READ_CHUNK_SIZE)];
+                            byte[] b = new byte[(int) System.Math.Min(responseLength, READ_CHUNK_SIZE)];
                             state.buffer = b;
                             state.responseStream.BeginRead(b, 0, b.Length, ReadCallback, state);
                             return ;
@@ -967,7 +953,7 @@ namespace com.normenex.taldemex.client.sdk.oem
             private bool m_closed;
             private bool m_autoClose;
 
-            private AutoResetEvent par = new AutoResetEvent(false);
+            private AutoResetEvent dataWritten = new AutoResetEvent(false);
 
             public PipeStream()
                 : base() { }
@@ -999,24 +985,24 @@ namespace com.normenex.taldemex.client.sdk.oem
                         throw new System.InvalidOperationException("Cannot write to closed stream");
 
                     int last = offset + count;
-                    int q = offset;
+                    int start = offset;
                     for (int i = offset; i < last; i++)
                     {
                         if (buffer[i] == '>')
                         {
-                            byte[] msg = new byte[i - q + 1];
-                            System.Buffer.BlockCopy(buffer, q, msg, 0, (i - q + 1));
+                            byte[] msg = new byte[i - start + 1];
+                            System.Buffer.BlockCopy(buffer, start, msg, 0, (i - start + 1));
                             m_queue.Enqueue(msg);
-                            q = i + 1;
+                            start = i + 1;
                         }
                     }
-                    if (q < last)
+                    if (start < last)
                     {
-                        byte[] msg = new byte[last - q];
-                        System.Buffer.BlockCopy(buffer, q, msg, 0, (last - q));
+                        byte[] msg = new byte[last - start];
+                        System.Buffer.BlockCopy(buffer, start, msg, 0, (last - start));
                         m_queue.Enqueue(msg);
                     }
-                    this.par.Set();
+                    this.dataWritten.Set();
 
                 }
 
@@ -1036,7 +1022,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                         return -1;
 
                     byte[] read = null;
-                    int readIndex = 0;
+                    int copied = 0;
 
                     if (m_leftOver != null)
                     {
@@ -1051,7 +1037,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                             if (m_autoClose)
                                 return 0;
                             Monitor.Exit(this.m_readLock);
-                            this.par.WaitOne();
+                            this.dataWritten.WaitOne();
                             Monitor.Enter(this.m_readLock);
                         }
 
@@ -1060,18 +1046,18 @@ namespace com.normenex.taldemex.client.sdk.oem
                     }
 
                     int readLength = read.Length - m_leftOffset;
-                    readIndex = System.Math.Min(readLength, count);
-                    int leftOver = readLength - readIndex;
+                    copied = System.Math.Min(readLength, count);
+                    int leftOver = readLength - copied;
 
 
-                    System.Buffer.BlockCopy(read, m_leftOffset, buffer, offset, readIndex);
+                    System.Buffer.BlockCopy(read, m_leftOffset, buffer, offset, copied);
                     if (leftOver > 0)
                     {
-                        m_leftOffset += readIndex;
+                        m_leftOffset += copied;
                         m_leftOver = read;
                     }
 
-                    return readIndex;
+                    return copied;
                 }
                 finally
                 {
@@ -1100,7 +1086,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                     m_queue.Clear();
                     m_leftOver = null;
                     m_closed = true;
-                    this.par.Set();
+                    this.dataWritten.Set();
                 }
             }
             
