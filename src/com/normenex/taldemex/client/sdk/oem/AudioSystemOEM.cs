@@ -120,12 +120,11 @@ using System.Threading;
       for (int i = 0; i < parameters.Count; i++)
       {
         Parameter param = parameters[i];
-        if (param.Name.Equals("Audio_Source") && param.Type == Parameter.TYPE.SDK)
+        if (param.Name.Equals(TALDEMEXDefines.TALDEMEX_DEFINES_AUDIO_INPUTSOURCE) && param.Type == Parameter.TYPE.SDK)
         {
           if (Microphone.Default != null)
           {
-            String src = "Microphone";
-            parameters[i] = new Parameter("Audio_Source", Encoding.UTF8.GetBytes(src), Parameter.TYPE.SDK);
+            parameters[i] = new Parameter(TALDEMEXDefines.TALDEMEX_DEFINES_AUDIO_INPUTSOURCE, Encoding.UTF8.GetBytes("Microphone"), Parameter.TYPE.SDK);
           }
         }
       }
@@ -186,7 +185,7 @@ using System.Threading;
     public void OnBufferReady(object sender, EventArgs args)
     {
       int audioLength = 0;
-      int status = 0;
+      int vocoderLength = 0;
 
       mic.GetData(buffer);
 
@@ -232,8 +231,8 @@ using System.Threading;
         }
 
         audioLength = outputBuffer.Length;
-        byte[] resource = new byte[0];
-        audioCbRec.audioCallback(ref outputBuffer, ref resource, ref audioLength, ref status, 0, contextStartRec);
+        byte[] emptyBuffer = new byte[0];
+        audioCbRec.audioCallback(ref outputBuffer, ref emptyBuffer, ref audioLength, ref vocoderLength, 0, contextStartRec);
       }
       else if (AudioSystemOEM.codec == TALDEMEXDefines.Codec.PCM16_16K)
       {
@@ -258,8 +257,8 @@ using System.Threading;
         // else the microphone already records at 16000: the buffer goes as it is
 
         audioLength = outputBuffer.Length;
-        byte[] resource = new byte[0];
-        audioCbRec.audioCallback(ref outputBuffer, ref resource, ref audioLength, ref status, 0, contextStartRec);
+        byte[] emptyBuffer = new byte[0];
+        audioCbRec.audioCallback(ref outputBuffer, ref emptyBuffer, ref audioLength, ref vocoderLength, 0, contextStartRec);
       }
       else if (isSpeexNbCodec(codec))
       {
@@ -343,9 +342,9 @@ using System.Threading;
           level = (long)(90 + average);
         }
 
-        status = nbrProcessedBytes;
-        byte[] resource = new byte[0];
-        audioCbRec.audioCallback(ref resource, ref outputBytes, ref audioLength, ref status, level, contextStartRec);
+        vocoderLength = nbrProcessedBytes;
+        byte[] emptyBuffer = new byte[0];
+        audioCbRec.audioCallback(ref emptyBuffer, ref outputBytes, ref audioLength, ref vocoderLength, level, contextStartRec);
       }
       else if (isSpeexWbCodec(codec))
       {
@@ -446,11 +445,11 @@ using System.Threading;
           level = (long)(90 + average);
         }
 
-        status = nbrProcessedBytes;
-        byte[] resource = new byte[0];
+        vocoderLength = nbrProcessedBytes;
+        byte[] emptyBuffer = new byte[0];
         if (audioCbRec != null)
         {
-          audioCbRec.audioCallback(ref resource, ref outputBytes, ref audioLength, ref status, level, contextStartRec);
+          audioCbRec.audioCallback(ref emptyBuffer, ref outputBytes, ref audioLength, ref vocoderLength, level, contextStartRec);
         }
       }
     }
@@ -788,9 +787,9 @@ using System.Threading;
             {
               byte[] speexBuffer = new byte[PLAYBACK_MAX_SPEEX_PACKET_SIZE];
               int audioStatus = 0;
-              byte[] resource = new byte[0];
-              int lengthResource = 0;
-              this.audioCb.audioCallback(ref resource, ref speexBuffer, ref lengthResource, ref audioStatus, 0, contextStart);
+              byte[] emptyBuffer = new byte[0];
+              int emptyLength = 0;
+              this.audioCb.audioCallback(ref emptyBuffer, ref speexBuffer, ref emptyLength, ref audioStatus, 0, contextStart);
 
               if (audioStatus == -1)
               {
@@ -862,9 +861,9 @@ using System.Threading;
             {
               byte[] pcmBuffer = new byte[PLAYBACK_MAX_PCM_PACKET_SIZE];
               int audioStatus = 0;
-              byte[] resource = new byte[0];
-              int lengthResource = 0;
-              audioCb.audioCallback(ref pcmBuffer, ref resource, ref audioStatus, ref lengthResource, 0, contextStart);
+              byte[] emptyBuffer = new byte[0];
+              int emptyLength = 0;
+              audioCb.audioCallback(ref pcmBuffer, ref emptyBuffer, ref audioStatus, ref emptyLength, 0, contextStart);
               if (audioStatus == -1)
               {
                 askMoreData = false;
