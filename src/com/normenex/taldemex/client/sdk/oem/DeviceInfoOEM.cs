@@ -15,16 +15,14 @@ namespace com.normenex.taldemex.client.sdk.oem
         {
             get
             {
-                string uniqueid;
-                string temp = null;
-                IsolatedStorageSettings.ApplicationSettings.TryGetValue<String>(UNIQUEID_KEY, out temp);
-                if (temp == null)
+                string uniqueid = null;
+                IsolatedStorageSettings.ApplicationSettings.TryGetValue<String>(UNIQUEID_KEY, out uniqueid);
+                if (uniqueid == null)
                 {
-                    temp = Guid.NewGuid().ToString();
-                    IsolatedStorageSettings.ApplicationSettings.Add(UNIQUEID_KEY, temp);
+                    uniqueid = Guid.NewGuid().ToString();
+                    IsolatedStorageSettings.ApplicationSettings.Add(UNIQUEID_KEY, uniqueid);
                 }
 
-                uniqueid = temp;
                 return uniqueid;
             }
         }

@@ -194,7 +194,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                             {
                                 sum += vadHistory[pos];
                                 count++;
-                                pos = (Int64)(pos == 0 ? vadparams.vadHistoryLength - 1 : pos - 1);
+                                pos = pos == 0 ? vadparams.vadHistoryLength - 1 : pos - 1;
                             }
 
                             if (sum > vadparams.vadBeginThreshold)
@@ -227,7 +227,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                             {
                                 sum += vadHistory[pos];
                                 count++;
-                                pos = (Int64)(pos == 0 ? (vadparams.vadHistoryLength - 1) : (pos - 1));
+                                pos = pos == 0 ? (vadparams.vadHistoryLength - 1) : (pos - 1);
                             }
 
                             if (vadCounter < vadparams.vadEndLength)
@@ -270,7 +270,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                             {
                                 sum += vadHistory[pos];
                                 count++;
-                                pos = (Int64)(pos == 0 ? (uint)vadparams.vadHistoryLength - 1 : pos - 1);
+                                pos = pos == 0 ? (uint)vadparams.vadHistoryLength - 1 : pos - 1;
                             }
 
                             /* count every frame since after the end-point window is expired
