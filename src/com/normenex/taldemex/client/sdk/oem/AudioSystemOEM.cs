@@ -58,7 +58,7 @@ using System.Threading;
         , 13, 11, 8, 5, 2, -1, -3, -5
     };
 
-    private short[] ps16FilterCoeff_up8_down11 =
+    private short[] ps16FilterCoeff_up4_down11 =
     {
         -10, -7, -2, 4, 10, 17, 22, 27, 29, 30, 28, 23, 16, 7, -3, -15
         , -27, -37, -46, -51, -53, -51, -44, -33, -18, -1, 18, 37, 55, 70, 80, 85
@@ -240,7 +240,7 @@ using System.Threading;
         if (mic.SampleRate == 44100)
         {
           // Change sample rate from 44100 (11*4*1000) to 16000 (4*4*1000) : up 4 times, down 11 times
-          FIR fir = new FIR((uint)ps16FilterCoeff_up8_down11.Length, ps16FilterCoeff_up8_down11, 15, 4, 11);
+          FIR fir = new FIR((uint)ps16FilterCoeff_up4_down11.Length, ps16FilterCoeff_up4_down11, 15, 4, 11);
           outputBuffer = new byte[buffer.Length * fir.factor_up / fir.factor_down];
           short[] pcmShortInterpolatedBuffer = new short[buffer.Length * fir.factor_up / 2]; //2 bytes per sample
           for (uint x = 0, y = 0; x < pcmShortInterpolatedBuffer.Length; x += fir.factor_up, y += 2)
@@ -352,7 +352,7 @@ using System.Threading;
         if (mic.SampleRate == 44100)
         {
           // Change sample rate from 44100 (11*4*1000) to 16000 (4*4*1000) : up 4 times, down 11 times
-          fir = new FIR((uint)ps16FilterCoeff_up8_down11.Length, ps16FilterCoeff_up8_down11, 15, 4, 11);
+          fir = new FIR((uint)ps16FilterCoeff_up4_down11.Length, ps16FilterCoeff_up4_down11, 15, 4, 11);
         }
         else
         {
