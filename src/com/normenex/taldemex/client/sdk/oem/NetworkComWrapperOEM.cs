@@ -290,10 +290,10 @@ namespace com.normenex.taldemex.client.sdk.oem
 
                     if (networkCom != null)
                     {
-                        int value = 0;
+                        int bytesRead = 0;
                         pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 
-                        networkCom.socketRead(pin.AddrOfPinnedObject().ToInt32(), 1024, 0, out value, out errNo);
+                        networkCom.socketRead(pin.AddrOfPinnedObject().ToInt32(), 1024, 0, out bytesRead, out errNo);
                         if (socketReadWorkerThread == null)
                         {
                             //Socket was closed - don't call inputStream.Write()
@@ -301,7 +301,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                         }
                         if (errNo == 0)
                         {
-                            inputStream.Write(buffer, 0, value);
+                            inputStream.Write(buffer, 0, bytesRead);
                         }
                         else
                         {
