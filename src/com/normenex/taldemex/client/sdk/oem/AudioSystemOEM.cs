@@ -58,7 +58,7 @@ using System.Threading;
         , 13, 11, 8, 5, 2, -1, -3, -5
     };
 
-    private short[] ps16FilterCoeff_up8_down11 =
+    private short[] ps16FilterCoeff_up4_down11 =
     {
         -10, -7, -2, 4, 10, 17, 22, 27, 29, 30, 28, 23, 16, 7, -3, -15
         , -27, -37, -46, -51, -53, -51, -44, -33, -18, -1, 18, 37, 55, 70, 80, 85
@@ -120,12 +120,11 @@ using System.Threading;
       for (int i = 0; i < parameters.Count; i++)
       {
         Parameter param = parameters[i];
-        if (param.Name.Equals("Audio_Source") && param.Type == Parameter.TYPE.SDK)
+        if (param.Name.Equals(TALDEMEXDefines.TALDEMEX_DEFINES_AUDIO_INPUTSOURCE) && param.Type == Parameter.TYPE.SDK)
         {
           if (Microphone.Default != null)
           {
-            String src = "Microphone";
-            parameters[i] = new Parameter("Audio_Source", Encoding.UTF8.GetBytes(src), Parameter.TYPE.SDK);
+            parameters[i] = new Parameter(TALDEMEXDefines.TALDEMEX_DEFINES_AUDIO_INPUTSOURCE, Encoding.UTF8.GetBytes("Microphone"), Parameter.TYPE.SDK);
           }
         }
       }
@@ -186,7 +185,7 @@ using System.Threading;
     public void OnBufferReady(object sender, EventArgs args)
     {
       int audioLength = 0;
-      int status = 0;
+      int vocoderLength = 0;
 
       mic.GetData(buffer);
 
@@ -232,8 +231,8 @@ using System.Threading;
         }
 
         audioLength = outputBuffer.Length;
-        byte[] resource = new byte[0];
-        audioCbRec.audioCallback(ref outputBuffer, ref resource, ref audioLength, ref status, 0, contextStartRec);
+        byte[] emptyBuffer = new byte[0];
+        audioCbRec.audioCallback(ref outputBuffer, ref emptyBuffer, ref audioLength, ref vocoderLength, 0, contextStartRec);
       }
       else if (AudioSystemOEM.codec == TALDEMEXDefines.Codec.PCM16_16K)
       {
@@ -241,7 +240,7 @@ using System.Threading;
         if (mic.SampleRate == 44100)
         {
           // Change sample rate from 44100 (11*4*1000) to 16000 (4*4*1000) : up 4 times, down 11 times
-          FIR fir = new FIR((uint)ps16FilterCoeff_up8_down11.Length, ps16FilterCoeff_up8_down11, 15, 4, 11);
+          FIR fir = new FIR((uint)ps16FilterCoeff_up4_down11.Length, ps16FilterCoeff_up4_down11, 15, 4, 11);
           outputBuffer = new byte[buffer.Length * fir.factor_up / fir.factor_down];
           short[] pcmShortInterpolatedBuffer = new short[buffer.Length * fir.factor_up / 2]; //2 bytes per sample
           for (uint x = 0, y = 0; x < pcmShortInterpolatedBuffer.Length; x += fir.factor_up, y += 2)
@@ -258,8 +257,8 @@ using System.Threading;
         // else the microphone already records at 16000: the buffer goes as it is
 
         audioLength = outputBuffer.Length;
-        byte[] resource = new byte[0];
-        audioCbRec.audioCallback(ref outputBuffer, ref resource, ref audioLength, ref status, 0, contextStartRec);
+        byte[] emptyBuffer = new byte[0];
+        audioCbRec.audioCallback(ref outputBuffer, ref emptyBuffer, ref audioLength, ref vocoderLength, 0, contextStartRec);
       }
       else if (isSpeexNbCodec(codec))
       {
@@ -343,9 +342,9 @@ using System.Threading;
           level = (long)(90 + average);
         }
 
-        status = nbrProcessedBytes;
-        byte[] resource = new byte[0];
-        audioCbRec.audioCallback(ref resource, ref outputBytes, ref audioLength, ref status, level, contextStartRec);
+        vocoderLength = nbrProcessedBytes;
+        byte[] emptyBuffer = new byte[0];
+        audioCbRec.audioCallback(ref emptyBuffer, ref outputBytes, ref audioLength, ref vocoderLength, level, contextStartRec);
       }
       else if (isSpeexWbCodec(codec))
       {
@@ -353,7 +352,7 @@ using System.Threading;
         if (mic.SampleRate == 44100)
         {
           // Change sample rate from 44100 (11*4*1000) to 16000 (4*4*1000) : up 4 times, down 11 times
-          fir = new FIR((uint)ps16FilterCoeff_up8_down11.Length, ps16FilterCoeff_up8_down11, 15, 4, 11);
+          fir = new FIR((uint)ps16FilterCoeff_up4_down11.Length, ps16FilterCoeff_up4_down11, 15, 4, 11);
         }
         else
         {
@@ -446,11 +445,11 @@ using System.Threading;
           level = (long)(90 + average);
         }
 
-        status = nbrProcessedBytes;
-        byte[] resource = new byte[0];
+        vocoderLength = nbrProcessedBytes;
+        byte[] emptyBuffer = new byte[0];
         if (audioCbRec != null)
         {
-          audioCbRec.audioCallback(ref resource, ref outputBytes, ref audioLength, ref status, level, contextStartRec);
+          audioCbRec.audioCallback(ref emptyBuffer, ref outputBytes, ref audioLength, ref vocoderLength, level, contextStartRec);
         }
       }
     }
@@ -788,9 +787,9 @@ using System.Threading;
             {
               byte[] speexBuffer = new byte[PLAYBACK_MAX_SPEEX_PACKET_SIZE];
               int audioStatus = 0;
-              byte[] resource = new byte[0];
-              int lengthResource = 0;
-              this.audioCb.audioCallback(ref resource, ref speexBuffer, ref lengthResource, ref audioStatus, 0, contextStart);
+              byte[] emptyBuffer = new byte[0];
+              int emptyLength = 0;
+              this.audioCb.audioCallback(ref emptyBuffer, ref speexBuffer, ref emptyLength, ref audioStatus, 0, contextStart);
 
               if (audioStatus == -1)
               {
@@ -862,9 +861,9 @@ using System.Threading;
             {
               byte[] pcmBuffer = new byte[PLAYBACK_MAX_PCM_PACKET_SIZE];
               int audioStatus = 0;
-              byte[] resource = new byte[0];
-              int lengthResource = 0;
-              audioCb.audioCallback(ref pcmBuffer, ref resource, ref audioStatus, ref lengthResource, 0, contextStart);
+              byte[] emptyBuffer = new byte[0];
+              int emptyLength = 0;
+              audioCb.audioCallback(ref pcmBuffer, ref emptyBuffer, ref audioStatus, ref emptyLength, 0, contextStart);
               if (audioStatus == -1)
               {
                 askMoreData = false;
