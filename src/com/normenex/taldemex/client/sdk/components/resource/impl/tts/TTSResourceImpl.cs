@@ -1,4 +1,5 @@
 using com.normenex.taldemex.client.sdk.common.oem.api;
+using com.normenex.taldemex.client.sdk.common.protocols;
 using com.normenex.taldemex.client.sdk.common.util;
 using com.normenex.taldemex.client.sdk.components.core;
 using com.normenex.taldemex.client.sdk.components.general;
@@ -30,14 +31,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 			: base(manager, application, ttsListener, parameters, ResourceImpl.RESOURCE_TYPE.NR9_TTS)
 		{
 			this.ttsListener = ttsListener;
-			this.messageSystem = ((TALDEMEXManager)manager).MsgSys;
+			this.messageSystem = manager.MsgSys;
 			this.session = manager.Session;
 			this.loadResource();
 		}
 
 		private void loadResource()
 		{
-			this.messageSystem.send(new MessageData((byte)0, null), this, Thread.CurrentThread, this.messageSystem.VRAddr[0]);
+			this.messageSystem.send(new MessageData((byte)CMD.LOAD_RESOURCE, null), this, Thread.CurrentThread, this.messageSystem.VRAddr[0]);
 		}
 
 		private void handleLoadResource()
@@ -61,7 +62,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 				{
 					long requestId = this.getRequestId();
 					object[] data = new object[] { utterances, audioSink, requestId };
-					this.messageSystem.send(new MessageData((byte)9, data), this, Thread.CurrentThread, this.messageSystem.VRAddr[0]);
+					this.messageSystem.send(new MessageData((byte)CMD.GENERATE_AUDIO, data), this, Thread.CurrentThread, this.messageSystem.VRAddr[0]);
 					return requestId;
 				}
 				throw new ResourceException("the resource was unloaded. ");
@@ -93,8 +94,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 			bcp += "</p>";
 			bcp += "</asa>";
 			this.session.addAudioSink(audioId, audioSink);
-			Encoding utf8 = Encoding.UTF8;
-			session.postBcpMessage(2560, XMode.NET_CONTEXT.SEND_BCP_GENERATE_AUDIO, utf8.GetBytes(bcp), baos.ToArray(), tranId, reqId, this, false);
+			session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_GENERATE_AUDIO, XMode.NET_CONTEXT.SEND_BCP_GENERATE_AUDIO, Encoding.UTF8.GetBytes(bcp), baos.ToArray(), tranId, reqId, this, false);
 			try
 			{
 				baos.Close();
@@ -115,7 +115,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 				if (req == ResourceImpl.REQUEST.GENERATE_AUDIO_REQUEST)
 				{
 					destroyList.Add(key);
-					ttsListener.generateAudioFailed(407, 14, key);
+					ttsListener.generateAudioFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, 14, key);
 				}
 			}
 			foreach (long reqId in destroyList)
@@ -135,7 +135,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 				}
 				else
 				{
-					ttsListener.generateAudioFailed(407, completionCause, requestId);
+					ttsListener.generateAudioFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, completionCause, requestId);
 				}
 			}
 		}
@@ -153,7 +153,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 					if (req == ResourceImpl.REQUEST.GENERATE_AUDIO_REQUEST)
 					{
 						destroyList.Add(key);
-						ttsListener.generateAudioFailed(407, 14, key);
+						ttsListener.generateAudioFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, 14, key);
 					}
 				}
 				foreach (long reqId in destroyList)
@@ -169,7 +169,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 			if (base.requestIds.ContainsKey(requestId))
 			{
 				ResourceImpl.REQUEST req = base.requestIds[requestId];
-				if (req == ResourceImpl.REQUEST.GENERATE_AUDIO_REQUEST && statusCode != 200)
+				if (req == ResourceImpl.REQUEST.GENERATE_AUDIO_REQUEST && statusCode != ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK)
 				{
 					base.requestIds.Remove(requestId);
 					ttsListener.generateAudioFailed(statusCode, completionCause, requestId);
@@ -180,12 +180,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 
 		public override void handleMessage(MessageData messageData, object msgSender)
 		{
-			switch (messageData.command)
+			switch ((CMD)messageData.command)
 			{
-				case 0:
+				case CMD.LOAD_RESOURCE:
 					this.handleLoadResource();
 					break;
-				case 9:
+				case CMD.GENERATE_AUDIO:
 					object[] data = (object[])messageData.data;
 					this.handleGenerateAudio((List<Utterance>)data[0], (TALDEMEXAudioSink)data[1], (long)data[2]);
 					break;
