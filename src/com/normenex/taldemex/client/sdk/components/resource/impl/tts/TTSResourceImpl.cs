@@ -17,10 +17,6 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.tts
 {
 	public class TTSResourceImpl : ResourceImpl, TTSResource
 	{
-		private const sbyte CMD_GENERATE_AUDIO = 4;
-
-		private const sbyte GENERATE_AUDIO_REQUEST = 4;
-
 		private TTSResourceListener ttsListener;
 
 		private TALDEMEXSession session;
