@@ -71,13 +71,13 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
         public virtual void start()
         {
             msgSys.send(new MessageData((byte)CMD.AUDIO_PLAYER_START_PLAYBACK, this), this, Thread.CurrentThread, 
-                        ((object[])msgSys.VRAddr)[0]);
+                        msgSys.VRAddr[0]);
         }
 
         public virtual void stop()
         {
             msgSys.send(new MessageData((byte)CMD.AUDIO_PLAYER_STOP_PLAYBACK, this), this, Thread.CurrentThread,
-                        ((object[])msgSys.VRAddr)[0]);
+                        msgSys.VRAddr[0]);
         }
 
         public virtual void addAudioBuf(byte[] buffer, bool isLastBuf)
@@ -106,7 +106,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
             data[1] = isLastBuf;
 
             msgSys.send(new MessageData((byte)CMD.AUDIO_PLAYER_ADDBUFFER, data), this, 
-                        Thread.CurrentThread, ((object[])msgSys.VRAddr)[0]);
+                        Thread.CurrentThread, msgSys.VRAddr[0]);
         }
 
         public virtual void audioCallback(ref byte[] pcmData, ref byte[] vocoderData, ref int pcmDataLen, ref int vocoderDataLen, float avgAndPeakGain, object context)
@@ -249,7 +249,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
         public virtual void doneCallback(AudioStatus status, object context)
         {
             msgSys.send(new MessageData((byte)CMD.AUDIO_OEM_DONE_CALLBACK, new object[] { status, context }),
-                         this, Thread.CurrentThread, ((object[])msgSys.VRAddr)[0]);
+                         this, Thread.CurrentThread, msgSys.VRAddr[0]);
         }
 
         private void handleAudioOEMDoneCallback(AudioStatus status, object context)
