@@ -316,10 +316,10 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
                     int offset = 0, len = buffer.Length;
                     if (Util.isAMRCodec(codec))
                     {
-                        byte[] G711_START = { (byte)0x23, (byte)0x21, (byte)0x41, (byte)0x4D, (byte)0x52, (byte)0x0A };
-                        if (buffer[0] == G711_START[0] && buffer[1] == G711_START[1]
-                            && buffer[2] == G711_START[2] && buffer[3] == G711_START[3]
-                            && buffer[4] == G711_START[4] && buffer[5] == G711_START[5])
+                        byte[] AMR_HEADER = { 0x23, 0x21, 0x41, 0x4D, 0x52, 0x0A };
+                        if (buffer[0] == AMR_HEADER[0] && buffer[1] == AMR_HEADER[1]
+                            && buffer[2] == AMR_HEADER[2] && buffer[3] == AMR_HEADER[3]
+                            && buffer[4] == AMR_HEADER[4] && buffer[5] == AMR_HEADER[5])
                         {
                             offset = 6;
                             len -= 6;
