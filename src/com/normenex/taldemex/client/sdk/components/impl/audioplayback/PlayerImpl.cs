@@ -119,7 +119,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
                 callPlayerUpdate(PlayerEvent.STARTED);
             }
 
-            int tmpVocoderDataLen = 0;
+            int bufToFillLen = 0;
             byte[] bufToFill = null;
 
             if (Util.isAMRCodec(codec) || Util.isSpeexCodec(codec))
@@ -130,7 +130,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
             {
                 bufToFill = pcmData;
             }
-            tmpVocoderDataLen = bufToFill.Length;
+            bufToFillLen = bufToFill.Length;
 
             if (Util.isSpeexCodec(codec))
             {
@@ -154,7 +154,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
                         {
                             speexBuf = speexPackets.Dequeue();
 
-                            if (tmpVocoderDataLen < speexBuf.Length)
+                            if (bufToFillLen < speexBuf.Length)
                             {
                                 numBytesWritten = 0;
                             }
@@ -199,15 +199,15 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
                         baos = null;
                         baos = new MemoryStream();
 
-                        if (tmpVocoderDataLen < tmpBuf.Length)
+                        if (bufToFillLen < tmpBuf.Length)
                         {
                             if (Util.isAMRCodec(codec))
                             {
-                                numBytesWritten = tmpVocoderDataLen;
+                                numBytesWritten = bufToFillLen;
                             }
                             else if (Util.isPCMCodec(codec))
                             {
-                                numBytesWritten = tmpVocoderDataLen;
+                                numBytesWritten = bufToFillLen;
                             }
                         }
                         else
