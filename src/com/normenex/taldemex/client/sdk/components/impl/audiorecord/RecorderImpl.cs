@@ -44,13 +44,13 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audiorecord
         //---------------------------------------------------------------------
         public virtual void record()
         {
-            msgSys.send(new MessageData((byte)CMD.AUDIO_RECORDER_START_RECORDING, this), this, Thread.CurrentThread, ((Array)msgSys.VRAddr).GetValue(0));
+            msgSys.send(new MessageData((byte)CMD.AUDIO_RECORDER_START_RECORDING, this), this, Thread.CurrentThread, msgSys.VRAddr[0]);
         }
 
         //---------------------------------------------------------------------
         public virtual void stop()
         {
-            msgSys.send(new MessageData((byte)CMD.AUDIO_RECORDER_STOP_RECORDING, this), this, Thread.CurrentThread, ((Array)msgSys.VRAddr).GetValue(0));
+            msgSys.send(new MessageData((byte)CMD.AUDIO_RECORDER_STOP_RECORDING, this), this, Thread.CurrentThread, msgSys.VRAddr[0]);
         }
 
         //---------------------------------------------------------------------
