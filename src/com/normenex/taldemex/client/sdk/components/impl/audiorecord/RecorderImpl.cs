@@ -157,7 +157,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audiorecord
         }
        
         //---------------------------------------------------------------------
-        private void uponAudioStopped(object context, RecorderEvent event_Renamed)
+        private void uponAudioStopped(object context, RecorderEvent recorderEvent)
         {
 
             stopped = true;
@@ -182,17 +182,17 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audiorecord
                 catch { }
             }
 
-            callRecorderUpdate(event_Renamed, null);
+            callRecorderUpdate(recorderEvent, null);
         }
 
         //---------------------------------------------------------------------
-        private void callRecorderUpdate(RecorderEvent event_Renamed, object eventData)
+        private void callRecorderUpdate(RecorderEvent recorderEvent, object eventData)
         {
             if (eventListener != null)
             {
                 try
                 {
-                    eventListener.recorderUpdate(this, event_Renamed, eventData);
+                    eventListener.recorderUpdate(this, recorderEvent, eventData);
                 }
                 catch { }
             }
