@@ -71,13 +71,13 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
         public virtual void start()
         {
             msgSys.send(new MessageData((byte)CMD.AUDIO_PLAYER_START_PLAYBACK, this), this, Thread.CurrentThread, 
-                        ((object[])msgSys.VRAddr)[0]);
+                        msgSys.VRAddr[0]);
         }
 
         public virtual void stop()
         {
             msgSys.send(new MessageData((byte)CMD.AUDIO_PLAYER_STOP_PLAYBACK, this), this, Thread.CurrentThread,
-                        ((object[])msgSys.VRAddr)[0]);
+                        msgSys.VRAddr[0]);
         }
 
         public virtual void addAudioBuf(byte[] buffer, bool isLastBuf)
@@ -106,7 +106,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
             data[1] = isLastBuf;
 
             msgSys.send(new MessageData((byte)CMD.AUDIO_PLAYER_ADDBUFFER, data), this, 
-                        Thread.CurrentThread, ((object[])msgSys.VRAddr)[0]);
+                        Thread.CurrentThread, msgSys.VRAddr[0]);
         }
 
         public virtual void audioCallback(ref byte[] pcmData, ref byte[] vocoderData, ref int pcmDataLen, ref int vocoderDataLen, float avgAndPeakGain, object context)
@@ -119,7 +119,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
                 callPlayerUpdate(PlayerEvent.STARTED);
             }
 
-            int tmpVocoderDataLen = 0;
+            int bufToFillLen = 0;
             byte[] bufToFill = null;
 
             if (Util.isAMRCodec(codec) || Util.isSpeexCodec(codec))
@@ -130,7 +130,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
             {
                 bufToFill = pcmData;
             }
-            tmpVocoderDataLen = bufToFill.Length;
+            bufToFillLen = bufToFill.Length;
 
             if (Util.isSpeexCodec(codec))
             {
@@ -154,7 +154,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
                         {
                             speexBuf = speexPackets.Dequeue();
 
-                            if (tmpVocoderDataLen < speexBuf.Length)
+                            if (bufToFillLen < speexBuf.Length)
                             {
                                 numBytesWritten = 0;
                             }
@@ -199,15 +199,15 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
                         baos = null;
                         baos = new MemoryStream();
 
-                        if (tmpVocoderDataLen < tmpBuf.Length)
+                        if (bufToFillLen < tmpBuf.Length)
                         {
                             if (Util.isAMRCodec(codec))
                             {
-                                numBytesWritten = tmpVocoderDataLen;
+                                numBytesWritten = bufToFillLen;
                             }
                             else if (Util.isPCMCodec(codec))
                             {
-                                numBytesWritten = tmpVocoderDataLen;
+                                numBytesWritten = bufToFillLen;
                             }
                         }
                         else
@@ -249,7 +249,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
         public virtual void doneCallback(AudioStatus status, object context)
         {
             msgSys.send(new MessageData((byte)CMD.AUDIO_OEM_DONE_CALLBACK, new object[] { status, context }),
-                         this, Thread.CurrentThread, ((object[])msgSys.VRAddr)[0]);
+                         this, Thread.CurrentThread, msgSys.VRAddr[0]);
         }
 
         private void handleAudioOEMDoneCallback(AudioStatus status, object context)
@@ -316,10 +316,10 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audioplayback
                     int offset = 0, len = buffer.Length;
                     if (Util.isAMRCodec(codec))
                     {
-                        byte[] G711_START = { (byte)0x23, (byte)0x21, (byte)0x41, (byte)0x4D, (byte)0x52, (byte)0x0A };
-                        if (buffer[0] == G711_START[0] && buffer[1] == G711_START[1]
-                            && buffer[2] == G711_START[2] && buffer[3] == G711_START[3]
-                            && buffer[4] == G711_START[4] && buffer[5] == G711_START[5])
+                        byte[] AMR_HEADER = { 0x23, 0x21, 0x41, 0x4D, 0x52, 0x0A };
+                        if (buffer[0] == AMR_HEADER[0] && buffer[1] == AMR_HEADER[1]
+                            && buffer[2] == AMR_HEADER[2] && buffer[3] == AMR_HEADER[3]
+                            && buffer[4] == AMR_HEADER[4] && buffer[5] == AMR_HEADER[5])
                         {
                             offset = 6;
                             len -= 6;
