@@ -222,8 +222,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
 			msgBuf = ProtocolBuilder.appendBCPSessionUUID(msgBuf, sessionId);
 
-			byte[] buf = ProtocolBuilder.buildXModeBuf((byte)2, (byte)34, (short)2601, msgBuf);
-			xmode.sendXModeMsg(buf, (byte)11);
+			byte[] buf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_BCP, ProtocolDefines.XMODE_VERSION_BCP, ProtocolDefines.XMODE_BCP_COMMAND_FREE_RESOURCE, msgBuf);
+			xmode.sendXModeMsg(buf, (byte)XMode.NET_CONTEXT.SEND_BCP_FREE_RESOURCE);
         } // handleFreeResource()
 
         public virtual void vapRecordBegin(int audioId)
@@ -310,7 +310,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
             int idx = 0;
             int totalPayloadSize = ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE + ProtocolDefines.XMODE_XML_PAYLOAD_SIZE + primaryPayload.Length;
-            if (bcpCommand == 2585)
+            if (bcpCommand == ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA)
             {
                 totalPayloadSize += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
             }
@@ -318,7 +318,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             allPayload[idx] = tranId;
 
             idx += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
-            if (bcpCommand == 2585)
+            if (bcpCommand == ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA)
             {
                 ByteConversion.intToBytes((int)requestId, allPayload, idx);
                 idx += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
@@ -336,17 +336,17 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             {                
                 ms.Write(binaryPayload, 0, binaryPayload.Length);
             }
-            byte[] buf = ProtocolBuilder.buildXModeBuf((byte)2, (byte)34, bcpCommand, ms.ToArray());
+            byte[] buf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_BCP, ProtocolDefines.XMODE_VERSION_BCP, bcpCommand, ms.ToArray());
             
             xmode.sendXModeMsg(buf, (byte)netContext);
             if (ackImmediately)
             {
-                if (bcpCommand == 2581)
+                if (bcpCommand == ProtocolDefines.XMODE_BCP_COMMAND_SET_PARAMS)
                 {
                     if (sessionListener != null)
-                        sessionListener.onBcpSetParamsComplete(tranId, requestId, 200, null);
+                        sessionListener.onBcpSetParamsComplete(tranId, requestId, ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK, null);
                 }
-                else if (bcpCommand == 2608)
+                else if (bcpCommand == ProtocolDefines.XMODE_BCP_COMMAND_FREE_RESOURCE_ID)
                 {
                     if (sessionListener != null) 
                     {
@@ -367,7 +367,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
             int pos = 0;
             // skip protocol header
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
             // read transaction ID (1 byte)
             tranId = payload[pos];
@@ -414,7 +414,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
             int pos = 0;
             // skip protocol header
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
             // read transaction ID (1 byte)
             tranId = payload[pos];
@@ -460,7 +460,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             short completionCause;
 
             // skip protocol header
-            int pos = 16;
+            int pos = ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
             // read transaction ID (1 byte)
             tranId = payload[pos];
@@ -494,7 +494,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			byte[] getParamResult = null;
 					
             // skip protocol header
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
         	
 			// read tranId
 			tranId = payload[pos];
@@ -541,7 +541,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			byte[] setParamResult = null;
 					
             // skip protocol header
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
         	
 			// read tranId
 			tranId = payload[pos];
@@ -588,7 +588,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
             int pos = 0;
 			// skip protocol header
-			pos += 16;
+			pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
             // read transaction ID (1 byte)
             tranId = payload[pos];
@@ -615,7 +615,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             if (sessionListener != null)
 			{ 
 				sessionListener.onBcpResponse(tranId, requestId, responseCode, requestState, completionCause);
-				if (responseCode != 200)
+				if (responseCode != ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK)
 					requestIds.Remove((long)requestId);
 			}
         } // parseXModeMsgBcpResponse()
@@ -627,7 +627,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 							
             // skip protocol header
             int pos = 0;
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
 			// read transaction id
 			tranId = payload[pos];
@@ -728,7 +728,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
             int pos = 0;
             // skip protocol header
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
 			// read  tranId
 			tranId = payload[pos];
@@ -762,14 +762,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
         {
 			switch (header.protocol)
 			{
-				case 3:
+				case ProtocolDefines.XMODE_PROTOCOL_COP:
 
 					switch (header.cmd)
 					{
-						case 512:
-						case 768:
+						case ProtocolDefines.XMODE_COP_COMMAND_DISCONNECT:
+						case ProtocolDefines.XMODE_COP_COMMAND_CONNECT_FAILED:
 							break;
-						case 257:
+						case ProtocolDefines.XMODE_COP_COMMAND_CONNECTED:
 							sessionId = xmode.sessionId;
 							managerListener.connected(FormatUuid(sessionId));                           
                         
@@ -783,50 +783,50 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 							break;
 					} break;
 
-				case 2:
+				case ProtocolDefines.XMODE_PROTOCOL_BCP:
 
 					switch (header.cmd)
 					{
-						case 2578:
+						case ProtocolDefines.XMODE_BCP_COMMAND_START_OF_SPEECH:
 							break;
-						case 2579:
+						case ProtocolDefines.XMODE_BCP_COMMAND_RECOGNITION_COMPLETE:
 							parseXModeMsgBcpRecognitionComplete(payloadBuf);
 							break;
-						case 2580:
+						case ProtocolDefines.XMODE_BCP_COMMAND_RECOGNITION_INTERMRESULTS:
 							parseXModeMsgBcpRecognitionIntermediateResults(payloadBuf);
 							break;
-						case 2581:
+						case ProtocolDefines.XMODE_BCP_COMMAND_SET_PARAMS:
 							break;
-						case 2582:
+						case ProtocolDefines.XMODE_BCP_COMMAND_SET_PARAMS_COMPLETE:
 							parseXModeMsgBcpSetParamsComplete(payloadBuf);							
 							break;
-						case 2583:
+						case ProtocolDefines.XMODE_BCP_COMMAND_GET_PARAMS:
 							break;
-						case 2584:
+						case ProtocolDefines.XMODE_BCP_COMMAND_GET_PARAMS_COMPLETE:
 							parseXModeMsgBcpGetParamsComplete(payloadBuf);
 							break;
-						case 2585:
+						case ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA:
 							parseXModeMsgBcpData(payloadBuf);
 							break;
-						case 2577:
+						case ProtocolDefines.XMODE_BCP_COMMAND_GENERATE_AUDIO_COMPLETE:
 							parseXModeMsgBcpGenerateAudioComplete(payloadBuf);
 							break;
-						case 2600:
+						case ProtocolDefines.XMODE_BCP_COMMAND_EVENT:
 							parseXModeMsgBcpEvent(payloadBuf);
 							break;
-						case 2576:
+						case ProtocolDefines.XMODE_BCP_COMMAND_RESPONSE:
 							parseXModeMsgBcpResponse(payloadBuf);
 							break;
 					} break;
 
-				case 1:
+				case ProtocolDefines.XMODE_PROTOCOL_VAP:
 
 					switch (header.cmd)
 					{
-						case 512:
+						case ProtocolDefines.XMODE_VAP_COMMAND_PLAY:
 							parseXModeMsgVapPlay(payloadBuf);
 							break;
-						case 1024:
+						case ProtocolDefines.XMODE_VAP_COMMAND_PLAY_END:
 							parseXModeMsgVapPlayEnd(payloadBuf);
 							break;
 					} break;
@@ -941,7 +941,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
                 return "";
             }
             var stringBuilder = new StringBuilder();
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE; i++)
             {
                 stringBuilder.Append(getHex(uuid[i]));
                 switch (i)
