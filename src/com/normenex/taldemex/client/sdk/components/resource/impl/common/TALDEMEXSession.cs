@@ -234,7 +234,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             }
             else
             {				
-				messageQueue.Enqueue(new MessageData(unchecked((byte)CMD.VAP_RECORD_BEGIN), audioId));
+				messageQueue.Enqueue(new MessageData((byte)CMD.VAP_RECORD_BEGIN, audioId));
             }
         } // vapRecordBegin()
 
@@ -250,7 +250,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             {
                 sendCmdMessage(CMD.VAP_RECORD, array);
             } else {
-				messageQueue.Enqueue(new MessageData(unchecked((byte)CMD.VAP_RECORD), array));
+				messageQueue.Enqueue(new MessageData((byte)CMD.VAP_RECORD, array));
             }
         }
 
@@ -525,7 +525,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			}
 
 			TALDEMEXSessionListener sessionListener;
-			requestIds.TryGetValue((long)requestId, out sessionListener);
+			requestIds.TryGetValue(requestId, out sessionListener);
 			if(requestIds.Remove(requestId))
 				sessionListener.onBcpGetParamsComplete(tranId, requestId 
 						, responseStatusCode, getParamResult);
@@ -572,7 +572,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			}
 
 			TALDEMEXSessionListener sessionListener;
-			requestIds.TryGetValue((long)requestId, out sessionListener);
+			requestIds.TryGetValue(requestId, out sessionListener);
 			if(requestIds.Remove(requestId))
 				sessionListener.onBcpSetParamsComplete(tranId, requestId 
 						, responseStatusCode, setParamResult);
@@ -611,12 +611,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             pos += ProtocolDefines.XMODE_SERVER_BCP_COMPLETION_CAUSE_SIZE;						
 
 			TALDEMEXSessionListener sessionListener;
-			requestIds.TryGetValue((long)requestId, out sessionListener);
+			requestIds.TryGetValue(requestId, out sessionListener);
             if (sessionListener != null)
 			{ 
 				sessionListener.onBcpResponse(tranId, requestId, responseCode, requestState, completionCause);
 				if (responseCode != ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK)
-					requestIds.Remove((long)requestId);
+					requestIds.Remove(requestId);
 			}
         } // parseXModeMsgBcpResponse()
 
@@ -882,8 +882,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
                     {
                         return;
                     }
-                    var array2 = (object[])sessionMsgData.data;
-                    sendBcpMessage((short)array2[0], (XMode.NET_CONTEXT)array2[1], (byte[])array2[2], (byte[])array2[3], (byte)array2[4], (long)array2[5], (TALDEMEXSessionListener)array2[6], (bool)array2[7]);
+                    array = (object[])sessionMsgData.data;
+                    sendBcpMessage((short)array[0], (XMode.NET_CONTEXT)array[1], (byte[])array[2], (byte[])array[3], (byte)array[4], (long)array[5], (TALDEMEXSessionListener)array[6], (bool)array[7]);
                     return;
             }
         } // handleMessage()
@@ -960,7 +960,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             num = (byte)(num >= 0 ? num >> 4 : (num >> 4) + 268435456);
             num &= 15;
             var num2 = (byte) (b & 15);
-            return pseudo[(int)num] + pseudo[(int)num2];
+            return pseudo[num] + pseudo[num2];
         }
     } // TALDEMEXSession
 } // namespace
