@@ -18,7 +18,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
         private static byte[] emptySessionId = new byte[16];
         private static int audioIdCount = 1;
-        private static string[] pseudo = new string[]{"0","1","2","3","4","5","6","7",
+        private static string[] hexDigits = new string[]{"0","1","2","3","4","5","6","7",
 			"8","9","A","B","C","D","E","F"};
 
         private enum CMD : byte
@@ -238,10 +238,10 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             }
         } // vapRecordBegin()
 
-		private void handleVapRecordbegin(int audioId)
+		private void handleVapRecordBegin(int audioId)
         {
 			xmode.startStreaming(audioId);
-        } // handleVapRecordbegin()
+        } // handleVapRecordBegin()
 
         public virtual void vapRecord(byte[] audio, int audioId)
         {
@@ -642,7 +642,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
                 TALDEMEXSessionListener sessionListener = sessionListeners[i];
                 sessionListener.onBcpEvent(tranId, eventCode);
             }
-			sessionListeners.RemoveRange(0, sessionListeners.Count); // Java: sessionListeners.clear();
+			sessionListeners.RemoveRange(0, sessionListeners.Count);
         } // parseXModeMsgBcpEvent()
 
 		private void parseXModeMsgVapPlay(byte[] payload)
@@ -860,7 +860,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
                     {
                         return;
                     }
-                    handleVapRecordbegin((int)sessionMsgData.data);
+                    handleVapRecordBegin((int)sessionMsgData.data);
 					return;
                 case CMD.VAP_RECORD:
                     if (sessionId == null)
@@ -956,11 +956,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
         private static string getHex(byte b)
         {
-            var num = (byte)(b & 240);
-            num = (byte)(num >= 0 ? num >> 4 : (num >> 4) + 268435456);
-            num &= 15;
-            var num2 = (byte) (b & 15);
-            return pseudo[num] + pseudo[num2];
+            var highNibble = (byte)(b & 240);
+            highNibble = (byte)(highNibble >= 0 ? highNibble >> 4 : (highNibble >> 4) + 268435456);
+            highNibble &= 15;
+            var lowNibble = (byte) (b & 15);
+            return hexDigits[highNibble] + hexDigits[lowNibble];
         }
     } // TALDEMEXSession
 } // namespace
