@@ -9,6 +9,7 @@ using com.normenex.taldemex.client.sdk.components.resource.common;
 using com.normenex.taldemex.client.sdk.common.defines;
 using System.Text;
 using com.normenex.taldemex.client.sdk.common.util;
+using com.normenex.taldemex.client.sdk.common.protocols;
 
 
 namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
@@ -215,7 +216,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			load_message += "</lr>";
 			msgBytes = ASCIIEncoding.UTF8.GetBytes(load_message);
 			
-            session.postBcpMessage(2599, (XMode.NET_CONTEXT) 10, msgBytes, null, this.tranId, rid, sessionListener, false);
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_LOAD_RESOURCE, XMode.NET_CONTEXT.SEND_BCP_LOAD_RESOURCE, msgBytes, null, this.tranId, rid, sessionListener, false);
 		}
 		
         // free the resource
@@ -238,7 +239,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 		private void  handleFreeResource(int disconnectTimeout)
 		{
 			session.freeResource(this.tranId, disconnectTimeout, sessionListener);
-			resourceListener.resourceUnloaded(0);
+			resourceListener.resourceUnloaded((short) EVENT_CODE.CLIENT_DISCONNECTED_NORMALLY);
 		}
 		
         //free resourceId
@@ -270,11 +271,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			free_message += "</resids>";
 			free_message += "</fr>";
 			byte[] msgBytes = ASCIIEncoding.UTF8.GetBytes(free_message);
-            session.postBcpMessage(2608, (XMode.NET_CONTEXT)12, msgBytes, null, this.tranId, rid, sessionListener, true);
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_FREE_RESOURCE_ID, XMode.NET_CONTEXT.SEND_BCP_FREE_RESOURCE_ID, msgBytes, null, this.tranId, rid, sessionListener, true);
 		}
 		public virtual void  onBcpFreeResourceId()
 		{	
-			resourceListener.resourceUnloaded(0);
+			resourceListener.resourceUnloaded((short) EVENT_CODE.CLIENT_DISCONNECTED_NORMALLY);
 		}
 		
         // getParams
@@ -330,7 +331,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			}
 			get_message += "</gp>";
 			byte[] msgBytes = ASCIIEncoding.UTF8.GetBytes(get_message);
-            session.postBcpMessage(2583, (XMode.NET_CONTEXT)15, msgBytes, datStrm, this.tranId, reqId, sessionListener, false);
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_GET_PARAMS, XMode.NET_CONTEXT.SEND_BCP_GET_PARAMS, msgBytes, datStrm, this.tranId, reqId, sessionListener, false);
 		}
 		
 		// setParam with multiple parameters at once
@@ -416,7 +417,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			}
             set_message += "</sp>";
 			byte[] msgBytes = ASCIIEncoding.UTF8.GetBytes(set_message);
-            session.postBcpMessage(2581, (XMode.NET_CONTEXT)14, msgBytes, datStrmStream.ToArray(), this.tranId, reqId, sessionListener, textParams);
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_SET_PARAMS, XMode.NET_CONTEXT.SEND_BCP_SET_PARAMS, msgBytes, datStrmStream.ToArray(), this.tranId, reqId, sessionListener, textParams);
 			// free memory
 			try
 			{
@@ -451,12 +452,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 					{
 						case REQUEST.SET_PARAM_REQUEST: 
 							arrayList.Add(reqKey);
-							resourceListener.setParameterFailed(407, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
+							resourceListener.setParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
 							break;
 						
 						case REQUEST.GET_PARAM_REQUEST: 
 							arrayList.Add(reqKey);
-							resourceListener.getParameterFailed(407, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
+							resourceListener.getParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
 							break;
 						
 						default:
@@ -525,7 +526,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
                     parameters[paramsIndex] = new Parameter(orgParam.Name, ASCIIEncoding.UTF8.GetBytes(paramValue), orgParam.Type);
 				}
 			}
-			if (statusCode == 200 || statusCode == 201)
+			if (statusCode == (short) STATUS_CODE.SUCCESS || statusCode == (short) STATUS_CODE.PARTIAL_SUCCESS)
 			{
 				resourceListener.getParameterCompleted(statusCode, parameters,requestId);
 			}
@@ -540,7 +541,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 		{
 			
 
-			if (statusCode == 200)
+			if (statusCode == (short) STATUS_CODE.SUCCESS)
 			{
 				return ;
 			}
@@ -609,7 +610,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				}
 			}
 			
-			if (statusCode == 200 || statusCode == 201)
+			if (statusCode == (short) STATUS_CODE.SUCCESS || statusCode == (short) STATUS_CODE.PARTIAL_SUCCESS)
 			{
 				resourceListener.setParameterCompleted(statusCode, resultParameters, requestId);
 			}
@@ -677,13 +678,13 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				{
 					case REQUEST.SET_PARAM_REQUEST: 
 						arrayList.Add(req);
-						resourceListener.setParameterFailed(407, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, req);
+						resourceListener.setParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, req);
 						break;
 
 					
 					case REQUEST.GET_PARAM_REQUEST: 
 						arrayList.Add(req);
-						resourceListener.getParameterFailed(407, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, req);
+						resourceListener.getParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, req);
 						break;
 					
 					default: 
