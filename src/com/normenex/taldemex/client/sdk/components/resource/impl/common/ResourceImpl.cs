@@ -17,7 +17,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 	public class ResourceImpl : Resource, TALDEMEXSessionListener, MessageHandler
 	{
 		// Client constants
-		protected internal const long defaultReqId = (long) 0;
+		protected internal const long defaultReqId = 0;
 		protected internal const string RESOURCE_UNLOADED_EXCEPTION = "the resource was unloaded. ";
 
 		protected internal TALDEMEXSession session;
@@ -227,7 +227,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				if (resourceLoaded == true)
 				{
 					resourceLoaded = false;
-					messageSystem.send(new MessageData((byte) CMD.FREE_RESOURCE, (System.Int32) disconnectTimeout), (MessageHandler) this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
+					messageSystem.send(new MessageData((byte) CMD.FREE_RESOURCE, disconnectTimeout), this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
 				}
 				else
 				{
@@ -250,7 +250,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				if (resourceLoaded == true)
 				{
 					resourceLoaded = false;
-					messageSystem.send(new MessageData((byte) CMD.FREE_RESOURCE_ID, (System.Int32) disconnectTimeout), (MessageHandler) this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
+					messageSystem.send(new MessageData((byte) CMD.FREE_RESOURCE_ID, disconnectTimeout), this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
 				}
 				else
 				{
@@ -299,8 +299,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				if (resourceLoaded == true)
 				{
                     long id = getRequestId();
-					object[] data = new object[] {parameters, (long) id};
-					messageSystem.send(new MessageData((byte) CMD.GET_PARAM, data), (MessageHandler) this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
+					object[] data = new object[] {parameters, id};
+					messageSystem.send(new MessageData((byte) CMD.GET_PARAM, data), this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
                     return id;
 				}
 				else
@@ -357,8 +357,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				if (resourceLoaded == true)
 				{
                     long id = getRequestId();
-					object[] data = new object[] {parameters, (long) id};
-					messageSystem.send(new MessageData((byte) CMD.SET_PARAM, data), (MessageHandler) this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
+					object[] data = new object[] {parameters, id};
+					messageSystem.send(new MessageData((byte) CMD.SET_PARAM, data), this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
 					return id;
 				}
 				else
@@ -735,12 +735,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				
 				case CMD.SET_PARAM: 
 					object[] param = (object[]) messageData.data;
-					handleSetParams((List<Parameter>)param[(0)], (long) ((long) param[(1)]));
+					handleSetParams((List<Parameter>)param[(0)], (long) param[(1)]);
 					break;
 				
 				case CMD.GET_PARAM: 
                     object[] param1 = (object[])messageData.data;
-                    handleGetParams((List<Parameter>)param1[(0)], (long)((long)param1[(1)]));
+                    handleGetParams((List<Parameter>)param1[(0)], (long)param1[(1)]);
 					break;
 				
 				case CMD.FREE_RESOURCE: 
