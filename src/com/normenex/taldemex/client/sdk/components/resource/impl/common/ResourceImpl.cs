@@ -110,10 +110,10 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			{
 				lock (this)
 				{
-                    long tid = resourceIdCounter++;
+                    long id = resourceIdCounter++;
 					if (resourceIdCounter == Int64.MinValue)
 						resourceIdCounter = 1;
-					return tid;
+					return id;
 				}
 			}
 			
@@ -205,8 +205,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
                             if (p.Type ==  Parameter.TYPE.PARM_LANGUAGE || p.Type ==  Parameter.TYPE.PARM_APP_NAME || p.Type ==  Parameter.TYPE.PARM_APP_VERSION || p.Type ==  Parameter.TYPE.PARM_MODEL)
 							{
-								string p_v = new System.String(System.Text.Encoding.UTF8.GetChars(p.Value));
-                                load_message += "<" + p.Type.ToString() + " p=\"" + p.Name + "\" v=\"" + Util.escapeXML(p_v) + "\"/>";
+								string strValue = new System.String(System.Text.Encoding.UTF8.GetChars(p.Value));
+                                load_message += "<" + p.Type.ToString() + " p=\"" + p.Name + "\" v=\"" + Util.escapeXML(strValue) + "\"/>";
 							}
 						}
 					}
@@ -371,7 +371,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
 		private void  handleSetParams(List<Parameter> parameters, long reqId)
 		{
-            bool textParams = true;
+            bool ackImmediately = true;
 
 			System.IO.MemoryStream datStrmStream = new System.IO.MemoryStream();
 			byte[] valLen = new byte[sizeof(System.Int32)];
@@ -388,7 +388,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				//Sort parameters on whether they are name/value pairs or buffers
 				if (parameter.Type == Parameter.TYPE.PARM_APP_VERSION || parameter.Type == Parameter.TYPE.PARM_AA_AWARE || parameter.Type == Parameter.TYPE.PARM_MODEL)
 				{
-					textParams = false;
+					ackImmediately = false;
                     string strValue = new System.String(System.Text.Encoding.UTF8.GetChars(parameter.Value));
                     set_message += "<" + parameter.Type + " p=\"" + parameter.Name + "\" v=\"" + Util.escapeXML(strValue) + "\"/>";
 				}
@@ -397,7 +397,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 					byte[] val_bytes;
                     if (parameter.Type == Parameter.TYPE.PARM_SOURCE)
 					{
-						textParams = false;
+						ackImmediately = false;
 						set_message += "<" + parameter.Type.ToString() + " p=\"" + parameter.Name + "\" v=\"" + epdIndex + "\"/>";
                         epdIndex++;
                         val_bytes = parameter.Value;
@@ -417,7 +417,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			}
             set_message += "</sp>";
 			byte[] msgBytes = ASCIIEncoding.UTF8.GetBytes(set_message);
-            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_SET_PARAMS, XMode.NET_CONTEXT.SEND_BCP_SET_PARAMS, msgBytes, datStrmStream.ToArray(), this.tranId, reqId, sessionListener, textParams);
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_SET_PARAMS, XMode.NET_CONTEXT.SEND_BCP_SET_PARAMS, msgBytes, datStrmStream.ToArray(), this.tranId, reqId, sessionListener, ackImmediately);
 			// free memory
 			try
 			{
@@ -443,7 +443,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			{
 				resourceLoaded = false;
 				System.Collections.IEnumerator enumr = (System.Collections.IEnumerator)this.requestIds.Keys.GetEnumerator();
-				List<long> arrayList = new List<long>();
+				List<long> failedIds = new List<long>();
 				while (enumr.MoveNext())
 				{
 					long reqKey = ((long) enumr.Current);
@@ -451,12 +451,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 					switch(request)
 					{
 						case REQUEST.SET_PARAM_REQUEST: 
-							arrayList.Add(reqKey);
+							failedIds.Add(reqKey);
 							resourceListener.setParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
 							break;
 						
 						case REQUEST.GET_PARAM_REQUEST: 
-							arrayList.Add(reqKey);
+							failedIds.Add(reqKey);
 							resourceListener.getParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
 							break;
 						
@@ -467,9 +467,9 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 					}
 				}
 				
-				foreach (long arrayString in arrayList)  
+				foreach (long failedId in failedIds)  
 				{
-					requestIds.Remove(arrayString);
+					requestIds.Remove(failedId);
 				}
 
 				resourceListener.resourceUnloaded(eventCode);
@@ -668,22 +668,22 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 					
 			}
             
-            System.Collections.IEnumerator enum1 = (System.Collections.IEnumerator)requestIds.Keys.GetEnumerator();
-            List<long> arrayList = new List<long>();
-			while (enum1.MoveNext())
+            System.Collections.IEnumerator enumr = (System.Collections.IEnumerator)requestIds.Keys.GetEnumerator();
+            List<long> failedIds = new List<long>();
+			while (enumr.MoveNext())
 			{
-                long req = ((long) enum1.Current);
+                long req = ((long) enumr.Current);
                 REQUEST request = requestIds[req];
 				switch(request)
 				{
 					case REQUEST.SET_PARAM_REQUEST: 
-						arrayList.Add(req);
+						failedIds.Add(req);
 						resourceListener.setParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, req);
 						break;
 
 					
 					case REQUEST.GET_PARAM_REQUEST: 
-						arrayList.Add(req);
+						failedIds.Add(req);
 						resourceListener.getParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, req);
 						break;
 					
@@ -694,9 +694,9 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
 				
 			}
-            foreach (long reqs in arrayList)
+            foreach (long failedId in failedIds)
             {
-                requestIds.Remove(reqs);
+                requestIds.Remove(failedId);
             }
 			lock (syncObject)
 			{
