@@ -16,7 +16,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
     {
         // -- Constant
 
-        private static byte[] emptySessionId = new byte[16];
+        private static byte[] emptySessionId = new byte[ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE];
         private static int audioIdCount = 1;
         private static string[] hexDigits = new string[]{"0","1","2","3","4","5","6","7",
 			"8","9","A","B","C","D","E","F"};
