@@ -9,6 +9,7 @@ using com.normenex.taldemex.client.sdk.components.resource.common;
 using com.normenex.taldemex.client.sdk.common.defines;
 using System.Text;
 using com.normenex.taldemex.client.sdk.common.util;
+using com.normenex.taldemex.client.sdk.common.protocols;
 
 
 namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
@@ -16,7 +17,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 	public class ResourceImpl : Resource, TALDEMEXSessionListener, MessageHandler
 	{
 		// Client constants
-		protected internal const long defaultReqId = (long) 0;
+		protected internal const long defaultReqId = 0;
 		protected internal const string RESOURCE_UNLOADED_EXCEPTION = "the resource was unloaded. ";
 
 		protected internal TALDEMEXSession session;
@@ -109,10 +110,10 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			{
 				lock (this)
 				{
-                    long tid = resourceIdCounter++;
+                    long id = resourceIdCounter++;
 					if (resourceIdCounter == Int64.MinValue)
 						resourceIdCounter = 1;
-					return tid;
+					return id;
 				}
 			}
 			
@@ -204,8 +205,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
                             if (p.Type ==  Parameter.TYPE.PARM_LANGUAGE || p.Type ==  Parameter.TYPE.PARM_APP_NAME || p.Type ==  Parameter.TYPE.PARM_APP_VERSION || p.Type ==  Parameter.TYPE.PARM_MODEL)
 							{
-								string p_v = new System.String(System.Text.Encoding.UTF8.GetChars(p.Value));
-                                load_message += "<" + p.Type.ToString() + " p=\"" + p.Name + "\" v=\"" + Util.escapeXML(p_v) + "\"/>";
+								string strValue = new System.String(System.Text.Encoding.UTF8.GetChars(p.Value));
+                                load_message += "<" + p.Type.ToString() + " p=\"" + p.Name + "\" v=\"" + Util.escapeXML(strValue) + "\"/>";
 							}
 						}
 					}
@@ -215,7 +216,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			load_message += "</lr>";
 			msgBytes = ASCIIEncoding.UTF8.GetBytes(load_message);
 			
-            session.postBcpMessage(2599, (XMode.NET_CONTEXT) 10, msgBytes, null, this.tranId, rid, sessionListener, false);
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_LOAD_RESOURCE, XMode.NET_CONTEXT.SEND_BCP_LOAD_RESOURCE, msgBytes, null, this.tranId, rid, sessionListener, false);
 		}
 		
         // free the resource
@@ -226,7 +227,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				if (resourceLoaded == true)
 				{
 					resourceLoaded = false;
-					messageSystem.send(new MessageData((byte) CMD.FREE_RESOURCE, (System.Int32) disconnectTimeout), (MessageHandler) this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
+					messageSystem.send(new MessageData((byte) CMD.FREE_RESOURCE, disconnectTimeout), this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
 				}
 				else
 				{
@@ -238,7 +239,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 		private void  handleFreeResource(int disconnectTimeout)
 		{
 			session.freeResource(this.tranId, disconnectTimeout, sessionListener);
-			resourceListener.resourceUnloaded(0);
+			resourceListener.resourceUnloaded((short) EVENT_CODE.CLIENT_DISCONNECTED_NORMALLY);
 		}
 		
         //free resourceId
@@ -249,7 +250,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				if (resourceLoaded == true)
 				{
 					resourceLoaded = false;
-					messageSystem.send(new MessageData((byte) CMD.FREE_RESOURCE_ID, (System.Int32) disconnectTimeout), (MessageHandler) this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
+					messageSystem.send(new MessageData((byte) CMD.FREE_RESOURCE_ID, disconnectTimeout), this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
 				}
 				else
 				{
@@ -270,11 +271,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			free_message += "</resids>";
 			free_message += "</fr>";
 			byte[] msgBytes = ASCIIEncoding.UTF8.GetBytes(free_message);
-            session.postBcpMessage(2608, (XMode.NET_CONTEXT)12, msgBytes, null, this.tranId, rid, sessionListener, true);
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_FREE_RESOURCE_ID, XMode.NET_CONTEXT.SEND_BCP_FREE_RESOURCE_ID, msgBytes, null, this.tranId, rid, sessionListener, true);
 		}
 		public virtual void  onBcpFreeResourceId()
 		{	
-			resourceListener.resourceUnloaded(0);
+			resourceListener.resourceUnloaded((short) EVENT_CODE.CLIENT_DISCONNECTED_NORMALLY);
 		}
 		
         // getParams
@@ -298,8 +299,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				if (resourceLoaded == true)
 				{
                     long id = getRequestId();
-					object[] data = new object[] {parameters, (long) id};
-					messageSystem.send(new MessageData((byte) CMD.GET_PARAM, data), (MessageHandler) this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
+					object[] data = new object[] {parameters, id};
+					messageSystem.send(new MessageData((byte) CMD.GET_PARAM, data), this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
                     return id;
 				}
 				else
@@ -330,7 +331,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			}
 			get_message += "</gp>";
 			byte[] msgBytes = ASCIIEncoding.UTF8.GetBytes(get_message);
-            session.postBcpMessage(2583, (XMode.NET_CONTEXT)15, msgBytes, datStrm, this.tranId, reqId, sessionListener, false);
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_GET_PARAMS, XMode.NET_CONTEXT.SEND_BCP_GET_PARAMS, msgBytes, datStrm, this.tranId, reqId, sessionListener, false);
 		}
 		
 		// setParam with multiple parameters at once
@@ -356,8 +357,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				if (resourceLoaded == true)
 				{
                     long id = getRequestId();
-					object[] data = new object[] {parameters, (long) id};
-					messageSystem.send(new MessageData((byte) CMD.SET_PARAM, data), (MessageHandler) this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
+					object[] data = new object[] {parameters, id};
+					messageSystem.send(new MessageData((byte) CMD.SET_PARAM, data), this, Thread.CurrentThread, ((object[]) messageSystem.VRAddr)[0]);
 					return id;
 				}
 				else
@@ -370,7 +371,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
 		private void  handleSetParams(List<Parameter> parameters, long reqId)
 		{
-            bool textParams = true;
+            bool ackImmediately = true;
 
 			System.IO.MemoryStream datStrmStream = new System.IO.MemoryStream();
 			byte[] valLen = new byte[sizeof(System.Int32)];
@@ -387,7 +388,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				//Sort parameters on whether they are name/value pairs or buffers
 				if (parameter.Type == Parameter.TYPE.PARM_APP_VERSION || parameter.Type == Parameter.TYPE.PARM_AA_AWARE || parameter.Type == Parameter.TYPE.PARM_MODEL)
 				{
-					textParams = false;
+					ackImmediately = false;
                     string strValue = new System.String(System.Text.Encoding.UTF8.GetChars(parameter.Value));
                     set_message += "<" + parameter.Type + " p=\"" + parameter.Name + "\" v=\"" + Util.escapeXML(strValue) + "\"/>";
 				}
@@ -396,7 +397,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 					byte[] val_bytes;
                     if (parameter.Type == Parameter.TYPE.PARM_SOURCE)
 					{
-						textParams = false;
+						ackImmediately = false;
 						set_message += "<" + parameter.Type.ToString() + " p=\"" + parameter.Name + "\" v=\"" + epdIndex + "\"/>";
                         epdIndex++;
                         val_bytes = parameter.Value;
@@ -416,7 +417,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			}
             set_message += "</sp>";
 			byte[] msgBytes = ASCIIEncoding.UTF8.GetBytes(set_message);
-            session.postBcpMessage(2581, (XMode.NET_CONTEXT)14, msgBytes, datStrmStream.ToArray(), this.tranId, reqId, sessionListener, textParams);
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_SET_PARAMS, XMode.NET_CONTEXT.SEND_BCP_SET_PARAMS, msgBytes, datStrmStream.ToArray(), this.tranId, reqId, sessionListener, ackImmediately);
 			// free memory
 			try
 			{
@@ -442,7 +443,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			{
 				resourceLoaded = false;
 				System.Collections.IEnumerator enumr = (System.Collections.IEnumerator)this.requestIds.Keys.GetEnumerator();
-				List<long> arrayList = new List<long>();
+				List<long> failedIds = new List<long>();
 				while (enumr.MoveNext())
 				{
 					long reqKey = ((long) enumr.Current);
@@ -450,13 +451,13 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 					switch(request)
 					{
 						case REQUEST.SET_PARAM_REQUEST: 
-							arrayList.Add(reqKey);
-							resourceListener.setParameterFailed(407, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
+							failedIds.Add(reqKey);
+							resourceListener.setParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
 							break;
 						
 						case REQUEST.GET_PARAM_REQUEST: 
-							arrayList.Add(reqKey);
-							resourceListener.getParameterFailed(407, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
+							failedIds.Add(reqKey);
+							resourceListener.getParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
 							break;
 						
 						default:
@@ -466,9 +467,9 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 					}
 				}
 				
-				foreach (long arrayString in arrayList)  
+				foreach (long failedId in failedIds)  
 				{
-					requestIds.Remove(arrayString);
+					requestIds.Remove(failedId);
 				}
 
 				resourceListener.resourceUnloaded(eventCode);
@@ -525,7 +526,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
                     parameters[paramsIndex] = new Parameter(orgParam.Name, ASCIIEncoding.UTF8.GetBytes(paramValue), orgParam.Type);
 				}
 			}
-			if (statusCode == 200 || statusCode == 201)
+			if (statusCode == (short) STATUS_CODE.SUCCESS || statusCode == (short) STATUS_CODE.PARTIAL_SUCCESS)
 			{
 				resourceListener.getParameterCompleted(statusCode, parameters,requestId);
 			}
@@ -540,7 +541,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 		{
 			
 
-			if (statusCode == 200)
+			if (statusCode == (short) STATUS_CODE.SUCCESS)
 			{
 				return ;
 			}
@@ -609,7 +610,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				}
 			}
 			
-			if (statusCode == 200 || statusCode == 201)
+			if (statusCode == (short) STATUS_CODE.SUCCESS || statusCode == (short) STATUS_CODE.PARTIAL_SUCCESS)
 			{
 				resourceListener.setParameterCompleted(statusCode, resultParameters, requestId);
 			}
@@ -667,23 +668,23 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 					
 			}
             
-            System.Collections.IEnumerator enum1 = (System.Collections.IEnumerator)requestIds.Keys.GetEnumerator();
-            List<long> arrayList = new List<long>();
-			while (enum1.MoveNext())
+            System.Collections.IEnumerator enumr = (System.Collections.IEnumerator)requestIds.Keys.GetEnumerator();
+            List<long> failedIds = new List<long>();
+			while (enumr.MoveNext())
 			{
-                long req = ((long) enum1.Current);
+                long req = ((long) enumr.Current);
                 REQUEST request = requestIds[req];
 				switch(request)
 				{
 					case REQUEST.SET_PARAM_REQUEST: 
-						arrayList.Add(req);
-						resourceListener.setParameterFailed(407, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, req);
+						failedIds.Add(req);
+						resourceListener.setParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, req);
 						break;
 
 					
 					case REQUEST.GET_PARAM_REQUEST: 
-						arrayList.Add(req);
-						resourceListener.getParameterFailed(407, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, req);
+						failedIds.Add(req);
+						resourceListener.getParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, req);
 						break;
 					
 					default: 
@@ -693,9 +694,9 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
 				
 			}
-            foreach (long reqs in arrayList)
+            foreach (long failedId in failedIds)
             {
-                requestIds.Remove(reqs);
+                requestIds.Remove(failedId);
             }
 			lock (syncObject)
 			{
@@ -734,12 +735,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				
 				case CMD.SET_PARAM: 
 					object[] param = (object[]) messageData.data;
-					handleSetParams((List<Parameter>)param[(0)], (long) ((long) param[(1)]));
+					handleSetParams((List<Parameter>)param[(0)], (long) param[(1)]);
 					break;
 				
 				case CMD.GET_PARAM: 
                     object[] param1 = (object[])messageData.data;
-                    handleGetParams((List<Parameter>)param1[(0)], (long)((long)param1[(1)]));
+                    handleGetParams((List<Parameter>)param1[(0)], (long)param1[(1)]);
 					break;
 				
 				case CMD.FREE_RESOURCE: 

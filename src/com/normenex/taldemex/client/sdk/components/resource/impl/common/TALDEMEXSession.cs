@@ -16,9 +16,9 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
     {
         // -- Constant
 
-        private static byte[] emptySessionId = new byte[16];
+        private static byte[] emptySessionId = new byte[ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE];
         private static int audioIdCount = 1;
-        private static string[] pseudo = new string[]{"0","1","2","3","4","5","6","7",
+        private static string[] hexDigits = new string[]{"0","1","2","3","4","5","6","7",
 			"8","9","A","B","C","D","E","F"};
 
         private enum CMD : byte
@@ -222,8 +222,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
 			msgBuf = ProtocolBuilder.appendBCPSessionUUID(msgBuf, sessionId);
 
-			byte[] buf = ProtocolBuilder.buildXModeBuf((byte)2, (byte)34, (short)2601, msgBuf);
-			xmode.sendXModeMsg(buf, (byte)11);
+			byte[] buf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_BCP, ProtocolDefines.XMODE_VERSION_BCP, ProtocolDefines.XMODE_BCP_COMMAND_FREE_RESOURCE, msgBuf);
+			xmode.sendXModeMsg(buf, (byte)XMode.NET_CONTEXT.SEND_BCP_FREE_RESOURCE);
         } // handleFreeResource()
 
         public virtual void vapRecordBegin(int audioId)
@@ -234,14 +234,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             }
             else
             {				
-				messageQueue.Enqueue(new MessageData(unchecked((byte)CMD.VAP_RECORD_BEGIN), audioId));
+				messageQueue.Enqueue(new MessageData((byte)CMD.VAP_RECORD_BEGIN, audioId));
             }
         } // vapRecordBegin()
 
-		private void handleVapRecordbegin(int audioId)
+		private void handleVapRecordBegin(int audioId)
         {
 			xmode.startStreaming(audioId);
-        } // handleVapRecordbegin()
+        } // handleVapRecordBegin()
 
         public virtual void vapRecord(byte[] audio, int audioId)
         {
@@ -250,7 +250,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             {
                 sendCmdMessage(CMD.VAP_RECORD, array);
             } else {
-				messageQueue.Enqueue(new MessageData(unchecked((byte)CMD.VAP_RECORD), array));
+				messageQueue.Enqueue(new MessageData((byte)CMD.VAP_RECORD, array));
             }
         }
 
@@ -310,7 +310,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
             int idx = 0;
             int totalPayloadSize = ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE + ProtocolDefines.XMODE_XML_PAYLOAD_SIZE + primaryPayload.Length;
-            if (bcpCommand == 2585)
+            if (bcpCommand == ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA)
             {
                 totalPayloadSize += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
             }
@@ -318,7 +318,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             allPayload[idx] = tranId;
 
             idx += ProtocolDefines.XMODE_BCP_TRANSACTION_ID_SIZE;
-            if (bcpCommand == 2585)
+            if (bcpCommand == ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA)
             {
                 ByteConversion.intToBytes((int)requestId, allPayload, idx);
                 idx += ProtocolDefines.XMODE_BCP_REQUEST_ID_SIZE;
@@ -336,17 +336,17 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             {                
                 ms.Write(binaryPayload, 0, binaryPayload.Length);
             }
-            byte[] buf = ProtocolBuilder.buildXModeBuf((byte)2, (byte)34, bcpCommand, ms.ToArray());
+            byte[] buf = ProtocolBuilder.buildXModeBuf(ProtocolDefines.XMODE_PROTOCOL_BCP, ProtocolDefines.XMODE_VERSION_BCP, bcpCommand, ms.ToArray());
             
             xmode.sendXModeMsg(buf, (byte)netContext);
             if (ackImmediately)
             {
-                if (bcpCommand == 2581)
+                if (bcpCommand == ProtocolDefines.XMODE_BCP_COMMAND_SET_PARAMS)
                 {
                     if (sessionListener != null)
-                        sessionListener.onBcpSetParamsComplete(tranId, requestId, 200, null);
+                        sessionListener.onBcpSetParamsComplete(tranId, requestId, ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK, null);
                 }
-                else if (bcpCommand == 2608)
+                else if (bcpCommand == ProtocolDefines.XMODE_BCP_COMMAND_FREE_RESOURCE_ID)
                 {
                     if (sessionListener != null) 
                     {
@@ -367,7 +367,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
             int pos = 0;
             // skip protocol header
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
             // read transaction ID (1 byte)
             tranId = payload[pos];
@@ -414,7 +414,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
             int pos = 0;
             // skip protocol header
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
             // read transaction ID (1 byte)
             tranId = payload[pos];
@@ -460,7 +460,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             short completionCause;
 
             // skip protocol header
-            int pos = 16;
+            int pos = ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
             // read transaction ID (1 byte)
             tranId = payload[pos];
@@ -494,7 +494,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			byte[] getParamResult = null;
 					
             // skip protocol header
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
         	
 			// read tranId
 			tranId = payload[pos];
@@ -525,7 +525,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			}
 
 			TALDEMEXSessionListener sessionListener;
-			requestIds.TryGetValue((long)requestId, out sessionListener);
+			requestIds.TryGetValue(requestId, out sessionListener);
 			if(requestIds.Remove(requestId))
 				sessionListener.onBcpGetParamsComplete(tranId, requestId 
 						, responseStatusCode, getParamResult);
@@ -541,7 +541,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			byte[] setParamResult = null;
 					
             // skip protocol header
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
         	
 			// read tranId
 			tranId = payload[pos];
@@ -572,7 +572,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 			}
 
 			TALDEMEXSessionListener sessionListener;
-			requestIds.TryGetValue((long)requestId, out sessionListener);
+			requestIds.TryGetValue(requestId, out sessionListener);
 			if(requestIds.Remove(requestId))
 				sessionListener.onBcpSetParamsComplete(tranId, requestId 
 						, responseStatusCode, setParamResult);
@@ -588,7 +588,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
             int pos = 0;
 			// skip protocol header
-			pos += 16;
+			pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
             // read transaction ID (1 byte)
             tranId = payload[pos];
@@ -611,12 +611,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             pos += ProtocolDefines.XMODE_SERVER_BCP_COMPLETION_CAUSE_SIZE;						
 
 			TALDEMEXSessionListener sessionListener;
-			requestIds.TryGetValue((long)requestId, out sessionListener);
+			requestIds.TryGetValue(requestId, out sessionListener);
             if (sessionListener != null)
 			{ 
 				sessionListener.onBcpResponse(tranId, requestId, responseCode, requestState, completionCause);
-				if (responseCode != 200)
-					requestIds.Remove((long)requestId);
+				if (responseCode != ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK)
+					requestIds.Remove(requestId);
 			}
         } // parseXModeMsgBcpResponse()
 
@@ -627,7 +627,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 							
             // skip protocol header
             int pos = 0;
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
 			// read transaction id
 			tranId = payload[pos];
@@ -642,7 +642,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
                 TALDEMEXSessionListener sessionListener = sessionListeners[i];
                 sessionListener.onBcpEvent(tranId, eventCode);
             }
-			sessionListeners.RemoveRange(0, sessionListeners.Count); // Java: sessionListeners.clear();
+			sessionListeners.RemoveRange(0, sessionListeners.Count);
         } // parseXModeMsgBcpEvent()
 
 		private void parseXModeMsgVapPlay(byte[] payload)
@@ -728,7 +728,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
             int pos = 0;
             // skip protocol header
-            pos += 16;
+            pos += ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE;
 
 			// read  tranId
 			tranId = payload[pos];
@@ -762,14 +762,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
         {
 			switch (header.protocol)
 			{
-				case 3:
+				case ProtocolDefines.XMODE_PROTOCOL_COP:
 
 					switch (header.cmd)
 					{
-						case 512:
-						case 768:
+						case ProtocolDefines.XMODE_COP_COMMAND_DISCONNECT:
+						case ProtocolDefines.XMODE_COP_COMMAND_CONNECT_FAILED:
 							break;
-						case 257:
+						case ProtocolDefines.XMODE_COP_COMMAND_CONNECTED:
 							sessionId = xmode.sessionId;
 							managerListener.connected(FormatUuid(sessionId));                           
                         
@@ -783,50 +783,50 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 							break;
 					} break;
 
-				case 2:
+				case ProtocolDefines.XMODE_PROTOCOL_BCP:
 
 					switch (header.cmd)
 					{
-						case 2578:
+						case ProtocolDefines.XMODE_BCP_COMMAND_START_OF_SPEECH:
 							break;
-						case 2579:
+						case ProtocolDefines.XMODE_BCP_COMMAND_RECOGNITION_COMPLETE:
 							parseXModeMsgBcpRecognitionComplete(payloadBuf);
 							break;
-						case 2580:
+						case ProtocolDefines.XMODE_BCP_COMMAND_RECOGNITION_INTERMRESULTS:
 							parseXModeMsgBcpRecognitionIntermediateResults(payloadBuf);
 							break;
-						case 2581:
+						case ProtocolDefines.XMODE_BCP_COMMAND_SET_PARAMS:
 							break;
-						case 2582:
+						case ProtocolDefines.XMODE_BCP_COMMAND_SET_PARAMS_COMPLETE:
 							parseXModeMsgBcpSetParamsComplete(payloadBuf);							
 							break;
-						case 2583:
+						case ProtocolDefines.XMODE_BCP_COMMAND_GET_PARAMS:
 							break;
-						case 2584:
+						case ProtocolDefines.XMODE_BCP_COMMAND_GET_PARAMS_COMPLETE:
 							parseXModeMsgBcpGetParamsComplete(payloadBuf);
 							break;
-						case 2585:
+						case ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA:
 							parseXModeMsgBcpData(payloadBuf);
 							break;
-						case 2577:
+						case ProtocolDefines.XMODE_BCP_COMMAND_GENERATE_AUDIO_COMPLETE:
 							parseXModeMsgBcpGenerateAudioComplete(payloadBuf);
 							break;
-						case 2600:
+						case ProtocolDefines.XMODE_BCP_COMMAND_EVENT:
 							parseXModeMsgBcpEvent(payloadBuf);
 							break;
-						case 2576:
+						case ProtocolDefines.XMODE_BCP_COMMAND_RESPONSE:
 							parseXModeMsgBcpResponse(payloadBuf);
 							break;
 					} break;
 
-				case 1:
+				case ProtocolDefines.XMODE_PROTOCOL_VAP:
 
 					switch (header.cmd)
 					{
-						case 512:
+						case ProtocolDefines.XMODE_VAP_COMMAND_PLAY:
 							parseXModeMsgVapPlay(payloadBuf);
 							break;
-						case 1024:
+						case ProtocolDefines.XMODE_VAP_COMMAND_PLAY_END:
 							parseXModeMsgVapPlayEnd(payloadBuf);
 							break;
 					} break;
@@ -860,7 +860,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
                     {
                         return;
                     }
-                    handleVapRecordbegin((int)sessionMsgData.data);
+                    handleVapRecordBegin((int)sessionMsgData.data);
 					return;
                 case CMD.VAP_RECORD:
                     if (sessionId == null)
@@ -882,8 +882,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
                     {
                         return;
                     }
-                    var array2 = (object[])sessionMsgData.data;
-                    sendBcpMessage((short)array2[0], (XMode.NET_CONTEXT)array2[1], (byte[])array2[2], (byte[])array2[3], (byte)array2[4], (long)array2[5], (TALDEMEXSessionListener)array2[6], (bool)array2[7]);
+                    array = (object[])sessionMsgData.data;
+                    sendBcpMessage((short)array[0], (XMode.NET_CONTEXT)array[1], (byte[])array[2], (byte[])array[3], (byte)array[4], (long)array[5], (TALDEMEXSessionListener)array[6], (bool)array[7]);
                     return;
             }
         } // handleMessage()
@@ -941,7 +941,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
                 return "";
             }
             var stringBuilder = new StringBuilder();
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < ProtocolDefines.XMODE_SERVER_SESSION_UUID_SIZE; i++)
             {
                 stringBuilder.Append(getHex(uuid[i]));
                 switch (i)
@@ -956,11 +956,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
         private static string getHex(byte b)
         {
-            var num = (byte)(b & 240);
-            num = (byte)(num >= 0 ? num >> 4 : (num >> 4) + 268435456);
-            num &= 15;
-            var num2 = (byte) (b & 15);
-            return pseudo[(int)num] + pseudo[(int)num2];
+            var highNibble = (byte)(b & 240);
+            highNibble = (byte)(highNibble >= 0 ? highNibble >> 4 : (highNibble >> 4) + 268435456);
+            highNibble &= 15;
+            var lowNibble = (byte) (b & 15);
+            return hexDigits[highNibble] + hexDigits[lowNibble];
         }
     } // TALDEMEXSession
 } // namespace
