@@ -27,7 +27,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// <param name="string_Renamed">    The byte string
 		/// 
 		/// </param>
-		public PDXByteString(byte[] string_Renamed):base((System.Int16) 0X04)
+		public PDXByteString(byte[] string_Renamed):base(BYTES)
 		{
 			value_Renamed = string_Renamed;
 		}

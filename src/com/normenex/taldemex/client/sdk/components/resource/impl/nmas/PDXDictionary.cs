@@ -39,7 +39,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			}
 		}
 		
-		public PDXDictionary(byte[] byteDictionary) : base((short)DICT)
+		public PDXDictionary(byte[] byteDictionary) : base(DICT)
 		{
 			dictionary = new Dictionary<string, PDXClass>();
 			setContent(byteDictionary);

@@ -7,7 +7,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// </summary>
 		public PDXEnrollmentAudio(byte[] audio):base((System.Int16) 0X0402)
 		{
-			put("data", audio, (System.Int16) 0X004);
+			put("data", audio, BYTES);
 		}
 	}
 }

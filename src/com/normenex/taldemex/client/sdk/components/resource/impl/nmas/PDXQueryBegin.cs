@@ -19,7 +19,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             set
             {
-                put("new_session_id", value, (System.Int16)0X16);
+                put("new_session_id", value, ASCII);
             }
         }
         /// <summary>     Creates a new PDXQueryBegin
@@ -38,24 +38,24 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         public PDXQueryBegin(string uid, string pdxVersion, string clientVersion, string scriptVersion, string language, string region, TALDEMEXDefines.Codec codec, string dictationLanguage, short lcdWidth, short lcdHeight, string carrier, string phoneModel, string phoneNumber, string originalSessionId, byte[] newSessionId, string application, string command, Dictionary msgData_dict)
             : base((short)0x0202)
         {
-            put("uid", uid, (System.Int16)0XC1);
-            put("pdx_version", pdxVersion, (System.Int16)0XC1);
-            put("client_version", clientVersion, (System.Int16)0XC1);
-            put("script_version", scriptVersion, (System.Int16)0xc1);
-            put("language", language, (System.Int16)0xc1);
-            put("region", region, (System.Int16)0xc1);
-            put("device_codec", (int)codec, (System.Int16)0XC0);
-            put("dictation_language", dictationLanguage, (System.Int16)0xc1);
-            put("lcd_width", (int)lcdWidth, (System.Int16)0XC0);
-            put("lcd_height", (int)lcdHeight, (System.Int16)0XC0);
-            put("carrier", carrier, (System.Int16)0XC1);
-            put("phone_model", phoneModel, (System.Int16)0XC1);
-            put("phone_number", phoneNumber, (System.Int16)0XC1);
-            put("original_session_id", originalSessionId, (System.Int16)0X16);
+            put("uid", uid, UTF8);
+            put("pdx_version", pdxVersion, UTF8);
+            put("client_version", clientVersion, UTF8);
+            put("script_version", scriptVersion, UTF8);
+            put("language", language, UTF8);
+            put("region", region, UTF8);
+            put("device_codec", (int)codec, INT);
+            put("dictation_language", dictationLanguage, UTF8);
+            put("lcd_width", (int)lcdWidth, INT);
+            put("lcd_height", (int)lcdHeight, INT);
+            put("carrier", carrier, UTF8);
+            put("phone_model", phoneModel, UTF8);
+            put("phone_number", phoneNumber, UTF8);
+            put("original_session_id", originalSessionId, ASCII);
             if (newSessionId != null)
-                put("new_session_id", newSessionId, (System.Int16)0X16);
-            put("application", application, (System.Int16)0X16);
-            put("command", command, (System.Int16)0X16);
+                put("new_session_id", newSessionId, ASCII);
+            put("application", application, ASCII);
+            put("command", command, ASCII);
             // add additional dict parameters
             if (msgData_dict != null)
             {
@@ -65,20 +65,20 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                     string key = (string)e.Current;
                     switch (((PDXDictionary)msgData_dict).getType(key))
                     {
-                        case (System.Int16)0x04:
-                            put(key, msgData_dict.getByteString(key), (System.Int16)0x04);
+                        case BYTES:
+                            put(key, msgData_dict.getByteString(key), BYTES);
                             break;
-                        case (System.Int16)0x05:
-                            put(key, (byte[])null, (System.Int16)0x05);
+                        case NULL:
+                            put(key, (byte[])null, NULL);
                             break;
-                        case (System.Int16)0xc1:
-                            put(key, msgData_dict.getUTF8String(key), (System.Int16)0xc1);
+                        case UTF8:
+                            put(key, msgData_dict.getUTF8String(key), UTF8);
                             break;
-                        case (System.Int16)0xc0:
-                            put(key, msgData_dict.getInteger(key), (System.Int16)0xc0);
+                        case INT:
+                            put(key, msgData_dict.getInteger(key), INT);
                             break;
-                        case (System.Int16)0x16:
-                            put(key, msgData_dict.getAsciiString(key), (System.Int16)0x16);
+                        case ASCII:
+                            put(key, msgData_dict.getAsciiString(key), ASCII);
                             break;
                     }
                 }

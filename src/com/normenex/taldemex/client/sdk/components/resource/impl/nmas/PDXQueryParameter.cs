@@ -10,49 +10,49 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// </param>
 		public PDXQueryParameter(PDXParam param):base((System.Int16) 0X0203)
 		{
-			put("name", param.Name, (System.Int16) 0XC1);
+			put("name", param.Name, UTF8);
 			// A TTS parameter is sent with the dictionary type
             if (param.Type == (byte)127)			
-				put("type", 5, (System.Int16) 0XC0);
+				put("type", 5, INT);
 			else
-				put("type", (int) param.Type, (System.Int16) 0XC0);
+				put("type", (int) param.Type, INT);
             switch (param.Type)
             {
                 case 1:
                     PDXAudioParam p = (PDXAudioParam)param;
-                    put("buffer_id", p.BufferId, (System.Int16)0XC0);
+                    put("buffer_id", p.BufferId, INT);
                     break;
 
                 case 3:
                     PDXChoiceParam pc = (PDXChoiceParam)param;
-                    put("text", pc.Choicename, (System.Int16)0XC1);
+                    put("text", pc.Choicename, UTF8);
                     break;
 
                 case 4:
                     PDXDataParam pd = (PDXDataParam)param;
-                    put("data", pd.Data, (System.Int16)0X04);
+                    put("data", pd.Data, BYTES);
                     break;
 
                 case 5:
                     PDXDictParam pdct = (PDXDictParam)param;
-                    put("dict", pdct.Content, (System.Int16)0XE0);
+                    put("dict", pdct.Content, DICT);
                     break;
 
                 case 6:
                 case 7:
                 case 8:
                     PDXSeqParam s = (PDXSeqParam)param;
-                    put("dict", s.Content, (System.Int16)0XE0);
+                    put("dict", s.Content, DICT);
                     break;
 
                 case 2:
                     PDXTextParam pt = (PDXTextParam)param;
-                    put("text", pt.Text, (System.Int16)0xC1);
+                    put("text", pt.Text, UTF8);
                     break;
 
                 case 0x7f:
                     PDXTTSParam ptt = (PDXTTSParam)param;
-                    put("dict", ptt.Content, (System.Int16)0XE0);
+                    put("dict", ptt.Content, DICT);
                     break;
 
             }
