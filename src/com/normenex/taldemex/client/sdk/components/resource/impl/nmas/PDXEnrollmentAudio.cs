@@ -5,7 +5,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// <summary>     Creates a new PDXEnrollmentAudio
 		/// 
 		/// </summary>
-		public PDXEnrollmentAudio(byte[] audio):base((System.Int16) 0X0402)
+		public PDXEnrollmentAudio(byte[] audio):base(PDXMessage.EnrollmentAudio)
 		{
 			put("data", audio, BYTES);
 		}

@@ -14,7 +14,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		protected internal const short QueryParameter = 0x0203;
 		protected internal const short QueryEnd = 0x0204;
 		
-		protected internal const short EnrollementSegment = 0x0400;
+		protected internal const short EnrollmentSegment = 0x0400;
 		protected internal const short EnrollmentAudio = 0x0402;
 		
 		protected internal const short QueryResult = 0x7101;

@@ -36,7 +36,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// <param name="msgData_dict">         The dictionary with protocol fields to add
         /// </param>
         public PDXQueryBegin(string uid, string pdxVersion, string clientVersion, string scriptVersion, string language, string region, TALDEMEXDefines.Codec codec, string dictationLanguage, short lcdWidth, short lcdHeight, string carrier, string phoneModel, string phoneNumber, string originalSessionId, byte[] newSessionId, string application, string command, Dictionary msgData_dict)
-            : base((short)0x0202)
+            : base(PDXMessage.QueryBegin)
         {
             put("uid", uid, UTF8);
             put("pdx_version", pdxVersion, UTF8);

@@ -5,7 +5,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// <summary>     Creates a new PDXQueryEnd
 		/// 
 		/// </summary>
-		public PDXQueryEnd():base((System.Int16) 0X0204)
+		public PDXQueryEnd():base(PDXMessage.QueryEnd)
 		{
 		}
 	}

@@ -8,7 +8,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// <param name="param">    A PDXParam object
 		/// 
 		/// </param>
-		public PDXQueryParameter(PDXParam param):base((System.Int16) 0X0203)
+		public PDXQueryParameter(PDXParam param):base(PDXMessage.QueryParameter)
 		{
 			put("name", param.Name, UTF8);
 			// A TTS parameter is sent with the dictionary type
