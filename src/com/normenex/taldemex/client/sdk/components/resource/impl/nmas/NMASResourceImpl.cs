@@ -266,7 +266,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			if (dict == null)
                 throw new System.NullReferenceException("dict can not be null");
 
-            return new PDXSeqParam(name, (PDXDictionary) dict, 2);
+            return new PDXSeqParam(name, (PDXDictionary) dict, PDXSeqParam.SEQ_CHUNK);
 		}
 		
 		/// <summary> Creates a parameter indicating the end of the PDXDictionary sequence
@@ -289,7 +289,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			if (dict == null)
                 throw new System.NullReferenceException("dict can not be null");
 
-            return new PDXSeqParam(name, (PDXDictionary) dict, 3);
+            return new PDXSeqParam(name, (PDXDictionary) dict, PDXSeqParam.SEQ__END);
 		}
 		
 		/// <summary> This method is used to indicate the start of the PDXDictionary sequence
@@ -302,7 +302,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             if (dict == null)
                 throw new System.NullReferenceException("dict can not be null");
 
-            return new PDXSeqParam(name, (PDXDictionary) dict, 1);
+            return new PDXSeqParam(name, (PDXDictionary) dict, PDXSeqParam.SEQ_START);
 		}
 		
 		/// <summary> Create a PDX sequence

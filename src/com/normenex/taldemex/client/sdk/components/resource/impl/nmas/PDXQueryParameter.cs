@@ -12,45 +12,45 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		{
 			put("name", param.Name, UTF8);
 			// A TTS parameter is sent with the dictionary type
-            if (param.Type == (byte)127)			
-				put("type", 5, INT);
+            if (param.Type == PDXParam.TTS_PARAMETER)			
+				put("type", PDXParam.DICT_PARAMETER, INT);
 			else
 				put("type", (int) param.Type, INT);
             switch (param.Type)
             {
-                case 1:
+                case PDXParam.AUDIO_PARAMETER:
                     PDXAudioParam p = (PDXAudioParam)param;
                     put("buffer_id", p.BufferId, INT);
                     break;
 
-                case 3:
+                case PDXParam.CHOICE_PARAMETER:
                     PDXChoiceParam pc = (PDXChoiceParam)param;
                     put("text", pc.Choicename, UTF8);
                     break;
 
-                case 4:
+                case PDXParam.DATA_PARAMETER:
                     PDXDataParam pd = (PDXDataParam)param;
                     put("data", pd.Data, BYTES);
                     break;
 
-                case 5:
+                case PDXParam.DICT_PARAMETER:
                     PDXDictParam pdct = (PDXDictParam)param;
                     put("dict", pdct.Content, DICT);
                     break;
 
-                case 6:
-                case 7:
-                case 8:
+                case PDXParam.SEQ_PARAMETER_START:
+                case PDXParam.SEQ_PARAMETER_CHUNK:
+                case PDXParam.SEQ_PARAMETER_END:
                     PDXSeqParam s = (PDXSeqParam)param;
                     put("dict", s.Content, DICT);
                     break;
 
-                case 2:
+                case PDXParam.TEXT_PARAMETER:
                     PDXTextParam pt = (PDXTextParam)param;
                     put("text", pt.Text, UTF8);
                     break;
 
-                case 0x7f:
+                case PDXParam.TTS_PARAMETER:
                     PDXTTSParam ptt = (PDXTTSParam)param;
                     put("dict", ptt.Content, DICT);
                     break;

@@ -16,15 +16,15 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             if (type == SEQ_START)
             {
-                Type = 6;
+                Type = SEQ_PARAMETER_START;
             }
             else if (type == SEQ_CHUNK)
             {
-                Type = 7;
+                Type = SEQ_PARAMETER_CHUNK;
             }
             else
             {
-                Type = 8;
+                Type = SEQ_PARAMETER_END;
             }
             this.dict = dict;
         }

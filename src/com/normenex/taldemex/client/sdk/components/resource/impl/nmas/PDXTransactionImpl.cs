@@ -476,7 +476,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             NMASParameter param = (NMASParameter) data;
             // if param is audio source, bind audio source to audio stream
-            if (((PDXParam) param).Type == 127)
+            if (((PDXParam) param).Type == PDXParam.TTS_PARAMETER)
             {
                 session.addAudioSink(((PDXTTSParam) param).AudioId, ((PDXTTSParam) param).AudioSink);
             }
