@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using com.normenex.taldemex.client.sdk.common.defines;
 using com.normenex.taldemex.client.sdk.common.oem.api;
+using com.normenex.taldemex.client.sdk.common.protocols;
 using static com.normenex.taldemex.client.sdk.components.core.XMode;
 using com.normenex.taldemex.client.sdk.components.general;
 using com.normenex.taldemex.client.sdk.components.resource.impl.common;
@@ -457,7 +458,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 clientVersion, scriptVersion, language, region, deviceCodec,
                  dictationLanguage, lcdWidth, lcdHeight, carrier, phoneModel, phoneNumber, originalSessionId, sessionId, appId, command, optional_keys);
             // send a message to session for posting to service
-            session.postBcpMessage(2597, NET_CONTEXT.SEND_BCP_BEGIN, request.Message, null,
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_BCP_BEGIN, NET_CONTEXT.SEND_BCP_BEGIN, request.Message, null,
                 tranId, defaultRequestId, this.nmasResource, false);
 
             if (sessionId != null)
@@ -487,7 +488,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // send command param
             PDXQueryParameter request = new PDXQueryParameter((PDXParam) param);
             // send a message to session for posting to service
-            session.postBcpMessage(2585, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
                 tranId, defaultRequestId, this.nmasResource, false);
         }
 
@@ -500,7 +501,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // send enrollment audio
             PDXEnrollmentAudio request = new PDXEnrollmentAudio(duAudio);
             // send a message to session for posting to service
-            session.postBcpMessage(2585, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
                 tranId, defaultRequestId, this.nmasResource, false);
         }
 
@@ -512,7 +513,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // send a query end
             PDXQueryEnd request = new PDXQueryEnd();
             // send a message to session for posting to service
-            session.postBcpMessage(2585, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(),
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(),
                 null, tranId, defaultRequestId, this.nmasResource, false);
 
             // start command results timeout task
