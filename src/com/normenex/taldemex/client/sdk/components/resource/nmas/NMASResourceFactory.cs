@@ -60,7 +60,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.nmas
 			{
 				for (int i = 0; i < parameters.Count;i++)
 				{
-					Parameter parameter = (Parameter) parameters[i];
+					Parameter parameter = parameters[i];
 					if (parameter.Type == Parameter.TYPE.TALDEMEX_AUDIO_SINK || parameter.Type == Parameter.TYPE.TALDEMEX_TTS_AUDIO || parameter.Type == Parameter.TYPE.PDX_AUDIO || parameter.Type == Parameter.TYPE.PDX_SEQUENCE || parameter.Type == Parameter.TYPE.PDX_BYTE_STRING || parameter.Type == Parameter.TYPE.PDX_INTEGER || parameter.Type == Parameter.TYPE.PDX_NULL || parameter.Type == Parameter.TYPE.PDX_UTF8_STRING)
 					{
                         throw new System.ArgumentException("Parameter type: " + parameter.Type + " not allowed. ");

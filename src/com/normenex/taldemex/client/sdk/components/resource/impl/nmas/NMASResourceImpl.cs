@@ -47,11 +47,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			: base(manager, application, nmasListener, parameters, RESOURCE_TYPE.NMAS)
 		{
 			this.nmasListener = nmasListener;
-			this.messageSystem = ((TALDEMEXManager)manager).MsgSys;
+			this.messageSystem = manager.MsgSys;
 			this.session = manager.Session;
 			this.pdxTransaction = null;
 			
-			messageSystem.send(new MessageData((byte)CMD.LOAD_RESOURCE, null), this, System.Threading.Thread.CurrentThread, ((System.Object[])messageSystem.VRAddr)[0]);
+			messageSystem.send(new MessageData((byte)CMD.LOAD_RESOURCE, null), this, System.Threading.Thread.CurrentThread, messageSystem.VRAddr[0]);
 		}
 		
 		/// <summary> Create a command object
@@ -142,7 +142,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 				                                        optionalKeys, this, nmasListener, tranId); 
                 tranId = TransactionId;
 					                                        
-                messageSystem.send(new MessageData((byte)CMD.CONNECT, ((TALDEMEXManager)manager).Codec), this, System.Threading.Thread.CurrentThread, ((System.Object[])messageSystem.VRAddr)[0]);
+                messageSystem.send(new MessageData((byte)CMD.CONNECT, ((TALDEMEXManager)manager).Codec), this, System.Threading.Thread.CurrentThread, messageSystem.VRAddr[0]);
                 
                 return pdxTransaction;
             }
@@ -378,7 +378,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 				{
 					resourceLoaded = false;
 					
-					messageSystem.send(new MessageData((byte)CMD.FREE_RESOURCE, disconnectTimeout), this, System.Threading.Thread.CurrentThread, ((System.Object[])messageSystem.VRAddr)[0]);
+					messageSystem.send(new MessageData((byte)CMD.FREE_RESOURCE, disconnectTimeout), this, System.Threading.Thread.CurrentThread, messageSystem.VRAddr[0]);
 				}
 				else
 					throw new ResourceException("the resource was unloaded. ");
@@ -464,15 +464,15 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			switch (commandCode)
 			{
 				
-				case (int) PDXMessage.QueryResult: 
+				case PDXMessage.QueryResult: 
 					message = new PDXQueryResult(pdxDictionary);
 					break;
 				
-				case (int) PDXMessage.QueryError: 
+				case PDXMessage.QueryError: 
 					message = new PDXQueryError(pdxDictionary);
 					break;
 				
-				case (int) PDXMessage.QueryRetry: 
+				case PDXMessage.QueryRetry: 
 					message = new PDXQueryRetry(pdxDictionary);
 					break;
 				

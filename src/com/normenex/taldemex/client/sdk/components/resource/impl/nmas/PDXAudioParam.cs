@@ -52,7 +52,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			this.lastAudioBufAdded = false;
 
 			// Get the msg queue thread and send a message with a command id and start up params
-			msgSys.send(new MessageData((byte)CMD.AUDIOPARAM_SEND_VAPBEGIN, null), this, System.Threading.Thread.CurrentThread, ((object[])msgSys.VRAddr)[0]);
+			msgSys.send(new MessageData((byte)CMD.AUDIOPARAM_SEND_VAPBEGIN, null), this, System.Threading.Thread.CurrentThread, msgSys.VRAddr[0]);
 		}
 
 		//----------------------------------------------------------------------
@@ -82,7 +82,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			object[] paramObjects = new object[] { audio, isLastBuf };
 
 			// Get the msg queue thread and send a message with a command id and start up params
-			msgSys.send(new MessageData((byte)CMD.AUDIOPARAM_ADD_AUDIO_BUFF, paramObjects), this, System.Threading.Thread.CurrentThread, ((object[])msgSys.VRAddr)[0]);
+			msgSys.send(new MessageData((byte)CMD.AUDIOPARAM_ADD_AUDIO_BUFF, paramObjects), this, System.Threading.Thread.CurrentThread, msgSys.VRAddr[0]);
 
 		}
 

@@ -46,8 +46,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             put("region", region, UTF8);
             put("device_codec", (int)codec, INT);
             put("dictation_language", dictationLanguage, UTF8);
-            put("lcd_width", (int)lcdWidth, INT);
-            put("lcd_height", (int)lcdHeight, INT);
+            put("lcd_width", lcdWidth, INT);
+            put("lcd_height", lcdHeight, INT);
             put("carrier", carrier, UTF8);
             put("phone_model", phoneModel, UTF8);
             put("phone_number", phoneNumber, UTF8);

@@ -15,7 +15,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             if (param.Type == PDXParam.TTS_PARAMETER)			
 				put("type", PDXParam.DICT_PARAMETER, INT);
 			else
-				put("type", (int) param.Type, INT);
+				put("type", param.Type, INT);
             switch (param.Type)
             {
                 case PDXParam.AUDIO_PARAMETER:

@@ -82,7 +82,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             data[index++] = command;
             data[index++] = optional_keys;
 
-            msgSys.send(new MessageData((byte) CMD.TRANS_INIT, data), this, Thread.CurrentThread, ((Object[]) msgSys.VRAddr)[0]);
+            msgSys.send(new MessageData((byte) CMD.TRANS_INIT, data), this, Thread.CurrentThread, msgSys.VRAddr[0]);
         }
 
         // public interface methods begin
@@ -93,14 +93,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // check if transaction is closed
             lock (syncObjState)
             {
-                if ((byte) state == (byte) STATE.IDLE)
+                if (state == STATE.IDLE)
                 {
                     throw new TransactionAlreadyFinishedException(MESG_TRANSACTION_ALREADY_FINISHED);
                 }
                 if (state == STATE.BEGUN)
                 {
                     // send param
-                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_PARAM, param), this, Thread.CurrentThread, ((Object[])msgSys.VRAddr)[0]);
+                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_PARAM, param), this, Thread.CurrentThread, msgSys.VRAddr[0]);
                     return;
                 }
                 if (state == STATE.ENDED)
@@ -120,7 +120,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // check if transaction is closed
             lock (syncObjState)
             {
-                if ((byte) state == (byte) STATE.IDLE)
+                if (state == STATE.IDLE)
                 {
                     throw new TransactionAlreadyFinishedException(MESG_TRANSACTION_ALREADY_FINISHED);
                 }
@@ -137,7 +137,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                     byte[] newAudio = new byte[audio.Length];
                     Array.Copy(audio, 0, newAudio, 0, newAudio.Length);
                     // send enrollment audio
-                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_ENROLLMENT_AUDIO, newAudio), this, Thread.CurrentThread, ((Object[])msgSys.VRAddr)[0]);
+                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_ENROLLMENT_AUDIO, newAudio), this, Thread.CurrentThread, msgSys.VRAddr[0]);
                     return;
                 }
                 if (state == STATE.ENDED)
@@ -157,7 +157,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // check if transaction is closed
             lock (syncObjState)
             {
-                if ((byte) state == (byte) STATE.IDLE)
+                if (state == STATE.IDLE)
                 {
                     throw new TransactionAlreadyFinishedException(MESG_TRANSACTION_ALREADY_FINISHED);
                 }
@@ -166,7 +166,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                     // update status
                     state = STATE.ENDED;
                     // send end message
-                    msgSys.send(new MessageData((byte) CMD.TRANS_END, null), this, Thread.CurrentThread, ((Object[])msgSys.VRAddr)[0]);
+                    msgSys.send(new MessageData((byte) CMD.TRANS_END, null), this, Thread.CurrentThread, msgSys.VRAddr[0]);
                     return;
                 }
                 if (state == STATE.ENDED)
@@ -189,7 +189,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             lock (syncObjState)
             {
                 // queue closed?
-                if ((byte) state == (byte) STATE.IDLE || state == STATE.EXPIRED) return;
+                if (state == STATE.IDLE || state == STATE.EXPIRED) return;
 
                 // cancel command timer task
                 if (commandTask != null)
@@ -218,7 +218,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             lock (syncObjState)
             {
                 // queue closed?
-                if ((byte) state == (byte) STATE.IDLE || state == STATE.EXPIRED) return;
+                if (state == STATE.IDLE || state == STATE.EXPIRED) return;
 
                 // update state
                 state = STATE.IDLE;
@@ -250,7 +250,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             lock (syncObjState)
             {
                 // queue closed?
-                if ((byte) state == (byte) STATE.IDLE || state == STATE.EXPIRED) return;
+                if (state == STATE.IDLE || state == STATE.EXPIRED) return;
 
                 // update state
                 state = STATE.IDLE;
@@ -391,7 +391,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 
                 // send terminate to the session
                 if (state != STATE.IDLE)
-                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_COMMAND_EVENT, null), this, Thread.CurrentThread, ((Object[])msgSys.VRAddr)[0]);
+                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_COMMAND_EVENT, null), this, Thread.CurrentThread, msgSys.VRAddr[0]);
 
                 // update session state
                 state = STATE.EXPIRED;
