@@ -494,12 +494,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 
         private void handleSendEnrollmentAudio(Object data)
         {
-            byte[] duAudio = (byte[]) data;
+            byte[] enrollmentAudio = (byte[]) data;
             // Get the default request Id.
             long defaultRequestId = nmasResource.DefaultRequestId;
 
             // send enrollment audio
-            PDXEnrollmentAudio request = new PDXEnrollmentAudio(duAudio);
+            PDXEnrollmentAudio request = new PDXEnrollmentAudio(enrollmentAudio);
             // send a message to session for posting to service
             session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
                 tranId, defaultRequestId, this.nmasResource, false);
@@ -517,15 +517,15 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 null, tranId, defaultRequestId, this.nmasResource, false);
 
             // start command results timeout task
-            commandTask = new TimerSystemTaskAnonymousInnerClassHelper(this);
+            commandTask = new CommandTimeoutTask(this);
             msgSys.scheduleTask(commandTask, (int) commandTimeout);
         }
 
-        private class TimerSystemTaskAnonymousInnerClassHelper : ITimerSystemTask
+        private class CommandTimeoutTask : ITimerSystemTask
         {
             private PDXTransactionImpl outerInstance;
 
-            public TimerSystemTaskAnonymousInnerClassHelper(PDXTransactionImpl outerInstance)
+            public CommandTimeoutTask(PDXTransactionImpl outerInstance)
             {
                 this.outerInstance = outerInstance;
             }
