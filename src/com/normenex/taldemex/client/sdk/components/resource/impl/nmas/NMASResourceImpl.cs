@@ -289,7 +289,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			if (dict == null)
                 throw new System.NullReferenceException("dict can not be null");
 
-            return new PDXSeqParam(name, (PDXDictionary) dict, PDXSeqParam.SEQ__END);
+            return new PDXSeqParam(name, (PDXDictionary) dict, PDXSeqParam.SEQ_END);
 		}
 		
 		/// <summary> This method is used to indicate the start of the PDXDictionary sequence

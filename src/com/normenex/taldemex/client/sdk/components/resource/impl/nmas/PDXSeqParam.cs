@@ -7,7 +7,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
     {
         public const byte SEQ_START = 1;
         public const byte SEQ_CHUNK = 2;
-        public const byte SEQ__END = 3;
+        public const byte SEQ_END = 3;
 
         private PDXDictionary dict;
 
