@@ -26,16 +26,16 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		{
 			get
 			{
-				return CLASS;
+				return typeCode;
 			}
 			
 		}
 		
-		private short CLASS;
+		private short typeCode;
 		
-		public PDXClass(short c)
+		public PDXClass(short typeCode)
 		{
-			CLASS = c;
+			this.typeCode = typeCode;
 		}
 		
 		public virtual int getLength(byte[] byteClass, int offset)
@@ -64,7 +64,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		public virtual byte[] toByteArray(byte[] content)
 		{
 			MemoryStream stream = new MemoryStream();
-			stream.WriteByte((byte) (CLASS & 0xFF));
+			stream.WriteByte((byte) (typeCode & 0xFF));
 			if (content.Length > 65535)
 			{
 				stream.WriteByte((byte) 0x84);
