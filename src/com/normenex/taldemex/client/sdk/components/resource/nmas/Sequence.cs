@@ -5,7 +5,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.nmas
     public interface Sequence
     {
         int getInteger(int index);
-        void addInteger(int value_Renamed);
+        void addInteger(int val);
         byte[] getByteString(int index);
         void addByteString(byte[] val);
         string getUTF8String(int index);

@@ -14,22 +14,22 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			
 			get
 			{
-				return value_Renamed;
+				return val;
 			}
 			
 		}
 		// variables
-		private byte[] value_Renamed;
+		private byte[] val;
 		
 		/// <summary>     Creates a new PDXByteString
 		/// 
 		/// </summary>
-		/// <param name="string_Renamed">    The byte string
+		/// <param name="byteString">    The byte string
 		/// 
 		/// </param>
-		public PDXByteString(byte[] string_Renamed):base(BYTES)
+		public PDXByteString(byte[] byteString):base(BYTES)
 		{
-			value_Renamed = string_Renamed;
+			val = byteString;
 		}
 		
 		/// <summary>     Gets the byte string data of the PDXByteString
@@ -40,7 +40,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// </returns>
 		public virtual byte[] toByteArray()
 		{
-			return base.toByteArray(value_Renamed);
+			return base.toByteArray(val);
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         //----------------------------------------------------------------------
         // Attributes
         //----------------------------------------------------------------------
-        private int value_Renamed;
+        private int val;
 
         //----------------------------------------------------------------------
         // Constructors
@@ -18,11 +18,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         /// <summary>
         /// Creates a PDX Integer object from a int value.
         /// </summary>
-        /// <param name="value_Renamed">integer</param>
-        public PDXInteger(int value_Renamed)
+        /// <param name="val">integer</param>
+        public PDXInteger(int val)
             : base(PDXClass.INT)
         {
-            this.value_Renamed = value_Renamed;
+            this.val = val;
         }
         /// <summary>
         /// Creates a PDX Integer object from a byte array.
@@ -33,19 +33,19 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             if (value.Length == 1)
             {
-                this.value_Renamed = ((sbyte)value[0]);
+                this.val = ((sbyte)value[0]);
             } else if (value.Length == 2)
             {
-                this.value_Renamed = ((sbyte)value[1] << 8) +
+                this.val = ((sbyte)value[1] << 8) +
                     ((value[0] & 0xff));
             } else if (value.Length == 3)
             {
-                this.value_Renamed = ((sbyte)value[2] << 16) +
+                this.val = ((sbyte)value[2] << 16) +
                     ((value[1] & 0xff) << 8) +
                     ((value[0] & 0xff));
             } else // size should be 4
             {
-                this.value_Renamed = ((value[3] & 0xff) << 24) +
+                this.val = ((value[3] & 0xff) << 24) +
                     ((value[2] & 0xff) << 16) +
                     ((value[1] & 0xff) << 8) +
                     ((value[0] & 0xff));
@@ -62,24 +62,24 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             byte[] value;
 
-            if (System.Math.Abs(value_Renamed) < 128) //fits in 1 signed byte
+            if (System.Math.Abs(val) < 128) //fits in 1 signed byte
             {
                 value = new byte[1];
-                value[0] = (byte)((value_Renamed) & 0xff);
+                value[0] = (byte)((val) & 0xff);
             }
-            else if (System.Math.Abs(value_Renamed) < 32768) //fits insigned 2 byte
+            else if (System.Math.Abs(val) < 32768) //fits insigned 2 byte
             {
                 value = new byte[2];
-                value[0] = (byte)((value_Renamed) & 0xff);
-                value[1] = (byte)((value_Renamed >> 8) & 0xff);
+                value[0] = (byte)((val) & 0xff);
+                value[1] = (byte)((val >> 8) & 0xff);
             }
             else //fits in 4 bytes
             {
                 value = new byte[4];
-                value[0] = (byte)((value_Renamed) & 0xff);
-                value[1] = (byte)((value_Renamed >> 8) & 0xff);
-                value[2] = (byte)((value_Renamed >> 16) & 0xff);
-                value[3] = (byte)((value_Renamed >> 24) & 0xff);
+                value[0] = (byte)((val) & 0xff);
+                value[1] = (byte)((val >> 8) & 0xff);
+                value[2] = (byte)((val >> 16) & 0xff);
+                value[3] = (byte)((val >> 24) & 0xff);
             }
             return base.toByteArray(value);
         }
@@ -94,7 +94,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             get
             {
-                return value_Renamed;
+                return val;
             }
 
         }

@@ -313,8 +313,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                             bOut.Write(us, 0, us.Length);
                             break;
                         case PDXClass.ASCII:
-                            byte[] as_Renamed = ((PDXAsciiString)pc).toByteArray();
-                            bOut.Write(as_Renamed, 0, as_Renamed.Length);
+                            byte[] ascii = ((PDXAsciiString)pc).toByteArray();
+                            bOut.Write(ascii, 0, ascii.Length);
                             break;
                         case PDXClass.DICT:
                             byte[] d = ((PDXDictionary)pc).toByteArray();
