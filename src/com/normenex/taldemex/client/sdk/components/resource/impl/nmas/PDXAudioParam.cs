@@ -122,37 +122,36 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			{
 				if (Util.isSpeexCodec(session.Codec))
                 {
-                    System.IO.MemoryStream ms1 = new System.IO.MemoryStream();
+                    System.IO.MemoryStream stream = new System.IO.MemoryStream();
 
                     if (buffer.Length < 0x80)
                     {
-                        ms1.WriteByte((byte)(buffer.Length & 0x7F));
+                        stream.WriteByte((byte)(buffer.Length & 0x7F));
                     }
                     else if (buffer.Length < 0x4000)
                     {
-                        ms1.WriteByte((byte)((buffer.Length >> 7) & 0x7F | 0x80));
-                        ms1.WriteByte((byte)(buffer.Length & 0x7F));
+                        stream.WriteByte((byte)((buffer.Length >> 7) & 0x7F | 0x80));
+                        stream.WriteByte((byte)(buffer.Length & 0x7F));
                     }
                     else if (buffer.Length < 0x200000)
                     {
-                        ms1.WriteByte((byte)((buffer.Length >> 14) & 0x7F | 0x80));
-                        ms1.WriteByte((byte)((buffer.Length >> 7) & 0x7F | 0x80));
-                        ms1.WriteByte((byte)(buffer.Length & 0x7F));
+                        stream.WriteByte((byte)((buffer.Length >> 14) & 0x7F | 0x80));
+                        stream.WriteByte((byte)((buffer.Length >> 7) & 0x7F | 0x80));
+                        stream.WriteByte((byte)(buffer.Length & 0x7F));
                     }
                     else if (buffer.Length < 0x10000000)
                     {
-                        ms1.WriteByte((byte)((buffer.Length >> 21) & 0x7F | 0x80));
-                        ms1.WriteByte((byte)((buffer.Length >> 14) & 0x7F | 0x80));
-                        ms1.WriteByte((byte)((buffer.Length >> 7) & 0x7F | 0x80));
-                        ms1.WriteByte((byte)(buffer.Length & 0x7F));
+                        stream.WriteByte((byte)((buffer.Length >> 21) & 0x7F | 0x80));
+                        stream.WriteByte((byte)((buffer.Length >> 14) & 0x7F | 0x80));
+                        stream.WriteByte((byte)((buffer.Length >> 7) & 0x7F | 0x80));
+                        stream.WriteByte((byte)(buffer.Length & 0x7F));
                     }
                     else
                     {
                         return;
                     }
-                    ms1.Write(buffer, 0, buffer.Length);
-                    var buf = ms1.ToArray();
-                    session.vapRecord(buf, bufferId);
+                    stream.Write(buffer, 0, buffer.Length);
+                    session.vapRecord(stream.ToArray(), bufferId);
                 }
                 else
                 {
