@@ -27,8 +27,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// <returns>byte array with PDX data</returns>
 		public virtual byte[] toByteArray()
 		{
-			byte[] b = new byte[0];
-			return base.toByteArray(b);
+			return base.toByteArray(new byte[0]);
 		}
 
 		//----------------------------------------------------------------------

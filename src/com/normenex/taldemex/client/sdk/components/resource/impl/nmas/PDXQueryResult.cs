@@ -13,8 +13,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             get
             {
-                string temp = containsKey("result_type") ? getUTF8String("result_type") : null;
-                return temp ?? "";
+                string resultType = containsKey("result_type") ? getUTF8String("result_type") : null;
+                return resultType ?? "";
             }
         }
     }
