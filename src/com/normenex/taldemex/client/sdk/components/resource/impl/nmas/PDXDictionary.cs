@@ -45,38 +45,38 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			setContent(byteDictionary);
 		}
 		
-		protected internal virtual void put(System.String name, System.String value_Renamed, short type)
+		protected internal virtual void put(System.String name, System.String value, short type)
 		{
 			switch (type)
 			{
 				
 				case UTF8:
-					dictionary[name] = new PDXUTF8String(value_Renamed);
+					dictionary[name] = new PDXUTF8String(value);
 					break;
 				
 				case ASCII:
-					dictionary[name] = new PDXAsciiString(value_Renamed);
+					dictionary[name] = new PDXAsciiString(value);
 					break;
 			}
 		}
 		
-		protected internal virtual void put(System.String name, int value_Renamed, short type)
+		protected internal virtual void put(System.String name, int value, short type)
 		{
 			switch (type)
 			{
 				
 				case INT:
-					dictionary[name] = new PDXInteger(value_Renamed);
+					dictionary[name] = new PDXInteger(value);
 					break;
 			}
 		}
 		
-		protected internal virtual void put(System.String name, byte[] value_Renamed, short type)
+		protected internal virtual void put(System.String name, byte[] value, short type)
 		{
 			switch (type)
 			{
 				case BYTES:
-					dictionary[name] = new PDXByteString(value_Renamed);
+					dictionary[name] = new PDXByteString(value);
 					break;
 				
 				case NULL:
@@ -84,23 +84,23 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 					break;
 				
 				case SEQ:
-					dictionary[name] = new PDXSequence(value_Renamed);
+					dictionary[name] = new PDXSequence(value);
 					break;
 				
 				case INT:
-					dictionary[name] = new PDXInteger(value_Renamed);
+					dictionary[name] = new PDXInteger(value);
 					break;
 				
 				case UTF8:
-					dictionary[name] = new PDXUTF8String(value_Renamed);
+					dictionary[name] = new PDXUTF8String(value);
 					break;
 				
 				case ASCII:
-					dictionary[name] = new PDXAsciiString(value_Renamed);
+					dictionary[name] = new PDXAsciiString(value);
 					break;
 				
 				case DICT:
-					dictionary[name] = new PDXDictionary(value_Renamed);
+					dictionary[name] = new PDXDictionary(value);
 					break;
 			}
 		}
@@ -190,45 +190,45 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 			return (PDXSequence) entry;
 		}
 		
-		public virtual void  addAsciiString(System.String key, System.String value_Renamed)
+		public virtual void  addAsciiString(System.String key, System.String value)
 		{
-			PDXAsciiString entry = new PDXAsciiString(value_Renamed);
+			PDXAsciiString entry = new PDXAsciiString(value);
 			
 			dictionary[key] = entry;
 		}
 		
-		public virtual void  addByteString(System.String key, byte[] value_Renamed)
+		public virtual void  addByteString(System.String key, byte[] value)
 		{
-			PDXByteString entry = new PDXByteString(value_Renamed);
+			PDXByteString entry = new PDXByteString(value);
 			
 			dictionary[key] = entry;
 		}
 		
-		public virtual void  addDictionary(System.String key, Dictionary value_Renamed)
+		public virtual void  addDictionary(System.String key, Dictionary value)
 		{
-			if (((PDXClass) value_Renamed).Type != DICT)
+			if (((PDXClass) value).Type != DICT)
 				throw new System.ArgumentException("value is not a valid dictionary. ");
 			
 			
-			dictionary[key] = (PDXClass) value_Renamed;
+			dictionary[key] = (PDXClass) value;
 		}
 		
-		public virtual void  addInteger(System.String key, int value_Renamed)
+		public virtual void  addInteger(System.String key, int value)
 		{
-			PDXInteger entry = new PDXInteger(value_Renamed);
+			PDXInteger entry = new PDXInteger(value);
 			dictionary[key] = entry;
 		}
 		
-		public virtual void  addSequence(System.String key, Sequence value_Renamed)
+		public virtual void  addSequence(System.String key, Sequence value)
 		{
-			if (((PDXClass) value_Renamed).Type != SEQ)
+			if (((PDXClass) value).Type != SEQ)
 				throw new System.ArgumentException("value is not a valid sequence. ");
-			dictionary[key] = (PDXClass) value_Renamed;
+			dictionary[key] = (PDXClass) value;
 		}
 		
-		public virtual void  addUTF8String(System.String key, System.String value_Renamed)
+		public virtual void  addUTF8String(System.String key, System.String value)
 		{
-			PDXUTF8String entry = new PDXUTF8String(value_Renamed);
+			PDXUTF8String entry = new PDXUTF8String(value);
 			dictionary[key] = entry;
 		}
 		
