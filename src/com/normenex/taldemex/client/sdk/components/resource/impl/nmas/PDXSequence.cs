@@ -32,16 +32,16 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             {
 
                 int type = byteSequence[pos++] & 0xFF;
-                int l = getLength(byteSequence, pos);
-                pos += getLengthSize(l);
-                if (l < 0 || pos > byteSequence.Length || l > byteSequence.Length - pos)
+                int length = getLength(byteSequence, pos);
+                pos += getLengthSize(length);
+                if (length < 0 || pos > byteSequence.Length || length > byteSequence.Length - pos)
                 {
                     throw new System.ArgumentException("invalid sequence entry length. ");
                 }
-                byte[] value = new byte[l];
+                byte[] value = new byte[length];
                 System.Array.Copy(byteSequence, pos,
                         value, 0, value.Length);
-                pos += l;
+                pos += length;
                 // determine type of value
                 switch (type)
                 {
