@@ -5,9 +5,9 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 		/// <summary>     Creates a new PDXEnrollmentAudio
 		/// 
 		/// </summary>
-		public PDXEnrollmentAudio(byte[] audio):base((System.Int16) 0X0402)
+		public PDXEnrollmentAudio(byte[] audio):base(PDXMessage.EnrollmentAudio)
 		{
-			put("data", audio, (System.Int16) 0X004);
+			put("data", audio, BYTES);
 		}
 	}
 }

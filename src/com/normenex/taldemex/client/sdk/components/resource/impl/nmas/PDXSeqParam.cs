@@ -7,7 +7,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
     {
         public const byte SEQ_START = 1;
         public const byte SEQ_CHUNK = 2;
-        public const byte SEQ__END = 3;
+        public const byte SEQ_END = 3;
 
         private PDXDictionary dict;
 
@@ -16,15 +16,15 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             if (type == SEQ_START)
             {
-                Type = 6;
+                Type = SEQ_PARAMETER_START;
             }
             else if (type == SEQ_CHUNK)
             {
-                Type = 7;
+                Type = SEQ_PARAMETER_CHUNK;
             }
             else
             {
-                Type = 8;
+                Type = SEQ_PARAMETER_END;
             }
             this.dict = dict;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using com.normenex.taldemex.client.sdk.common.defines;
 using com.normenex.taldemex.client.sdk.common.oem.api;
+using com.normenex.taldemex.client.sdk.common.protocols;
 using static com.normenex.taldemex.client.sdk.components.core.XMode;
 using com.normenex.taldemex.client.sdk.components.general;
 using com.normenex.taldemex.client.sdk.components.resource.impl.common;
@@ -81,7 +82,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             data[index++] = command;
             data[index++] = optional_keys;
 
-            msgSys.send(new MessageData((byte) CMD.TRANS_INIT, data), this, Thread.CurrentThread, ((Object[]) msgSys.VRAddr)[0]);
+            msgSys.send(new MessageData((byte) CMD.TRANS_INIT, data), this, Thread.CurrentThread, msgSys.VRAddr[0]);
         }
 
         // public interface methods begin
@@ -92,14 +93,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // check if transaction is closed
             lock (syncObjState)
             {
-                if ((byte) state == (byte) STATE.IDLE)
+                if (state == STATE.IDLE)
                 {
                     throw new TransactionAlreadyFinishedException(MESG_TRANSACTION_ALREADY_FINISHED);
                 }
                 if (state == STATE.BEGUN)
                 {
                     // send param
-                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_PARAM, param), this, Thread.CurrentThread, ((Object[])msgSys.VRAddr)[0]);
+                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_PARAM, param), this, Thread.CurrentThread, msgSys.VRAddr[0]);
                     return;
                 }
                 if (state == STATE.ENDED)
@@ -119,7 +120,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // check if transaction is closed
             lock (syncObjState)
             {
-                if ((byte) state == (byte) STATE.IDLE)
+                if (state == STATE.IDLE)
                 {
                     throw new TransactionAlreadyFinishedException(MESG_TRANSACTION_ALREADY_FINISHED);
                 }
@@ -136,7 +137,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                     byte[] newAudio = new byte[audio.Length];
                     Array.Copy(audio, 0, newAudio, 0, newAudio.Length);
                     // send enrollment audio
-                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_ENROLLMENT_AUDIO, newAudio), this, Thread.CurrentThread, ((Object[])msgSys.VRAddr)[0]);
+                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_ENROLLMENT_AUDIO, newAudio), this, Thread.CurrentThread, msgSys.VRAddr[0]);
                     return;
                 }
                 if (state == STATE.ENDED)
@@ -156,7 +157,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // check if transaction is closed
             lock (syncObjState)
             {
-                if ((byte) state == (byte) STATE.IDLE)
+                if (state == STATE.IDLE)
                 {
                     throw new TransactionAlreadyFinishedException(MESG_TRANSACTION_ALREADY_FINISHED);
                 }
@@ -165,7 +166,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                     // update status
                     state = STATE.ENDED;
                     // send end message
-                    msgSys.send(new MessageData((byte) CMD.TRANS_END, null), this, Thread.CurrentThread, ((Object[])msgSys.VRAddr)[0]);
+                    msgSys.send(new MessageData((byte) CMD.TRANS_END, null), this, Thread.CurrentThread, msgSys.VRAddr[0]);
                     return;
                 }
                 if (state == STATE.ENDED)
@@ -188,7 +189,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             lock (syncObjState)
             {
                 // queue closed?
-                if ((byte) state == (byte) STATE.IDLE || state == STATE.EXPIRED) return;
+                if (state == STATE.IDLE || state == STATE.EXPIRED) return;
 
                 // cancel command timer task
                 if (commandTask != null)
@@ -217,7 +218,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             lock (syncObjState)
             {
                 // queue closed?
-                if ((byte) state == (byte) STATE.IDLE || state == STATE.EXPIRED) return;
+                if (state == STATE.IDLE || state == STATE.EXPIRED) return;
 
                 // update state
                 state = STATE.IDLE;
@@ -249,7 +250,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             lock (syncObjState)
             {
                 // queue closed?
-                if ((byte) state == (byte) STATE.IDLE || state == STATE.EXPIRED) return;
+                if (state == STATE.IDLE || state == STATE.EXPIRED) return;
 
                 // update state
                 state = STATE.IDLE;
@@ -390,7 +391,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
 
                 // send terminate to the session
                 if (state != STATE.IDLE)
-                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_COMMAND_EVENT, null), this, Thread.CurrentThread, ((Object[])msgSys.VRAddr)[0]);
+                    msgSys.send(new MessageData((byte) CMD.TRANS_SEND_COMMAND_EVENT, null), this, Thread.CurrentThread, msgSys.VRAddr[0]);
 
                 // update session state
                 state = STATE.EXPIRED;
@@ -457,7 +458,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
                 clientVersion, scriptVersion, language, region, deviceCodec,
                  dictationLanguage, lcdWidth, lcdHeight, carrier, phoneModel, phoneNumber, originalSessionId, sessionId, appId, command, optional_keys);
             // send a message to session for posting to service
-            session.postBcpMessage(2597, NET_CONTEXT.SEND_BCP_BEGIN, request.Message, null,
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_BCP_BEGIN, NET_CONTEXT.SEND_BCP_BEGIN, request.Message, null,
                 tranId, defaultRequestId, this.nmasResource, false);
 
             if (sessionId != null)
@@ -476,7 +477,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             NMASParameter param = (NMASParameter) data;
             // if param is audio source, bind audio source to audio stream
-            if (((PDXParam) param).Type == 127)
+            if (((PDXParam) param).Type == PDXParam.TTS_PARAMETER)
             {
                 session.addAudioSink(((PDXTTSParam) param).AudioId, ((PDXTTSParam) param).AudioSink);
             }
@@ -487,20 +488,20 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // send command param
             PDXQueryParameter request = new PDXQueryParameter((PDXParam) param);
             // send a message to session for posting to service
-            session.postBcpMessage(2585, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
                 tranId, defaultRequestId, this.nmasResource, false);
         }
 
         private void handleSendEnrollmentAudio(Object data)
         {
-            byte[] duAudio = (byte[]) data;
+            byte[] enrollmentAudio = (byte[]) data;
             // Get the default request Id.
             long defaultRequestId = nmasResource.DefaultRequestId;
 
             // send enrollment audio
-            PDXEnrollmentAudio request = new PDXEnrollmentAudio(duAudio);
+            PDXEnrollmentAudio request = new PDXEnrollmentAudio(enrollmentAudio);
             // send a message to session for posting to service
-            session.postBcpMessage(2585, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(), null,
                 tranId, defaultRequestId, this.nmasResource, false);
         }
 
@@ -512,19 +513,19 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
             // send a query end
             PDXQueryEnd request = new PDXQueryEnd();
             // send a message to session for posting to service
-            session.postBcpMessage(2585, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(),
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_BCP_DATA, NET_CONTEXT.SEND_BCP_DATA, request.toByteArray(),
                 null, tranId, defaultRequestId, this.nmasResource, false);
 
             // start command results timeout task
-            commandTask = new TimerSystemTaskAnonymousInnerClassHelper(this);
+            commandTask = new CommandTimeoutTask(this);
             msgSys.scheduleTask(commandTask, (int) commandTimeout);
         }
 
-        private class TimerSystemTaskAnonymousInnerClassHelper : ITimerSystemTask
+        private class CommandTimeoutTask : ITimerSystemTask
         {
             private PDXTransactionImpl outerInstance;
 
-            public TimerSystemTaskAnonymousInnerClassHelper(PDXTransactionImpl outerInstance)
+            public CommandTimeoutTask(PDXTransactionImpl outerInstance)
             {
                 this.outerInstance = outerInstance;
             }
