@@ -15,11 +15,6 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
 
     public class RecDicCommonResource : ResourceImpl
     {
-        private const short BCP_LOAD_GRAMMAR = 2561;
-        private const short BCP_RECOGNIZE = 2562;
-        private const int NET_CONTEXT_LOAD_GRAMMAR = 18;
-        private const int NET_CONTEXT_RECOGNIZE = 9;
-
         public RecDicCommonResource(ManagerImpl manager, String application, ResourceListener resourceListener, List<Parameter> parameters, ResourceImpl.RESOURCE_TYPE resourceType)
             : base(manager, application, resourceListener, parameters, resourceType)
         {
@@ -60,8 +55,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
             multiPartText += "</lgc>";
 
             //post load grammar message
-            session.postBcpMessage(BCP_LOAD_GRAMMAR,
-                (XMode.NET_CONTEXT)NET_CONTEXT_LOAD_GRAMMAR,
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_LOAD_GRAMMAR,
+                XMode.NET_CONTEXT.SEND_BCP_LOAD_GRAMMAR,
                 Encoding.UTF8.GetBytes(multiPartText), binaryData.ToArray(), tranId, reqId, sessionListener, false);
             try
             {
@@ -158,8 +153,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
 
             //post recognize message
 
-            session.postBcpMessage(BCP_RECOGNIZE,
-                (XMode.NET_CONTEXT)NET_CONTEXT_RECOGNIZE,
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_RECOGNIZE,
+                XMode.NET_CONTEXT.SEND_BCP_RECOGNIZE,
                 Encoding.UTF8.GetBytes(multiPartText), binaryData.ToArray(), tranId, reqId, sessionListener, false);
             
             try
