@@ -6,7 +6,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.recognitio
 
     public class Grammar
     {
-        public enum GrammarType : short { XML = (short)1, URI };
+        public enum GrammarType : short { XML = 1, URI };
         
 
         private byte[] grammar;
