@@ -36,7 +36,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.recognitio
                     return null;
                 }
 
-                int length = ByteConversion.bytesToInt(recResults, pos + 1);
+                int length = ByteConversion.bytesToInt(recResults, pos + ProtocolDefines.XMODE_SERVER_BCP_RECOGNITION_RESULT_TYPE);
 
                 if (length < 0 || length > recResults.Length - pos - headerLen)
                 {
