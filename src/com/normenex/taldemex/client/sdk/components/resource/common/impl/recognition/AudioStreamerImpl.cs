@@ -62,11 +62,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
                 Array.Copy(buffer, 0, localBuffer, 0, buffer.Length);
             }
 
-            Object[] tmpobj = new object[2];
-            tmpobj[0] = localBuffer;
-            tmpobj[1] = isLastBuf;
+            Object[] data = new object[2];
+            data[0] = localBuffer;
+            data[1] = isLastBuf;
 
-            msgSys.send(new MessageData((byte)CMD.ADD_AUDIO_BUFF, tmpobj),
+            msgSys.send(new MessageData((byte)CMD.ADD_AUDIO_BUFF, data),
                 this, System.Threading.Thread.CurrentThread, this.msgSys.VRAddr[0]);
         }
 
@@ -78,8 +78,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
                     handleSendVapBegin();
                     break;
                 case CMD.ADD_AUDIO_BUFF:
-                    Object[] obj = (Object[])tranMsgData.data;
-                    handleAddAudioBuff((byte[])obj[0], (bool)obj[1]);
+                    Object[] data = (Object[])tranMsgData.data;
+                    handleAddAudioBuff((byte[])data[0], (bool)data[1]);
                     break;
             }
         }
