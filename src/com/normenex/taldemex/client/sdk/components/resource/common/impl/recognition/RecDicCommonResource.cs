@@ -26,7 +26,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
             //build binary data
             MemoryStream binaryData = new MemoryStream();
             byte[] buffer = new byte[4];
-            int grammarCount = 1;
+            int dataIndex = 1;
 
             //build multipart text
             String multiPartText = "<lgc><rid>" + reqId + "</rid>"
@@ -38,7 +38,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
                  multiPartText += "<G" + i + ">";
                 Grammar grammar = grammars[i];
                 multiPartText += "<i>" + grammar.Id + "</i>"
-                               + "<d>" + (grammarCount++) + "</d>"
+                               + "<d>" + (dataIndex++) + "</d>"
                                + "<t>" + grammar.TypeToString + "</t>";
 
            
@@ -75,7 +75,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
             MemoryStream binaryData = new MemoryStream();
 
             byte[] buffer = new byte[4];
-            int grammarCount = 1;
+            int dataIndex = 1;
 
 
             //build multipart text
@@ -106,7 +106,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
             for (int i = 0; i < grammars.Count; i++)
             {
                 Grammar grammar = grammars[i];
-                multiPartText += "<" + grammar.TypeToString + " p=\"grammar" + (i + 1) + "\" v=\"" + (grammarCount++) + "\"";
+                multiPartText += "<" + grammar.TypeToString + " p=\"grammar" + (i + 1) + "\" v=\"" + (dataIndex++) + "\"";
 
                 //Weight support is for static reco only
                 if (ResourceType == ResourceImpl.RESOURCE_TYPE.NR9_RECO 
@@ -138,7 +138,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
                     || param.Type == Parameter.TYPE.O)
                 {
                     multiPartText += "<" + param.Type + " p=\"" + param.Name
-                                   + "\" v=\"" + (grammarCount++) + "\"/>";
+                                   + "\" v=\"" + (dataIndex++) + "\"/>";
 
                     {
                         byte[] val = param.Value;
