@@ -38,7 +38,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.recognition
             {
                 for (int i =0; i < parameters.Count; i++)
                 {
-                    Parameter p = (Parameter)parameters[i];
+                    Parameter p = parameters[i];
                     if (p.Type == Parameter.TYPE.SERVER_FEATURE || p.Type == Parameter.TYPE.PARAMETER_EMAIL || p.Type == Parameter.TYPE.SERVER_CONFIG || p.Type == Parameter.TYPE.INTEGER || p.Type == Parameter.TYPE.BOOLEAN || p.Type == Parameter.TYPE.STRING || p.Type == Parameter.TYPE.EVENT || p.Type == Parameter.TYPE.SERVER_USER)
                     {
                         throw new ArgumentException("Parameter type: " + p.Type + " not allowed. ");

@@ -26,9 +26,9 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
             base(manager, application, recognitionListener, parameters, RESOURCE_TYPE.NR9_RECO)
         {
             this.recognitionListener = recognitionListener;
-            messageSystem = ((TALDEMEXManager)manager).MsgSys;
+            messageSystem = manager.MsgSys;
             session = manager.Session;
-            messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_RESOURCE, null), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
+            messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_RESOURCE, null), this, Thread.CurrentThread, messageSystem.VRAddr[0]);
 
         }
         private void handleLoadResource()
@@ -50,7 +50,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                     object[] data = new object[2];
                     data[0] = grammars;
                     data[1] = reqId;
-                    messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_GRAMMAR, data), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
+                    messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_GRAMMAR, data), this, Thread.CurrentThread, messageSystem.VRAddr[0]);
                     return  reqId;
                 }
                 throw new ResourceException("the resource was unloaded. ");
@@ -77,10 +77,10 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                 {
                     long reqId = getRequestId();
                     object[] data = new object[5];
-                    data[0] = (AudioStreamer)audioStreamer;
+                    data[0] = audioStreamer;
                     if (preLoadedGrammars != null)
                     {
-                        data[1] = (List<Grammar>)preLoadedGrammars;
+                        data[1] = preLoadedGrammars;
                     }
                     else
                     {
@@ -88,7 +88,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                     }
                     if (grammars != null)
                     {
-                        data[2] = (List<Grammar>)grammars;
+                        data[2] = grammars;
                     }
                     else
                     {
@@ -103,7 +103,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                         data[3] = new List<Parameter>();
                     }
                     data[4] = reqId;
-                    messageSystem.send(new MessageData((byte)ResourceImpl.CMD.RECOGNIZE, data), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
+                    messageSystem.send(new MessageData((byte)ResourceImpl.CMD.RECOGNIZE, data), this, Thread.CurrentThread, messageSystem.VRAddr[0]);
                     return reqId;
                 }
                 throw new ResourceException("the resource was unloaded. ");
