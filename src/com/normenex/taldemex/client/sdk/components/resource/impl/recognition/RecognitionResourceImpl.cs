@@ -137,26 +137,26 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
         }
         public override void onSessionDisconnected(XMode.XMODE_SOCKET_CLOSED reasonCode)
         {
-            IEnumerator i = requestIds.Keys.GetEnumerator();
-            List<long> l = new List<long>();
-            while (i.MoveNext())
+            IEnumerator enumerator = requestIds.Keys.GetEnumerator();
+            List<long> tempRequestIds = new List<long>();
+            while (enumerator.MoveNext())
             {
-                long reqId = (long)(i.Current);
+                long reqId = (long)(enumerator.Current);
                 ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[reqId];
                 switch (req)
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
-                        l.Add(reqId);
+                        tempRequestIds.Add(reqId);
                         recognitionListener.loadGrammarFailed(407, 14, reqId);
                         break;
                     case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
-                        l.Add(reqId);
+                        tempRequestIds.Add(reqId);
                         recognitionListener.recognitionFailed(407, 14, reqId);
                         break;
                 }
             }
 
-            foreach (long reqid in l)
+            foreach (long reqid in tempRequestIds)
             {
                 requestIds.Remove(reqid);
             }
@@ -180,27 +180,27 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
             {
                 return;
             }
-            IEnumerator i = requestIds.Keys.GetEnumerator();
-            List<long> l = new List<long>();
+            IEnumerator enumerator = requestIds.Keys.GetEnumerator();
+            List<long> tempRequestIds = new List<long>();
 
-            while (i.MoveNext())
+            while (enumerator.MoveNext())
             {
-                long reqId = (long)(i.Current);
+                long reqId = (long)(enumerator.Current);
                 ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[reqId];
                 switch (req)
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
-                        l.Add(reqId);
+                        tempRequestIds.Add(reqId);
                         recognitionListener.loadGrammarFailed(407, 14, reqId);
                         break;
                     case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
-                        l.Add(reqId);
+                        tempRequestIds.Add(reqId);
                         recognitionListener.recognitionFailed(407, 14, reqId);
                         break;
                 }
             }
 
-            foreach (long reqid in l)
+            foreach (long reqid in tempRequestIds)
             {
                 requestIds.Remove(reqid);
             }
