@@ -11,6 +11,7 @@ using com.normenex.taldemex.client.sdk.components.resource.common.recognition;
 using com.normenex.taldemex.client.sdk.components.resource.recognition;
 using com.normenex.taldemex.client.sdk.components.resource.common.impl.recognition;
 using com.normenex.taldemex.client.sdk.components.core;
+using com.normenex.taldemex.client.sdk.common.protocols;
 
 namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
 {
@@ -147,11 +148,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
                         tempRequestIds.Add(reqId);
-                        recognitionListener.loadGrammarFailed(407, 14, reqId);
+                        recognitionListener.loadGrammarFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqId);
                         break;
                     case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
                         tempRequestIds.Add(reqId);
-                        recognitionListener.recognitionFailed(407, 14, reqId);
+                        recognitionListener.recognitionFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqId);
                         break;
                 }
             }
@@ -171,7 +172,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
             }
             else
             {
-                recognitionListener.recognitionFailed(407, completionCause, requestId);
+                recognitionListener.recognitionFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, completionCause, requestId);
             }
         }
         public override void onBcpEvent(byte transactionId, short eventCode)
@@ -191,11 +192,11 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
                         tempRequestIds.Add(reqId);
-                        recognitionListener.loadGrammarFailed(407, 14, reqId);
+                        recognitionListener.loadGrammarFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqId);
                         break;
                     case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
                         tempRequestIds.Add(reqId);
-                        recognitionListener.recognitionFailed(407, 14, reqId);
+                        recognitionListener.recognitionFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqId);
                         break;
                 }
             }
@@ -216,7 +217,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
                         requestIds.Remove(requestId);
-                        if (statusCode == 200)
+                        if (statusCode == ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK)
                         {
                             recognitionListener.loadGrammarCompleted(requestId);
                         }
@@ -226,7 +227,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                         }
                         break;
                     case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
-                        if (statusCode != 200)
+                        if (statusCode != ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK)
                         {
                             requestIds.Remove(requestId);
                             recognitionListener.recognitionFailed(statusCode, completionCause, requestId);
