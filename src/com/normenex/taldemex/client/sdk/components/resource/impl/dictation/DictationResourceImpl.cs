@@ -10,6 +10,7 @@ using com.normenex.taldemex.client.sdk.components.resource.common.recognition;
 using com.normenex.taldemex.client.sdk.components.general;
 using com.normenex.taldemex.client.sdk.common.oem.api;
 using com.normenex.taldemex.client.sdk.common.defines;
+using com.normenex.taldemex.client.sdk.common.protocols;
 
 namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
 {
@@ -130,7 +131,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
                     case REQUEST.DICTATE_REQUEST:
                         tempRequestIds.Add(requestId);
 
-                        dictationListener.dictationFailed(407, 14, requestId);
+                        dictationListener.dictationFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, requestId);
 
                         break;
                 }
@@ -158,13 +159,13 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
                 return;
             }
 
-            if (completionCause == 0)
+            if (completionCause == (short)resource.dictation.COMPLETION_CAUSE.SUCCESS)
             {
                 dictationListener.dictationCompleted(new RecResults(recResult), completionCause, requestId);
             }
             else
             {
-                dictationListener.dictationFailed(407, completionCause, requestId);
+                dictationListener.dictationFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, completionCause, requestId);
             }
         }
 
@@ -186,7 +187,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
                         case REQUEST.DICTATE_REQUEST:
                             tempRequestIds.Add(requestId);
 
-                            dictationListener.dictationFailed(407, 14, requestId);
+                            dictationListener.dictationFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, requestId);
 
                             break;
                     }
@@ -210,7 +211,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
                 switch (req)
                 {
                     case REQUEST.DICTATE_REQUEST:
-                        if (statusCode != 200)
+                        if (statusCode != ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK)
                         {
                             requestIds.Remove(requestId);
                             dictationListener.dictationFailed(statusCode, completionCause, requestId);
