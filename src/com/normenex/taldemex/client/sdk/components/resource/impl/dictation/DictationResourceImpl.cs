@@ -124,7 +124,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
             while (enumerator.MoveNext())
             {
                 long requestId = (long) enumerator.Current;
-                REQUEST req = (REQUEST)requestIds[requestId];
+                REQUEST req = requestIds[requestId];
 
                 switch (req)
                 {
@@ -180,7 +180,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
                 while (enumerator.MoveNext())
                 {
                     long requestId = (long)enumerator.Current;
-                    REQUEST req = (REQUEST)requestIds[requestId];
+                    REQUEST req = requestIds[requestId];
 
                     switch (req)
                     {
@@ -206,7 +206,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
         {
             if (requestIds.ContainsKey(requestId))
             {
-                REQUEST req = (REQUEST)requestIds[requestId];
+                REQUEST req = requestIds[requestId];
 
                 switch (req)
                 {
