@@ -143,7 +143,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
             while (enumerator.MoveNext())
             {
                 long reqId = (long)(enumerator.Current);
-                ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[reqId];
+                ResourceImpl.REQUEST req = requestIds[reqId];
                 switch (req)
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
@@ -187,7 +187,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
             while (enumerator.MoveNext())
             {
                 long reqId = (long)(enumerator.Current);
-                ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[reqId];
+                ResourceImpl.REQUEST req = requestIds[reqId];
                 switch (req)
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
@@ -212,7 +212,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
         {
             if (requestIds.ContainsKey(requestId))
             {
-                ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[requestId];
+                ResourceImpl.REQUEST req = requestIds[requestId];
                 switch (req)
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
