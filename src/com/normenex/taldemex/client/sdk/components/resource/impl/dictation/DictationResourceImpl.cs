@@ -17,7 +17,6 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
     public class DictationResourceImpl : RecDicCommonResource, DictationResource
     {
         private DictationResourceListener dictationListener;
-        private TALDEMEXSession session;
         private MessageSystem messageSystem;
         public DictationResourceImpl(ManagerImpl manager, DictationResourceListener dictationListener, System.Collections.Generic.List<Parameter> parameters, String application)
             : base(manager, application, dictationListener, parameters, RESOURCE_TYPE.DICT)
@@ -32,7 +31,6 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
                 this.parameters = new System.Collections.Generic.List<Parameter>();
             }
             this.messageSystem = manager.MsgSys;
-            this.session = manager.Session;
             loadResource();
         }
 
