@@ -18,7 +18,6 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
     public class RecognitionResourceImpl : RecDicCommonResource, RecognitionResource
     {
         private RecognitionResourceListener recognitionListener = null;
-        private TALDEMEXSession session = null;
 
 
 
@@ -28,7 +27,6 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
         {
             this.recognitionListener = recognitionListener;
             messageSystem = manager.MsgSys;
-            session = manager.Session;
             messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_RESOURCE, null), this, Thread.CurrentThread, messageSystem.VRAddr[0]);
 
         }
