@@ -10,13 +10,13 @@ using com.normenex.taldemex.client.sdk.components.resource.common.recognition;
 using com.normenex.taldemex.client.sdk.components.general;
 using com.normenex.taldemex.client.sdk.common.oem.api;
 using com.normenex.taldemex.client.sdk.common.defines;
+using com.normenex.taldemex.client.sdk.common.protocols;
 
 namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
 {
     public class DictationResourceImpl : RecDicCommonResource, DictationResource
     {
         private DictationResourceListener dictationListener;
-        private TALDEMEXSession session;
         private MessageSystem messageSystem;
         public DictationResourceImpl(ManagerImpl manager, DictationResourceListener dictationListener, System.Collections.Generic.List<Parameter> parameters, String application)
             : base(manager, application, dictationListener, parameters, RESOURCE_TYPE.DICT)
@@ -31,7 +31,6 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
                 this.parameters = new System.Collections.Generic.List<Parameter>();
             }
             this.messageSystem = manager.MsgSys;
-            this.session = manager.Session;
             loadResource();
         }
 
@@ -123,14 +122,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
             while (enumerator.MoveNext())
             {
                 long requestId = (long) enumerator.Current;
-                REQUEST req = (REQUEST)requestIds[requestId];
+                REQUEST req = requestIds[requestId];
 
                 switch (req)
                 {
                     case REQUEST.DICTATE_REQUEST:
                         tempRequestIds.Add(requestId);
 
-                        dictationListener.dictationFailed(407, 14, requestId);
+                        dictationListener.dictationFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, requestId);
 
                         break;
                 }
@@ -158,13 +157,13 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
                 return;
             }
 
-            if (completionCause == 0)
+            if (completionCause == (short)resource.dictation.COMPLETION_CAUSE.SUCCESS)
             {
                 dictationListener.dictationCompleted(new RecResults(recResult), completionCause, requestId);
             }
             else
             {
-                dictationListener.dictationFailed(407, completionCause, requestId);
+                dictationListener.dictationFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, completionCause, requestId);
             }
         }
 
@@ -179,14 +178,14 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
                 while (enumerator.MoveNext())
                 {
                     long requestId = (long)enumerator.Current;
-                    REQUEST req = (REQUEST)requestIds[requestId];
+                    REQUEST req = requestIds[requestId];
 
                     switch (req)
                     {
                         case REQUEST.DICTATE_REQUEST:
                             tempRequestIds.Add(requestId);
 
-                            dictationListener.dictationFailed(407, 14, requestId);
+                            dictationListener.dictationFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, requestId);
 
                             break;
                     }
@@ -205,12 +204,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.dictation
         {
             if (requestIds.ContainsKey(requestId))
             {
-                REQUEST req = (REQUEST)requestIds[requestId];
+                REQUEST req = requestIds[requestId];
 
                 switch (req)
                 {
                     case REQUEST.DICTATE_REQUEST:
-                        if (statusCode != 200)
+                        if (statusCode != ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK)
                         {
                             requestIds.Remove(requestId);
                             dictationListener.dictationFailed(statusCode, completionCause, requestId);

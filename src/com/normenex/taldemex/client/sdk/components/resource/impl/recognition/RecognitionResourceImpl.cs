@@ -11,13 +11,13 @@ using com.normenex.taldemex.client.sdk.components.resource.common.recognition;
 using com.normenex.taldemex.client.sdk.components.resource.recognition;
 using com.normenex.taldemex.client.sdk.components.resource.common.impl.recognition;
 using com.normenex.taldemex.client.sdk.components.core;
+using com.normenex.taldemex.client.sdk.common.protocols;
 
 namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
 {
     public class RecognitionResourceImpl : RecDicCommonResource, RecognitionResource
     {
         private RecognitionResourceListener recognitionListener = null;
-        private TALDEMEXSession session = null;
 
 
 
@@ -26,9 +26,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
             base(manager, application, recognitionListener, parameters, RESOURCE_TYPE.NR9_RECO)
         {
             this.recognitionListener = recognitionListener;
-            messageSystem = ((TALDEMEXManager)manager).MsgSys;
-            session = manager.Session;
-            messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_RESOURCE, null), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
+            messageSystem = manager.MsgSys;
+            messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_RESOURCE, null), this, Thread.CurrentThread, messageSystem.VRAddr[0]);
 
         }
         private void handleLoadResource()
@@ -50,7 +49,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                     object[] data = new object[2];
                     data[0] = grammars;
                     data[1] = reqId;
-                    messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_GRAMMAR, data), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
+                    messageSystem.send(new MessageData((byte)ResourceImpl.CMD.LOAD_GRAMMAR, data), this, Thread.CurrentThread, messageSystem.VRAddr[0]);
                     return  reqId;
                 }
                 throw new ResourceException("the resource was unloaded. ");
@@ -77,10 +76,10 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                 {
                     long reqId = getRequestId();
                     object[] data = new object[5];
-                    data[0] = (AudioStreamer)audioStreamer;
+                    data[0] = audioStreamer;
                     if (preLoadedGrammars != null)
                     {
-                        data[1] = (List<Grammar>)preLoadedGrammars;
+                        data[1] = preLoadedGrammars;
                     }
                     else
                     {
@@ -88,7 +87,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                     }
                     if (grammars != null)
                     {
-                        data[2] = (List<Grammar>)grammars;
+                        data[2] = grammars;
                     }
                     else
                     {
@@ -103,7 +102,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                         data[3] = new List<Parameter>();
                     }
                     data[4] = reqId;
-                    messageSystem.send(new MessageData((byte)ResourceImpl.CMD.RECOGNIZE, data), this, Thread.CurrentThread, ((object[])messageSystem.VRAddr)[0]);
+                    messageSystem.send(new MessageData((byte)ResourceImpl.CMD.RECOGNIZE, data), this, Thread.CurrentThread, messageSystem.VRAddr[0]);
                     return reqId;
                 }
                 throw new ResourceException("the resource was unloaded. ");
@@ -137,26 +136,26 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
         }
         public override void onSessionDisconnected(XMode.XMODE_SOCKET_CLOSED reasonCode)
         {
-            IEnumerator i = requestIds.Keys.GetEnumerator();
-            List<long> l = new List<long>();
-            while (i.MoveNext())
+            IEnumerator enumerator = requestIds.Keys.GetEnumerator();
+            List<long> tempRequestIds = new List<long>();
+            while (enumerator.MoveNext())
             {
-                long reqId = (long)(i.Current);
-                ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[reqId];
+                long reqId = (long)(enumerator.Current);
+                ResourceImpl.REQUEST req = requestIds[reqId];
                 switch (req)
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
-                        l.Add(reqId);
-                        recognitionListener.loadGrammarFailed(407, 14, reqId);
+                        tempRequestIds.Add(reqId);
+                        recognitionListener.loadGrammarFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqId);
                         break;
                     case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
-                        l.Add(reqId);
-                        recognitionListener.recognitionFailed(407, 14, reqId);
+                        tempRequestIds.Add(reqId);
+                        recognitionListener.recognitionFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqId);
                         break;
                 }
             }
 
-            foreach (long reqid in l)
+            foreach (long reqid in tempRequestIds)
             {
                 requestIds.Remove(reqid);
             }
@@ -171,7 +170,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
             }
             else
             {
-                recognitionListener.recognitionFailed(407, completionCause, requestId);
+                recognitionListener.recognitionFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, completionCause, requestId);
             }
         }
         public override void onBcpEvent(byte transactionId, short eventCode)
@@ -180,27 +179,27 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
             {
                 return;
             }
-            IEnumerator i = requestIds.Keys.GetEnumerator();
-            List<long> l = new List<long>();
+            IEnumerator enumerator = requestIds.Keys.GetEnumerator();
+            List<long> tempRequestIds = new List<long>();
 
-            while (i.MoveNext())
+            while (enumerator.MoveNext())
             {
-                long reqId = (long)(i.Current);
-                ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[reqId];
+                long reqId = (long)(enumerator.Current);
+                ResourceImpl.REQUEST req = requestIds[reqId];
                 switch (req)
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
-                        l.Add(reqId);
-                        recognitionListener.loadGrammarFailed(407, 14, reqId);
+                        tempRequestIds.Add(reqId);
+                        recognitionListener.loadGrammarFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqId);
                         break;
                     case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
-                        l.Add(reqId);
-                        recognitionListener.recognitionFailed(407, 14, reqId);
+                        tempRequestIds.Add(reqId);
+                        recognitionListener.recognitionFailed(ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_METHOD_OPS_FAIL, (short)resource.common.COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqId);
                         break;
                 }
             }
 
-            foreach (long reqid in l)
+            foreach (long reqid in tempRequestIds)
             {
                 requestIds.Remove(reqid);
             }
@@ -211,12 +210,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
         {
             if (requestIds.ContainsKey(requestId))
             {
-                ResourceImpl.REQUEST req = (ResourceImpl.REQUEST)requestIds[requestId];
+                ResourceImpl.REQUEST req = requestIds[requestId];
                 switch (req)
                 {
                     case ResourceImpl.REQUEST.LOAD_GRAMMAR_REQUEST:
                         requestIds.Remove(requestId);
-                        if (statusCode == 200)
+                        if (statusCode == ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK)
                         {
                             recognitionListener.loadGrammarCompleted(requestId);
                         }
@@ -226,7 +225,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.recognition
                         }
                         break;
                     case ResourceImpl.REQUEST.RECOGNIZE_REQUEST:
-                        if (statusCode != 200)
+                        if (statusCode != ProtocolDefines.XMODE_BCP_RESPONSE_STATUS_OK)
                         {
                             requestIds.Remove(requestId);
                             recognitionListener.recognitionFailed(statusCode, completionCause, requestId);

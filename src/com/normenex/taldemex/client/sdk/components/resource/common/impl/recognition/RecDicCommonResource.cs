@@ -15,11 +15,6 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
 
     public class RecDicCommonResource : ResourceImpl
     {
-        private const short BCP_LOAD_GRAMMAR = 2561;
-        private const short BCP_RECOGNIZE = 2562;
-        private const int NET_CONTEXT_LOAD_GRAMMAR = 18;
-        private const int NET_CONTEXT_RECOGNIZE = 9;
-
         public RecDicCommonResource(ManagerImpl manager, String application, ResourceListener resourceListener, List<Parameter> parameters, ResourceImpl.RESOURCE_TYPE resourceType)
             : base(manager, application, resourceListener, parameters, resourceType)
         {
@@ -31,7 +26,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
             //build binary data
             MemoryStream binaryData = new MemoryStream();
             byte[] buffer = new byte[4];
-            int grammarCount = 1;
+            int dataIndex = 1;
 
             //build multipart text
             String multiPartText = "<lgc><rid>" + reqId + "</rid>"
@@ -43,7 +38,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
                  multiPartText += "<G" + i + ">";
                 Grammar grammar = grammars[i];
                 multiPartText += "<i>" + grammar.Id + "</i>"
-                               + "<d>" + (grammarCount++) + "</d>"
+                               + "<d>" + (dataIndex++) + "</d>"
                                + "<t>" + grammar.TypeToString + "</t>";
 
            
@@ -60,8 +55,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
             multiPartText += "</lgc>";
 
             //post load grammar message
-            session.postBcpMessage(BCP_LOAD_GRAMMAR,
-                (XMode.NET_CONTEXT)NET_CONTEXT_LOAD_GRAMMAR,
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_LOAD_GRAMMAR,
+                XMode.NET_CONTEXT.SEND_BCP_LOAD_GRAMMAR,
                 Encoding.UTF8.GetBytes(multiPartText), binaryData.ToArray(), tranId, reqId, sessionListener, false);
             try
             {
@@ -80,7 +75,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
             MemoryStream binaryData = new MemoryStream();
 
             byte[] buffer = new byte[4];
-            int grammarCount = 1;
+            int dataIndex = 1;
 
 
             //build multipart text
@@ -111,7 +106,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
             for (int i = 0; i < grammars.Count; i++)
             {
                 Grammar grammar = grammars[i];
-                multiPartText += "<" + grammar.TypeToString + " p=\"grammar" + (i + 1) + "\" v=\"" + (grammarCount++) + "\"";
+                multiPartText += "<" + grammar.TypeToString + " p=\"grammar" + (i + 1) + "\" v=\"" + (dataIndex++) + "\"";
 
                 //Weight support is for static reco only
                 if (ResourceType == ResourceImpl.RESOURCE_TYPE.NR9_RECO 
@@ -143,7 +138,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
                     || param.Type == Parameter.TYPE.O)
                 {
                     multiPartText += "<" + param.Type + " p=\"" + param.Name
-                                   + "\" v=\"" + (grammarCount++) + "\"/>";
+                                   + "\" v=\"" + (dataIndex++) + "\"/>";
 
                     {
                         byte[] val = param.Value;
@@ -158,8 +153,8 @@ namespace com.normenex.taldemex.client.sdk.components.resource.common.impl.recog
 
             //post recognize message
 
-            session.postBcpMessage(BCP_RECOGNIZE,
-                (XMode.NET_CONTEXT)NET_CONTEXT_RECOGNIZE,
+            session.postBcpMessage(ProtocolDefines.XMODE_BCP_COMMAND_RECOGNIZE,
+                XMode.NET_CONTEXT.SEND_BCP_RECOGNIZE,
                 Encoding.UTF8.GetBytes(multiPartText), binaryData.ToArray(), tranId, reqId, sessionListener, false);
             
             try
