@@ -39,11 +39,11 @@ namespace TelvaRa
             return "success";
         }
 
-        public string GALRALIO_SNS_Mgr_PostLike(string username,string password, string likemark,string cmtid, string sessionkey,
+        public string GALRALIO_SNS_Mgr_PostLike(string username,string password, string likemark,string feedid, string sessionkey,
             string sessionid)
         {
             //Input Param Check
-            if (cmtid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") || sessionid.Equals(""))
+            if (feedid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") || sessionid.Equals(""))
             {
                 return "fail";
             }
@@ -61,7 +61,7 @@ namespace TelvaRa
             _data.Password = password;           
             _data.AllCancel = "true";
             _data.LikeMark = likemark;
-            _data.FeedID = cmtid;
+            _data.FeedID = feedid;
             _data.SessionKey = sessionkey;
             _data.SessionID = sessionid;
 
@@ -107,11 +107,11 @@ namespace TelvaRa
             return "success";
         }
 
-        public string GALRALIO_SNS_Mgr_PostCmt(string username, string password, int type, string cmtid, string feed, string realName,
+        public string GALRALIO_SNS_Mgr_PostCmt(string username, string password, int type, string feedid, string feed, string realName,
             string sessionkey, string sessionid)
         {
             //Input Param Check
-            if (cmtid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") 
+            if (feedid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") 
                 || sessionid.Equals(""))
             {
                 return "fail";
@@ -131,7 +131,7 @@ namespace TelvaRa
             _data.Type = type;
             _data.FeedValue = feed;
             _data.AllCancel = "true";
-            _data.FeedID = cmtid;
+            _data.FeedID = feedid;
             _data.API_Type = 6; //POST CMT
             _data.SessionKey = sessionkey;
             _data.SessionID = sessionid;
@@ -155,11 +155,11 @@ namespace TelvaRa
             return "success";
         }
 
-        public string GALRALIO_SNS_Mgr_GetCmt(string username, string password, int type, string cmtid, int pagenum,string sessionkey,
+        public string GALRALIO_SNS_Mgr_GetCmt(string username, string password, int type, string feedid, int pagenum,string sessionkey,
             string sessionid)
         {
             //Input Param Check
-            if (cmtid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") 
+            if (feedid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") 
                 || sessionid.Equals(""))
             {
                 return "fail";
@@ -179,7 +179,7 @@ namespace TelvaRa
             _data.Type = type; // This restricts only for Facebook.
             _data.PageNum = pagenum;
             _data.AllCancel = "true";
-            _data.FeedID = cmtid;
+            _data.FeedID = feedid;
             _data.API_Type = 5; //Get CMT
             _data.SessionKey = sessionkey;
             _data.SessionID = sessionid;
