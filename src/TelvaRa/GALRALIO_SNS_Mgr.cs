@@ -94,7 +94,7 @@ namespace TelvaRa
             _data.LoginID = username;
             _data.Password = password;
             _data.FeedValue = feed;
-            _data.Type = 0; //FaceBook
+            _data.Type = GALRALIO_SNS_Type.Facebook;
             _data.AllCancel = "true";
             _data.PhotoID = photoid;
             _data.API_Type = 7; //POST Photo
@@ -138,7 +138,7 @@ namespace TelvaRa
 
             GALRALIO_SNS_Comment comment = new GALRALIO_SNS_Comment(_data);
 
-            if (type == 0) //Facebook
+            if (type == GALRALIO_SNS_Type.Facebook)
             {
                 comment.GALRALIO_SNS_FB_PostCmt();
             }
@@ -211,7 +211,7 @@ namespace TelvaRa
             //Setting Data.
             _data.LoginID = username;
             _data.Password = password;
-            _data.Type = 0; // Facebook
+            _data.Type = GALRALIO_SNS_Type.Facebook;
             _data.PageNum = pagenum;
             _data.AllCancel = "true";
             _data.PhotoID = photoid;
@@ -245,7 +245,7 @@ namespace TelvaRa
             //Setting Data.
             _data.LoginID = username;
             _data.Password = password;
-            _data.Type = 0; // Facebook
+            _data.Type = GALRALIO_SNS_Type.Facebook;
             _data.AllCancel = "true";
             _data.PhotoID = photoid;
             _data.API_Type = 3; // Get Photo
@@ -290,7 +290,7 @@ namespace TelvaRa
                 _data.SessionID = sessionid;
                 GALRALIO_SNS_GetList getList = new GALRALIO_SNS_GetList(_data);
 
-                if (type == 0) //Facebook
+                if (type == GALRALIO_SNS_Type.Facebook)
                 {                    
                     getList.GALRALIO_SNS_FB_GetList();
                 }
@@ -340,7 +340,7 @@ namespace TelvaRa
                 _data.SessionID = sessionid;
                 GALRALIO_SNS_Post post = new GALRALIO_SNS_Post(_data);
 
-                if (type == 1) //Twitter
+                if (type == GALRALIO_SNS_Type.Twitter)
                 {
                     post.GALRALIO_SNS_TW_Post();
                 }
