@@ -53,8 +53,8 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
          
             //Setting Data.
             _data.LoginID = username;
@@ -87,8 +87,8 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
             //Setting Data.
             _data.LoginID = username;
@@ -122,8 +122,8 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
             //Setting Data.
             _data.LoginID = username;
@@ -170,8 +170,8 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
             //Setting Data.
             _data.LoginID = username;
@@ -205,8 +205,8 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
             //Setting Data.
             _data.LoginID = username;
@@ -239,8 +239,8 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
             //Setting Data.
             _data.LoginID = username;
@@ -277,8 +277,8 @@ namespace TelvaRa
                 _data.RandomVal += "000000";
 
                 //Creating Time Stamp Value.
-                TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-                _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+                TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+                _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
                 //Setting Data.
                 _data.LoginID = username;
@@ -326,8 +326,8 @@ namespace TelvaRa
                 _data.RandomVal += "000000";
 
                 //Creating Time Stamp Value.
-                TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-                _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+                TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+                _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
                 //Setting Data.
                 _data.UserID = userID;
