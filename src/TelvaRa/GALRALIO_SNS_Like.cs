@@ -77,8 +77,8 @@ namespace TelvaRa
         // handler function handling httpWebRequest's response
         private void responseFB_PostLikeHandler(IAsyncResult asyncResult)
         {
-            char[] screenName_Delimiters = new char[1] { '"' };
-            string[] screenName_JSON_Split;
+            char[] delimiterChars = new char[1] { '"' };
+            string[] words;
 
             if (_data.AllCancel.Equals("cancel"))
             {
@@ -96,13 +96,13 @@ namespace TelvaRa
                 _JSON_Post_Like_result = reader.ReadToEnd();
                 _JSON_Post_Like_result = _JSON_Post_Like_result.Replace("\n", "");
 
-                screenName_JSON_Split = _JSON_Post_Like_result.Split(screenName_Delimiters);
+                words = _JSON_Post_Like_result.Split(delimiterChars);
 
-                for (int i = 0; i < screenName_JSON_Split.Length; ++i)
+                for (int i = 0; i < words.Length; ++i)
                 {
-                    if (screenName_JSON_Split[i].Equals("status"))
+                    if (words[i].Equals("status"))
                     {
-                        if (screenName_JSON_Split[i + 2].Equals("OK"))
+                        if (words[i + 2].Equals("OK"))
                         {
                             break;
                         }
