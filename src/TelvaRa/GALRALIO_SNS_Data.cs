@@ -12,7 +12,7 @@ namespace TelvaRa
             _loginid = string.Empty;
             _password = string.Empty;
             _feedvalue = string.Empty;
-            _seesionid = string.Empty;
+            _sessionid = string.Empty;
             _sessionkey = string.Empty;
             _time_stamp = string.Empty;
             _userid = string.Empty;
@@ -114,8 +114,8 @@ namespace TelvaRa
 
         public string SessionID
         {
-            get{ return _seesionid; }
-            set{ _seesionid = value; }
+            get{ return _sessionid; }
+            set{ _sessionid = value; }
         }
 
         public string SessionKey
@@ -274,7 +274,7 @@ namespace TelvaRa
         private string _loginid     = string.Empty;
         private string _password    = string.Empty;
         private string _feedvalue   = string.Empty;
-        private string _seesionid   = string.Empty;
+        private string _sessionid   = string.Empty;
         private string _sessionkey  = string.Empty;
         private string _time_stamp  = string.Empty;
         private string _userid      = string.Empty;
