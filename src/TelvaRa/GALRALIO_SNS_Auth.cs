@@ -41,7 +41,7 @@ namespace TelvaRa {
             } else {
                 try {
                     request = (HttpWebRequest)WebRequest.Create(_URL_activate);
-                    request.BeginGetResponse((AsyncCallback)new AsyncCallback(responseActHandler), request);
+                    request.BeginGetResponse(new AsyncCallback(responseActHandler), request);
                 }
                 catch (WebException) {
                     _data.LoginResult = "Connection Error";
