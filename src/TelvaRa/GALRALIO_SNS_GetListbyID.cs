@@ -90,8 +90,6 @@ namespace TelvaRa
 
                     reader = new System.IO.StreamReader(response.GetResponseStream());
 
-                    char[] delimiterChars = { '"' };
-
                     _JSON_GetList_result = reader.ReadToEnd();
                     _JSON_GetList_result = _JSON_GetList_result.Replace("\n", "");
 

@@ -61,7 +61,6 @@ namespace TelvaRa {
                     return;
                 }
                 
-                char[] JSONseparator = new char[1] {'\"'};
                 _JSON_Profile_result = reader.ReadToEnd();
                 _JSON_Profile_result = _JSON_Profile_result.Replace("\n", "");
                 string[] JSON_Result = GALRALIO_SNS_Request.SplitAnswer(_JSON_Profile_result);
@@ -134,7 +133,6 @@ namespace TelvaRa {
                     return;
                 }
 
-                char[] JSONseparator = new char[1] { '\"' };
                 _JSON_Profile_result = reader.ReadToEnd();
                 _JSON_Profile_result = _JSON_Profile_result.Replace("\n", "");
                 string[] JSON_Result = GALRALIO_SNS_Request.SplitAnswer(_JSON_Profile_result);
