@@ -100,7 +100,7 @@ namespace TelvaRa
                     List<string> nickName = new List<string>();
                     List<string> realName = new List<string>();
                     List<string> imgPath = new List<string>();
-                    List<string> feedReg = new List<string>();
+                    List<string> tweet = new List<string>();
                     List<string> nTime = new List<string>();
 
                     for (int i = 0; i < words.Length; i++)
@@ -129,7 +129,7 @@ namespace TelvaRa
                                     }
                                     else if (words[index].Equals("sTweet"))
                                     {
-                                        feedReg.Add(words[index + 2]);
+                                        tweet.Add(words[index + 2]);
                                     }
                                     else if (words[index].Equals("nTime"))
                                     {
@@ -153,7 +153,7 @@ namespace TelvaRa
                     _data.TWGetList[0] = tweetId.ToArray();
                     _data.TWGetList[1] = realName.ToArray();
                     _data.TWGetList[2] = imgPath.ToArray();
-                    _data.TWGetList[3] = feedReg.ToArray();
+                    _data.TWGetList[3] = tweet.ToArray();
                     _data.TWGetList[4] = nTime.ToArray();
                     _data.TWGetList[5] = nickName.ToArray();
 
