@@ -25,8 +25,7 @@ namespace LGAppCommonLibrary
             viewfinder.Visibility = Visibility.Collapsed;
             mainpanel.Children.Add(viewfinder);
 
-            CameraSource ID = CameraSource.BackCamera;
-            cam = new PhotoCamera(ID);
+            cam = new PhotoCamera(CameraSource.BackCamera);
             PhotoCamera photoCam = (PhotoCamera)cam;
             photoCam.Initialized += new EventHandler(OnCameraInitialized);
             viewfinder.SetSource(cam);
