@@ -39,11 +39,11 @@ namespace TelvaRa
             return "success";
         }
 
-        public string GALRALIO_SNS_Mgr_PostLike(string username,string password, string likemark,string cmtid, string sessionkey,
+        public string GALRALIO_SNS_Mgr_PostLike(string username,string password, string likemark,string feedid, string sessionkey,
             string sessionid)
         {
             //Input Param Check
-            if (cmtid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") || sessionid.Equals(""))
+            if (feedid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") || sessionid.Equals(""))
             {
                 return "fail";
             }
@@ -53,15 +53,15 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
          
             //Setting Data.
             _data.LoginID = username;
             _data.Password = password;           
             _data.AllCancel = "true";
             _data.LikeMark = likemark;
-            _data.FeedID = cmtid;
+            _data.FeedID = feedid;
             _data.SessionKey = sessionkey;
             _data.SessionID = sessionid;
 
@@ -87,14 +87,14 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
             //Setting Data.
             _data.LoginID = username;
             _data.Password = password;
             _data.FeedValue = feed;
-            _data.Type = 0; //FaceBook
+            _data.Type = GALRALIO_SNS_Type.Facebook;
             _data.AllCancel = "true";
             _data.PhotoID = photoid;
             _data.API_Type = 7; //POST Photo
@@ -107,11 +107,11 @@ namespace TelvaRa
             return "success";
         }
 
-        public string GALRALIO_SNS_Mgr_PostCmt(string username, string password, int type, string cmtid, string feed, string realName,
+        public string GALRALIO_SNS_Mgr_PostCmt(string username, string password, int type, string feedid, string feed, string realName,
             string sessionkey, string sessionid)
         {
             //Input Param Check
-            if (cmtid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") 
+            if (feedid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") 
                 || sessionid.Equals(""))
             {
                 return "fail";
@@ -122,8 +122,8 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
             //Setting Data.
             _data.LoginID = username;
@@ -131,14 +131,14 @@ namespace TelvaRa
             _data.Type = type;
             _data.FeedValue = feed;
             _data.AllCancel = "true";
-            _data.FeedID = cmtid;
+            _data.FeedID = feedid;
             _data.API_Type = 6; //POST CMT
             _data.SessionKey = sessionkey;
             _data.SessionID = sessionid;
 
             GALRALIO_SNS_Comment comment = new GALRALIO_SNS_Comment(_data);
 
-            if (type == 0) //Facebook
+            if (type == GALRALIO_SNS_Type.Facebook)
             {
                 comment.GALRALIO_SNS_FB_PostCmt();
             }
@@ -155,11 +155,11 @@ namespace TelvaRa
             return "success";
         }
 
-        public string GALRALIO_SNS_Mgr_GetCmt(string username, string password, int type, string cmtid, int pagenum,string sessionkey,
+        public string GALRALIO_SNS_Mgr_GetCmt(string username, string password, int type, string feedid, int pagenum,string sessionkey,
             string sessionid)
         {
             //Input Param Check
-            if (cmtid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") 
+            if (feedid.Equals("") || username.Equals("") || password.Equals("") || sessionkey.Equals("") 
                 || sessionid.Equals(""))
             {
                 return "fail";
@@ -170,8 +170,8 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
             //Setting Data.
             _data.LoginID = username;
@@ -179,7 +179,7 @@ namespace TelvaRa
             _data.Type = type; // This restricts only for Facebook.
             _data.PageNum = pagenum;
             _data.AllCancel = "true";
-            _data.FeedID = cmtid;
+            _data.FeedID = feedid;
             _data.API_Type = 5; //Get CMT
             _data.SessionKey = sessionkey;
             _data.SessionID = sessionid;
@@ -205,13 +205,13 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
             //Setting Data.
             _data.LoginID = username;
             _data.Password = password;
-            _data.Type = 0; // Facebook
+            _data.Type = GALRALIO_SNS_Type.Facebook;
             _data.PageNum = pagenum;
             _data.AllCancel = "true";
             _data.PhotoID = photoid;
@@ -239,13 +239,13 @@ namespace TelvaRa
             _data.RandomVal += "000000";
 
             //Creating Time Stamp Value.
-            TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
             //Setting Data.
             _data.LoginID = username;
             _data.Password = password;
-            _data.Type = 0; // Facebook
+            _data.Type = GALRALIO_SNS_Type.Facebook;
             _data.AllCancel = "true";
             _data.PhotoID = photoid;
             _data.API_Type = 3; // Get Photo
@@ -277,8 +277,8 @@ namespace TelvaRa
                 _data.RandomVal += "000000";
 
                 //Creating Time Stamp Value.
-                TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-                _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+                TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+                _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
                 //Setting Data.
                 _data.LoginID = username;
@@ -290,7 +290,7 @@ namespace TelvaRa
                 _data.SessionID = sessionid;
                 GALRALIO_SNS_GetList getList = new GALRALIO_SNS_GetList(_data);
 
-                if (type == 0) //Facebook
+                if (type == GALRALIO_SNS_Type.Facebook)
                 {                    
                     getList.GALRALIO_SNS_FB_GetList();
                 }
@@ -326,8 +326,8 @@ namespace TelvaRa
                 _data.RandomVal += "000000";
 
                 //Creating Time Stamp Value.
-                TimeSpan def = DateTime.UtcNow - new DateTime(1970, 1, 1);
-                _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(def.TotalSeconds));
+                TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
+                _data.Time_Stamp = Convert.ToString(Convert.ToUInt64(sinceEpoch.TotalSeconds));
 
                 //Setting Data.
                 _data.UserID = userID;
@@ -340,7 +340,7 @@ namespace TelvaRa
                 _data.SessionID = sessionid;
                 GALRALIO_SNS_Post post = new GALRALIO_SNS_Post(_data);
 
-                if (type == 1) //Twitter
+                if (type == GALRALIO_SNS_Type.Twitter)
                 {
                     post.GALRALIO_SNS_TW_Post();
                 }
