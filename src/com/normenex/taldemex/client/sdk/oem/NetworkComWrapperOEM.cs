@@ -450,6 +450,7 @@ namespace com.normenex.taldemex.client.sdk.oem
 
                                 try
                                 {
+                                    status = NetworkStatus.NETWORK_OK;
                                     int bytesRead = 0;
                                     while (bytesRead < currentJob.bufferLen)
                                     {
@@ -656,6 +657,8 @@ namespace com.normenex.taldemex.client.sdk.oem
                             dataWritten.WaitOne();
                             Monitor.Enter(m_readLock);
                         }
+                        if (m_closed)
+                            return -1;
                         leftover = m_queue.Dequeue();
                         m_leftOffset = 0;
                     }

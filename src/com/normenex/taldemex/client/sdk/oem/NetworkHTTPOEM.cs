@@ -177,9 +177,10 @@ namespace com.normenex.taldemex.client.sdk.oem
 		public virtual NetworkStatus socketWrite(object httpCtx, byte[] buffer, int offset, int bufferLen, WriteSocketCallback socketCallback, System.Object context)
 		{
 			var getCtx = (GetRequestContext) httpCtx;
-			if (getCtx.httpWorkerThread != null)
+			HttpWorkerThread httpWorkerThread = getCtx.httpWorkerThread;
+			if (httpWorkerThread != null)
 			{
-				return getCtx.httpWorkerThread.addNewJob(new ReadWriteJob(buffer, offset, bufferLen, socketCallback, context));
+				return httpWorkerThread.addNewJob(new ReadWriteJob(buffer, offset, bufferLen, socketCallback, context));
 			}
 			else
 			{
@@ -665,6 +666,7 @@ namespace com.normenex.taldemex.client.sdk.oem
                         // data back in response to the write.
                         if (!state.getRequestContext.getStarted)
                         {
+                            state.getRequestContext.getStarted = true;
                             ThreadPool.QueueUserWorkItem(state.getRequestContext.GetRequest, state.getRequestContext);
                         }
 
@@ -1040,6 +1042,8 @@ namespace com.normenex.taldemex.client.sdk.oem
                             this.dataWritten.WaitOne();
                             Monitor.Enter(this.m_readLock);
                         }
+                        if (m_closed)
+                            return -1;
 
                         read = m_queue.Dequeue();
                         m_leftOffset = 0;
