@@ -559,6 +559,11 @@ namespace com.normenex.taldemex.client.sdk.components.core
 				msgSys.cancelTask(idleSessionTask);
 				idleSessionTask = null;
 			}
+			if (copConnectTask != null)
+			{
+				msgSys.cancelTask(copConnectTask);
+				copConnectTask = null;
+			}
 			if (this.socket != null)
 			{
 				xmodeListener.socketClosed(socketClosedReason);

@@ -170,7 +170,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audiorecord
                 {
                     audioSink.addAudioBuf(audioBuf, true);
                 }
-                catch { }
+                catch { recorderEvent = RecorderEvent.RECORD_ERROR; }
                 audioSegBuf = null;
             }
             else
@@ -179,7 +179,7 @@ namespace com.normenex.taldemex.client.sdk.components.impl.audiorecord
                 {
                     audioSink.addAudioBuf(null, true);
                 }
-                catch { }
+                catch { recorderEvent = RecorderEvent.RECORD_ERROR; }
             }
 
             callRecorderUpdate(recorderEvent, null);

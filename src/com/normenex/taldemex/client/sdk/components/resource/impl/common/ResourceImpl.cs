@@ -92,7 +92,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 		{
 			get
 			{
-				lock (this)
+				lock (typeof(ResourceImpl))
 				{
                     //start from 1 and count up to 255, then start all over again
                     byte tid = tranIdCounter++;
@@ -108,7 +108,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 		{
 			get
 			{
-				lock (this)
+				lock (typeof(ResourceImpl))
 				{
                     long id = resourceIdCounter++;
 					if (resourceIdCounter == Int64.MinValue)
@@ -152,7 +152,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
         // get unique request ID
 		public virtual long getRequestId()
 		{
-            lock (this)
+            lock (typeof(ResourceImpl))
             {
                     long rqid = requestIdCounter++;
 						if (requestIdCounter == Int64.MinValue)
@@ -439,40 +439,43 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 				return ;
 			}
 			// message from current socket
-			if (resourceLoaded == true)
+			lock (syncObject)
 			{
-				resourceLoaded = false;
-				System.Collections.IEnumerator enumr = (System.Collections.IEnumerator)this.requestIds.Keys.GetEnumerator();
-				List<long> failedIds = new List<long>();
-				while (enumr.MoveNext())
+				if (resourceLoaded == true)
 				{
-					long reqKey = ((long) enumr.Current);
-					REQUEST request = requestIds[reqKey];
-					switch(request)
+					resourceLoaded = false;
+					System.Collections.IEnumerator enumr = (System.Collections.IEnumerator)this.requestIds.Keys.GetEnumerator();
+					List<long> failedIds = new List<long>();
+					while (enumr.MoveNext())
 					{
-						case REQUEST.SET_PARAM_REQUEST: 
-							failedIds.Add(reqKey);
-							resourceListener.setParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
-							break;
+						long reqKey = ((long) enumr.Current);
+						REQUEST request = requestIds[reqKey];
+						switch(request)
+						{
+							case REQUEST.SET_PARAM_REQUEST: 
+								failedIds.Add(reqKey);
+								resourceListener.setParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
+								break;
 						
-						case REQUEST.GET_PARAM_REQUEST: 
-							failedIds.Add(reqKey);
-							resourceListener.getParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
-							break;
+							case REQUEST.GET_PARAM_REQUEST: 
+								failedIds.Add(reqKey);
+								resourceListener.getParameterFailed((short) STATUS_CODE.METHOD_OR_OPERATION_FAILED, (short) COMPLETION_CAUSE.RESOURCE_UNAVAILABLE, reqKey);
+								break;
 						
-						default:
-							// ignore other call back
-							break;
+							default:
+								// ignore other call back
+								break;
 						
+						}
 					}
-				}
 				
-				foreach (long failedId in failedIds)  
-				{
-					requestIds.Remove(failedId);
-				}
+					foreach (long failedId in failedIds)  
+					{
+						requestIds.Remove(failedId);
+					}
 
-				resourceListener.resourceUnloaded(eventCode);
+					resourceListener.resourceUnloaded(eventCode);
+				}
 			}
 		}
 

@@ -69,7 +69,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
             get
             {
                 int id;
-                lock (this)
+                lock (typeof(TALDEMEXSession))
                 {
                     id = audioIdCount++;
                     if (audioIdCount == int.MinValue)
@@ -398,7 +398,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
 			TALDEMEXSessionListener sessionListener;
 			requestIds.TryGetValue(requestId, out sessionListener);
-            if(requestIds.Remove(requestId))
+            if(requestIds.Remove(requestId) && sessionListener != null)
             {    	
 				sessionListener.onBcpRecognitionComplete(tranId, requestId, completionCause, result); 
             }
@@ -480,7 +480,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
 			TALDEMEXSessionListener sessionListener;
 			requestIds.TryGetValue(reqId, out sessionListener);
-			if(requestIds.Remove(reqId))
+			if(requestIds.Remove(reqId) && sessionListener != null)
 				sessionListener.onBcpGenerateAudioComplete(tranId, reqId, audioId, completionCause);
         } // parseXModeMsgBcpGenerateAudioComplete()
 
@@ -526,7 +526,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
 			TALDEMEXSessionListener sessionListener;
 			requestIds.TryGetValue(requestId, out sessionListener);
-			if(requestIds.Remove(requestId))
+			if(requestIds.Remove(requestId) && sessionListener != null)
 				sessionListener.onBcpGetParamsComplete(tranId, requestId 
 						, responseStatusCode, getParamResult);
         } // parseXModeMsgBcpGetParamsComplete()
@@ -573,7 +573,7 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.common
 
 			TALDEMEXSessionListener sessionListener;
 			requestIds.TryGetValue(requestId, out sessionListener);
-			if(requestIds.Remove(requestId))
+			if(requestIds.Remove(requestId) && sessionListener != null)
 				sessionListener.onBcpSetParamsComplete(tranId, requestId 
 						, responseStatusCode, setParamResult);
         } // parseXModeMsgBcpSetParamsComplete()

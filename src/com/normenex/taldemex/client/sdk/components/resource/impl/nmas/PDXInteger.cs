@@ -62,12 +62,12 @@ namespace com.normenex.taldemex.client.sdk.components.resource.impl.nmas
         {
             byte[] value;
 
-            if (System.Math.Abs(val) < 128) //fits in 1 signed byte
+            if (System.Math.Abs((long) val) < 128) //fits in 1 signed byte
             {
                 value = new byte[1];
                 value[0] = (byte)((val) & 0xff);
             }
-            else if (System.Math.Abs(val) < 32768) //fits insigned 2 byte
+            else if (System.Math.Abs((long) val) < 32768) //fits insigned 2 byte
             {
                 value = new byte[2];
                 value[0] = (byte)((val) & 0xff);
