@@ -125,7 +125,13 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult {
 
         public virtual TokenImpl copy()
         {
-            return new TokenImpl(word, startTime, endTime, confidence, GetTokenType());
+            TokenImpl token = new TokenImpl(word, startTime, endTime, confidence, GetTokenType());
+            token.noSpaceBeforeToken = noSpaceBeforeToken;
+            token.noSpaceAfterToken = noSpaceAfterToken;
+            token.isOriginalData = isOriginalData;
+            token.leadingSpaces = leadingSpaces;
+            token.trailingSpaces = trailingSpaces;
+            return token;
         }
 
         public virtual void setDirtyBit()

@@ -33,6 +33,7 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.parser.xml {
                     if (nType == XmlNodeType.Element)
                     {
                         String localName = reader.LocalName;
+                        bool isEmptyElement = reader.IsEmptyElement;
                         Dictionary<String, String> attrs = new Dictionary<String, String>();
                         if (reader.HasAttributes)
                         {
@@ -42,6 +43,10 @@ namespace com.normenex.taldemex.client.util.impl.dictationresult.parser.xml {
                             }
                         }
                         handler.startElement(localName, attrs);
+                        if (isEmptyElement)
+                        {
+                            handler.endElement(localName);
+                        }
                     }
                     else if (nType == XmlNodeType.Text)
                     {
