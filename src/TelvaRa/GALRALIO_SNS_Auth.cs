@@ -95,6 +95,7 @@ namespace TelvaRa {
                     if (JSON_Result[i].Equals("status")) {
                         if (JSON_Result[i + 2].Equals("OK") == false) {
                             _data.ActiveResult = "ActiveError";
+                            GALRALIO_SNS_Close_Auth();
                             return;
                         }
                     } else if (JSON_Result[i].Equals("instance_id")) {
@@ -112,7 +113,7 @@ namespace TelvaRa {
 
         private void responseAuthHandler(IAsyncResult asyncResult) {
             if (_data.AllCancel.Equals("cancel")) {
-                _data.AuthResult = "AuthConnectError";
+                _data.AuthResult = "cancel";
                 GALRALIO_SNS_Close_Auth();
             } else {
                 try {
